@@ -1,0 +1,5 @@
+/// <summary>
+/// Holds no state or behaviour of its own.
+/// </summary>
+public class GravityManager {
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ModelRenderer : MonoBehaviour
+{
+    /// <summary>
+    /// Empty. The component does no work each frame.
+    /// </summary>
+    void Update()
+    {
+
+    }
+}
