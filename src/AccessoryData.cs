@@ -1,5 +1,4 @@
 using System;
-using static Global;
 
 /// <summary>
 /// Hooks an object's skill, capacity and talent queries up to its AccessorySpec. Every handler

@@ -1,4 +1,3 @@
-using ObjectExtensions;
 
 public static class Events
 {

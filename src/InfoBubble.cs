@@ -1,5 +1,4 @@
 using System;
-using Galaxy;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -15,26 +14,26 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 
 	public ModelWrapper model;
 
-	public Data.ObjectData cachedObject;
+	public ObjectData cachedObject;
 
-	private Func<Data.ObjectData, Data.ObjectData> GetSubstituteObject;
+	private Func<ObjectData, ObjectData> GetSubstituteObject;
 
-	private Func<Data.ObjectData, string> GetIcon;
-	private Func<Data.ObjectData, float[]> GetIconAnchor;
-	private Func<Data.ObjectData, string> GetModel;
-	private Func<Data.ObjectData, int> GetBarValue;
-	private Func<Data.ObjectData, Color> GetIconColor;
+	private Func<ObjectData, string> GetIcon;
+	private Func<ObjectData, float[]> GetIconAnchor;
+	private Func<ObjectData, string> GetModel;
+	private Func<ObjectData, int> GetBarValue;
+	private Func<ObjectData, Color> GetIconColor;
 
-	private Func<Data.ObjectData, string> GetText;
-	private Func<Data.ObjectData, string> GetTooltip;
+	private Func<ObjectData, string> GetText;
+	private Func<ObjectData, string> GetTooltip;
 	private Func<bool> GetShowBackground;
 
-	private Action<Data.ObjectData> OnClick;
+	private Action<ObjectData> OnClick;
 
 	public override void CreateUI()
 	{
 		base.CreateUI();
-		this.rectTransform.localScale = Vector3.one * Alvator.UI.WorldUI.ScaleFactor;
+		this.rectTransform.localScale = Vector3.one * WorldUI.ScaleFactor;
 		this.Pivot(UIAnchor.Center).FixedWidth((float)Parameters.values.bubbleSize).FixedHeight((float)Parameters.values.bubbleSize);
 		this.Add(out this.model).Anchor(Vector2.one * 0.05f, Vector2.one * 0.95f).Finish();
 		this.Add(out this.icon).PreserveAspectRatio().Anchor(new Vector2(0f, 0.5f), Vector2.one).Finish();
@@ -54,52 +53,52 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 		this.Image("bubble");
 	}
 
-	public InfoBubble SetGetSubstituteObject(Func<Data.ObjectData, Data.ObjectData> GetSubstituteObject)
+	public InfoBubble SetGetSubstituteObject(Func<ObjectData, ObjectData> GetSubstituteObject)
 	{
 		this.GetSubstituteObject = GetSubstituteObject;
 		return this;
 	}
 		
-	public InfoBubble SetGetIcon(Func<Data.ObjectData, string> GetIcon)
+	public InfoBubble SetGetIcon(Func<ObjectData, string> GetIcon)
 	{
 		this.GetIcon = GetIcon;
 		return this;
 	}
-	public InfoBubble SetGetIconAnchor(Func<Data.ObjectData, float[]> GetIconAnchor)
+	public InfoBubble SetGetIconAnchor(Func<ObjectData, float[]> GetIconAnchor)
 	{
 		this.GetIconAnchor = GetIconAnchor;
 		return this;
 	}
-	public InfoBubble SetGetIconColor(Func<Data.ObjectData, Color> GetIconColor)
+	public InfoBubble SetGetIconColor(Func<ObjectData, Color> GetIconColor)
 	{
 		this.GetIconColor = GetIconColor;
 		return this;
 	}
-	public InfoBubble SetGetModel(Func<Data.ObjectData, string> GetModel)
+	public InfoBubble SetGetModel(Func<ObjectData, string> GetModel)
 	{
 		this.GetModel = GetModel;
 		return this;
 	}
-	public InfoBubble SetGetBarValue(Func<Data.ObjectData, int> GetBarValue)
+	public InfoBubble SetGetBarValue(Func<ObjectData, int> GetBarValue)
 	{
 		this.GetBarValue = GetBarValue;
 		return this;
 	}
 
 
-	public InfoBubble SetGetText(Func<Data.ObjectData, string> GetText)
+	public InfoBubble SetGetText(Func<ObjectData, string> GetText)
 	{
 		this.GetText = GetText;
 		return this;
 	}
 
-	public InfoBubble SetGetTooltip(Func<Data.ObjectData, string> GetTooltip)
+	public InfoBubble SetGetTooltip(Func<ObjectData, string> GetTooltip)
 	{
 		this.GetTooltip = GetTooltip;
 		return this;
 	}
 		
-	public InfoBubble SetOnClick(Action<Data.ObjectData> OnClick)
+	public InfoBubble SetOnClick(Action<ObjectData> OnClick)
 	{
 		this.OnClick = OnClick;
 		return this;
@@ -130,7 +129,7 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 		this.transform.eulerAngles = SingletonPrefab<Backbone>.instance.worldCamera.cameraInstance.transform.eulerAngles;
 	}
 
-	public void UpdateValues(Data.ObjectData cachedObject)
+	public void UpdateValues(ObjectData cachedObject)
 	{
 		ModelThread.Do(delegate () {
 			// The object can die between queueing and running on the model thread, so liveness is
@@ -257,12 +256,12 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 		return 2.5f;
 	}
 
-	public Data.ObjectData GetObjectData()
+	public ObjectData GetObjectData()
 	{
 		return this.cachedObject;
 	}
 
-	public Galaxy.UIObject GetUIObject()
+	public UIObject GetUIObject()
 	{
 		return this;
 	}
@@ -279,7 +278,7 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 		if (GetTooltip != null && this.cachedObject != null && this.cachedObject.isAlive) {
 			SingletonPrefab<Backbone>.instance.gameUI.tooltip.SetPreReference(this);
 
-			Data.ObjectData closureObject = this.cachedObject;
+			ObjectData closureObject = this.cachedObject;
 			if (this.GetSubstituteObject != null) {
 				closureObject = this.GetSubstituteObject(closureObject);
 			}
@@ -303,7 +302,7 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 			// Without a substitute the click fires at once; with one, it fires a frame or more
 			// later, only if the substitute is still alive.
 			if (this.GetSubstituteObject != null) {
-				Data.ObjectData closureObject = this.cachedObject;
+				ObjectData closureObject = this.cachedObject;
 				ModelThread.Do(() => {
 					closureObject = this.GetSubstituteObject(closureObject);
 					if (closureObject == null || !closureObject.isAlive) {

@@ -6,9 +6,9 @@ using UnityEngine;
 /// Owns the bubble pool and spreads refreshes over frames, updating at most updatesPerTick object
 /// managers per call.
 /// </summary>
-public class InfoBubbleManager : Galaxy.UIObject
+public class InfoBubbleManager : UIObject
 {
-	Galaxy.ObjectPoolContainer pool;
+	ObjectPoolContainer pool;
 	BubblePositioner bubbleParent;
 
 	internal bool sizeBubblesAlwaysOn = false;
@@ -17,7 +17,7 @@ public class InfoBubbleManager : Galaxy.UIObject
 	internal bool warningsAlwaysOff = false;
 	internal bool viewRateOn = false;
 
-	private Dictionary<Data.ObjectData, ObjectInfoBubbleManager> infoBubbleManagerByObject = new Dictionary<Data.ObjectData, ObjectInfoBubbleManager>();
+	private Dictionary<ObjectData, ObjectInfoBubbleManager> infoBubbleManagerByObject = new Dictionary<ObjectData, ObjectInfoBubbleManager>();
 	private List<ObjectInfoBubbleManager> bubbleManagerList = new List<ObjectInfoBubbleManager>();
 
 	private int updateCounter;
@@ -107,13 +107,13 @@ public class InfoBubbleManager : Galaxy.UIObject
 		return bubble;
 	}
 
-	internal InfoBubble GetInfoBubble(Data.ObjectData o, bool hasBubble, float scale)
+	internal InfoBubble GetInfoBubble(ObjectData o, bool hasBubble, float scale)
 	{
 		// Pooled instances keep their old callbacks and scale, so both are reset before reuse.
 		var info = this.pool.GetInstance<InfoBubble>();
 		info.SetInteractable(SingletonPrefab<Backbone>.instance.worldUI.AreBubblesInteractable());
 		info.ResetCallbacks();
-		info.rectTransform.localScale = Vector3.one * scale * Alvator.UI.WorldUI.ScaleFactor;
+		info.rectTransform.localScale = Vector3.one * scale * WorldUI.ScaleFactor;
 		
 		info.cachedObject = o;
 		this.bubbleParent.AssignBubble(info);
@@ -141,7 +141,7 @@ public class InfoBubbleManager : Galaxy.UIObject
 			}));
 	}
 
-	internal void Assign(Data.ObjectData o)
+	internal void Assign(ObjectData o)
 	{
 		// Marshalled to the render thread so the dictionary and list are only changed there, the
 		// same thread UpdateValues iterates them on.
@@ -159,7 +159,7 @@ public class InfoBubbleManager : Galaxy.UIObject
 		});
 	}
 
-	internal void Unassign(Data.ObjectData o)
+	internal void Unassign(ObjectData o)
 	{
 		RenderThread.Do(() =>
 		{

@@ -1,5 +1,4 @@
 using System;
-using Galaxy;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Data;
 using UnityEngine;
 
 /// <summary>
@@ -43,7 +42,7 @@ public class ObjectInfoBubbleManager
 			(potentialObject.HasSpec(InfoBubbleComponents.Accessible.specName) && potentialObject.GetSpec().map.CanBeInaccessible());
 	}
 
-	public void Assign(Data.ObjectData o, InfoBubbleManager manager)
+	public void Assign(ObjectData o, InfoBubbleManager manager)
 	{
 		this.o = o;
 		this.manager = manager;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
-using Tweening = LoopedUI.Tweening;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using System;

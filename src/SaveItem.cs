@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.UI;
-using GameUIUtilities;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using TMPro;

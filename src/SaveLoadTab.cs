@@ -4,7 +4,6 @@ using System.Collections;
 
 using UnityEngine;
 using UnityEngine.UI;
-using GameUIUtilities;
 using System.Runtime.CompilerServices;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Equality compares image, model, label, tooltip, color and order but ignores unhappy, so two

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 /// <summary>
 /// Grid of stickers drawn from a pool shared by all grids and rows, sized so the stickers fill the
 /// available width.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 
 /// <summary>
 /// Horizontal strip of stickers that shares StickerGrid's pool; each sticker is added at size 40.

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System;
 using UnityEngine.EventSystems;
-using Galaxy;
-using Tasking;
+using static Tasking;
 using TMPro;
 
 /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using Tasking;
+using static Tasking;
 
 /// <summary>
 /// Pools task bubbles and queues new tasks, assigning at most taskBubblesToAssignPerFrame per call.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Saves;
 using UnityEngine;
 /// <summary>
 /// Hooks that run before and after loading; both are empty.

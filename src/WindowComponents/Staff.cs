@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using SydeBex.ZalroVia;
 
 namespace WindowComponents {
   public class Staff : Layout, IWindowComponent {
