@@ -2057,7 +2057,7 @@ public class AnimalStats {
     }
 
     public override StickerData GetSticker(ObjectData o, ObjectSpec spec, PointValueSet basicPoints) {
-      ModelThread model = ModelThread.model;
+      Model model = ModelThread.model;
       if (!model.IsPhPresent()) {
         return null;
       }
@@ -2112,7 +2112,7 @@ public class AnimalStats {
     }
 
     public override bool IsFullyMet(ObjectData o) {
-      ModelThread model = ModelThread.model;
+      Model model = ModelThread.model;
       if (!model.IsPhPresent()) {
         return true;
       }
@@ -2855,7 +2855,7 @@ public class AnimalStats {
     }
 
     public override StickerData GetSticker(ObjectData o, ObjectSpec spec, PointValueSet basicPoints) {
-      ModelThread model = ModelThread.model;
+      Model model = ModelThread.model;
       if (!model.IsBreedingPresent()) {
         return null;
       }
@@ -3604,7 +3604,7 @@ public class AnimalStats {
     }
 
     public override StickerData GetSticker(ObjectData o, ObjectSpec spec, PointValueSet basicPoints) {
-      ModelThread model = ModelThread.model;
+      Model model = ModelThread.model;
       if (!model.IsBreedingPresent()) {
         return null;
       }

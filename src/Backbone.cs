@@ -7,6 +7,7 @@ using System.IO;
 
 public class Backbone : SingletonPrefab<Backbone> {
     public const string GAME_NAME = "Megaquarium";
+    public const int CHAR_LENGTH = 2;
     public const float NATIVE_SCREEN_HEIGHT = 1080f, NATIVE_SCREEN_WIDTH = 1920f;
     public static string USER_DATA_PATH, GAME_DATA_PATH;
 

@@ -6,6 +6,7 @@ using UnityEngine;
 public struct SerializableVector3
 {
     public float x, y, z;
+    public Vector3 Vector3 { get { return this; } }
 
     public SerializableVector3(float x, float y, float z)
     {

@@ -32,9 +32,6 @@ namespace UnityEngine {
             if (IsNull(obj)) { return; }
             Engine.ScheduleDestroy(obj, Time.time + t);
         }
-        public static void DestroyImmediate(Object obj) {
-            if (!IsNull(obj)) { obj.DestroyNow(); }
-        }
         internal virtual void DestroyNow() { destroyed = true; }
 
         public static void DontDestroyOnLoad(Object target) { }

@@ -1,6 +1,5 @@
-// Stand-in for the engine's textures: Texture and Texture2D hold a size, a name and, when set,
-// their pixels; LoadImage keeps the bytes and takes the size from a PNG or JPEG header.
-using System;
+// Stand-in for the engine's textures: Texture and Texture2D hold a size and a name; LoadImage
+// keeps the bytes and takes the size from a PNG or JPEG header.
 
 namespace UnityEngine {
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
@@ -11,7 +10,6 @@ namespace UnityEngine {
     }
 
     public class Texture2D : Texture {
-        Color[] pixels;
         public TextureFormat format { get; private set; }
         internal byte[] imageBytes { get; private set; }
 
@@ -27,20 +25,11 @@ namespace UnityEngine {
             imageBytes = data;
             width = w;
             height = h;
-            pixels = null;
             return true;
         }
 
         public void Apply() { }
 
-        public Color[] GetPixels() {
-            if (pixels == null) { var blank = new Color[width * height]; Array.Fill(blank, Color.white); return blank; }
-            return (Color[])pixels.Clone();
-        }
-        public void SetPixels(Color[] colors) {
-            if (colors == null || colors.Length != width * height) { throw new ArgumentException("SetPixels needs width * height colours"); }
-            pixels = (Color[])colors.Clone();
-        }
     }
 
     // Reads the size from a PNG or JPEG header.

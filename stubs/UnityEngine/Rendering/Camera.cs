@@ -62,5 +62,10 @@ namespace UnityEngine {
             if (w == 0f) { return new Vector3(0.5f, 0.5f, 0f); }
             return new Vector3((local.x / (w * aspect) + 1f) * 0.5f, (local.y / w + 1f) * 0.5f, local.z);
         }
+
+        public Vector3 WorldToScreenPoint(Vector3 position) {
+            var v = WorldToViewportPoint(position);
+            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+        }
     }
 }
