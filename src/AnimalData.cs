@@ -426,7 +426,7 @@ public class AnimalData : ObjectDataChild {
     }
 
     internal float GetPercentGrown() {
-        StageSpec stages = spec.stages[0];
+        Stage stages = spec.stages[0];
         int minStageSize = stages.GetSizeOrFoodAmount();
         int maxStageSize = spec.GetMaxSizeOrFoodAmount();
         int currentStageSize = sizeOrFoodAmount;

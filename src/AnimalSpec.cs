@@ -457,7 +457,7 @@ public class Stage
         if (stats != null && (stats.isSoftCoral != null || stats.isStonyCoral != null || stats.isGorgonian != null)
             && o.hosting.hostObject != null)
         {
-            List<ObjectData> hostedOnRFungira = o.hosting.hostObject.hosting.GetObjectsHostedOnMe();
+            var hostedOnRFungira = o.hosting.hostObject.hosting.GetObjectsHostedOnMe();
             // Only the first living, non-broken hosted object with increaseCoralGrowth counts;
             // bonuses do not stack. For example, growthTime 10 with value 25 gives floor(7.5) = 7.
             foreach (ObjectData hostedByMeOnRemoteFungira in hostedOnRFungira)

@@ -16,15 +16,15 @@ public class AquascapingSpec : AbstractObjectSpec
 	public override void Load(ObjectSpec spec)
 	{
 		this.spec = spec;
-		spec.RegisterGet(EventsSpec.GetStickers, (Model m) => GetStickers(m));
-        spec.RegisterGet(EventsSpec.GetAnimalStats, (Model m) => GetAnimalStats());
-        spec.RegisterGet(EventsSpec.GetAnimalStatsFullyGrown, (Model m) => GetAnimalStats());
-        spec.RegisterGet(EventsSpec.PrestigeEnjoyChance, (Model m) => PrestigeEnjoyChance());
+		spec.RegisterGet(this, EventsSpec.GetStickers, (Model m) => GetStickers(m));
+        spec.RegisterGet(this, EventsSpec.GetAnimalStats, (Model m) => GetAnimalStats());
+        spec.RegisterGet(this, EventsSpec.GetAnimalStatsFullyGrown, (Model m) => GetAnimalStats());
+        spec.RegisterGet(this, EventsSpec.PrestigeEnjoyChance, (Model m) => PrestigeEnjoyChance());
 		// The unique thought getter is only registered when a code is set, so lookups for other
 		// specs find no handler.
 		if (uniqueThoughtCode != null)
         {
-            spec.RegisterGet(EventsSpec.GetUniqueThoughtCode, (Model m) => GetUniqueThoughtCode());
+            spec.RegisterGet(this, EventsSpec.GetUniqueThoughtCode, (Model m) => GetUniqueThoughtCode());
 		}
 
         // Specs without stats still get an empty instance, so GetStickers and GetEquivalentSize

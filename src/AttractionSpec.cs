@@ -7,7 +7,7 @@ public class AttractionSpec : AbstractObjectSpec {
     public bool manualReservation; 
 
     public override void Load(ObjectSpec spec) {
-        spec.RegisterGet(this, Events.GetHighlightCoords, GetHighlightCoords);
+        spec.RegisterGet<Coord, int, Model, IEnumerable<Coord>>(this, Events.GetHighlightCoords, GetHighlightCoords);
         this.spec = spec;
     }
 

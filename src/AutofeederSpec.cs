@@ -8,7 +8,7 @@ public class AutofeederSpec : AbstractObjectSpec
 
 	public override void Load(ObjectSpec spec)
 	{
-		spec.RegisterGet(EventsSpec.GetStickers, (Model m) => GetStickers(m));
+		spec.RegisterGet(this, EventsSpec.GetStickers, (Model m) => GetStickers(m));
 	}
 
 	public override void CreateData(ObjectData o)

@@ -513,7 +513,7 @@ public class Condition {
 
 			if (salinity != null) {
 				selection.RemoveAll(o => {
-					PlatformPoolData pool = model.systemManager.GetPoolByNodeObject(o);
+					SystemPool pool = model.systemManager.GetPoolByNodeObject(o);
 					// Saltwater pools carry a null waterType, so saltwater is compared against
 					// null and any other salinity against its own name.
 					return pool.waterType != (salinity == "saltwater" ? null : salinity);
@@ -544,7 +544,7 @@ public class Condition {
 			if (connectedToPump) {
 				// Finds at least one
 				selection.RemoveAll(o => {
-					PlatformPoolData pool = model.systemManager.GetPoolByNodeObject(o);
+					SystemPool pool = model.systemManager.GetPoolByNodeObject(o);
 					return pool.nodeObjects.Count(n => n.mainObject.pump != null) == 0;
 				});
 			}

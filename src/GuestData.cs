@@ -266,7 +266,7 @@ public class GuestData : ObjectDataChild {
                     entrance.entrance.GetRandomLeaveCoordAngle(), 
                     entrance, 
                     Events.ObjectLeavingAquarium,
-                    interactionDistance: 0,
+                    timer: 0,
                     parameters: PathFinding.Parameters.AvoidStaffAreas
                     )
             )) {
@@ -277,7 +277,7 @@ public class GuestData : ObjectDataChild {
                     entrance.entrance.GetRandomLeaveCoordAngle(),
                     entrance,
                     Events.ObjectLeavingAquarium,
-                    interactionDistance: 0,
+                    timer: 0,
                     parameters: PathFinding.Parameters.None
                     )
             )) {
@@ -355,7 +355,7 @@ public class GuestData : ObjectDataChild {
                     positivePrestige += pd.value;
                 }
 
-                o.model.playerData.prestigeList.AddThought(pd, track: false);
+                o.model.playerData.prestigeList.AddThought(pd, createPointBubble: false);
             }
 
             seen.prestigeTotal += positivePrestige - negativePrestige;
@@ -413,7 +413,7 @@ public class GuestData : ObjectDataChild {
 
     public void AddThought(int prestigeValue, string thought) {
         if (!o.model.gameParameters.noPrestigeGeneration) {
-            o.model.playerData.prestigeList.AddThought(new PrestigeData(prestigeValue, thought, null, o), track: true);
+            o.model.playerData.prestigeList.AddThought(new PrestigeData(prestigeValue, thought, null, o), createPointBubble: true);
         }
     }
 

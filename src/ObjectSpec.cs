@@ -244,6 +244,18 @@ public class ObjectSpec : ISpec
         return Utility.ContainsOneOf(specs, hasSpecs);
     }
 
+    internal bool CheckStats(Func<AnimalStats, bool> check)
+    {
+        AnimalStats stats = Get<AnimalStats>(EventsSpec.GetAnimalStats);
+        return stats != null && check(stats);
+    }
+
+    internal T GetFromStats<T>(Func<AnimalStats, T> get)
+    {
+        AnimalStats stats = Get<AnimalStats>(EventsSpec.GetAnimalStats);
+        return stats == null ? default(T) : get(stats);
+    }
+
     /// <summary>
     /// A deep copy made by a JSON round trip. Only what the serializer writes survives, so
     /// behaviourList, specs, searchTags, listeners and modInfo are not carried over, and the clone

@@ -194,7 +194,7 @@ public class SeatData : ObjectDataChild
 		{
 			var gridPos = rotatedSeats[seat] + o.Get<Coord>(Events.GetPositionCoord);
 
-			foreach (CoordAngle ca in o.map.CycleAccessibleCoords('v'))
+			foreach (CoordAngle ca in o.map.CycleAccessibleCoords('v', true))
 			{
 				// Only accessible cells directly adjacent to the seat are offered.
 				if ((ca.coord - gridPos).magnitude == 1)

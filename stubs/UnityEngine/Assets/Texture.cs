@@ -29,6 +29,8 @@ namespace UnityEngine {
         }
 
         public void Apply() { }
+        // Nothing is drawn, so a texture holds no pixels to encode beyond the image it was loaded from.
+        public byte[] EncodeToPNG() { return imageBytes ?? new byte[0]; }
 
     }
 

@@ -1,0 +1,1 @@
+public enum PointType { Ecology, Science, Prestige, NegPrestige }
