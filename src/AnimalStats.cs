@@ -2190,6 +2190,8 @@ public class AnimalStats {
     protected abstract int order { get; }
     protected abstract string dlc { get; }
 
+    internal bool IsType(string t) { return type == t; }
+
     public override StickerData GetSticker(ObjectData o, ObjectSpec spec, PointValueSet basicPoints) {
       if (!ModelThread.model.IsDLCPresent(dlc)) {
         return null;
@@ -4271,6 +4273,10 @@ public class AnimalStats {
 
   public IEnumerable<CareRequirement> GetEnumerableCareRequirements() {
     return requirements;
+  }
+
+  internal bool IsStatsContainsIsAquascaping(string type) {
+    return requirements.OfType<IsAquascaping>().Any(r => r.IsType(type));
   }
 
   internal PointValueSet GetBasicPoints() {

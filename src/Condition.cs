@@ -246,8 +246,8 @@ public class Condition {
 				});
 			}
 
-			// Undefined means no moodlet filter is applied.
-			if (lowMoodlet != GuestData.Moodlet.Undefined) selection.RemoveAll(o => !o.guest.IsMoodletIssue(lowMoodlet));
+			// Left unset (0, which names no moodlet), no moodlet filter is applied.
+			if (lowMoodlet != default(GuestData.Moodlet)) selection.RemoveAll(o => !o.guest.IsMoodletIssue(lowMoodlet));
 
 			if (broken) selection.RemoveAll(o => !o.chemistry.BrokenDown());
 			if (fullyGrown) selection.RemoveAll(o => !o.animal.IsFullyGrown());

@@ -119,7 +119,7 @@ public class ConfirmationDialog : BackgroundImage {
 	/// Every button dismisses the dialog after its callback. A null callback just closes it. If
 	/// several buttons are marked for Enter, the last one wins.
 	/// </summary>
-	public  ConfirmationDialog FlatTextButton(string text, Action callback, bool isEnterCallback=false)
+	public  ConfirmationDialog FlatTextButton(string text, Action callback = null, bool isEnterCallback=false)
 	{
 		if (isEnterCallback) enterCallback = callback;
 		OpenStyle(StyleSheet.ConfirmationDialog);

@@ -178,7 +178,7 @@ public class Control : MonoBehaviour {
 				Backbone.instance.gameUI.buildWindow.stairsTool.isOn = !Backbone.instance.gameUI.buildWindow.stairsTool.isOn;
 			}
 			if (Parameters.values.cheats && this.IsKeyUp(Key.RETURN_TO_MENU)) {
-				Backbone.instance.ExitGameAndReturnToMenu();
+				Backbone.instance.ExitGameAndReturnToMenu(null);
 			}
             if (this.IsKeyUp(Key.ZOOM_OUT_SLIDE)) {
 				Backbone.instance.worldCamera.ZoomOutTo(13, 0.66f);

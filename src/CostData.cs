@@ -29,7 +29,7 @@ public class CostData
 		this.costBySpecFullyGrown[spec] = this.CalculateCost(spec, true);
 	}
 
-	public int GetCost(ObjectSpec spec, ObjectData hostObject)
+	public int GetCost(ObjectSpec spec, ObjectData hostObject = null)
 	{
 		return Mathf.RoundToInt(this.costBySpec[spec] * spec.GetWithDefault<ObjectData, float>(global::EventsSpec.GetCostMultiplierByHost, hostObject, 1f));
 	}
@@ -271,7 +271,7 @@ public class CostData
 				num += spec.map.GetCost();
 			}
 			// Discards every feature cost summed above.
-			if (spec.overrideCost != 0)
+			if (spec.overrideCost != -1)
 			{
 				num = (float)spec.overrideCost;
 			}

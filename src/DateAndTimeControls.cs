@@ -70,7 +70,7 @@ public class DateAndTimeControls : FlatImageTextButton {
         }
     }
 
-    public static string GetTime(int timeTickNumber){
+    public static string GetTime(long timeTickNumber){
         // Ticks are rounded down to whole clock increments and then offset from the day start. If
         // MinutesInClockIncrement is 15, minute 37 displays as 30 after the start time.
         int minutes = Mathf.FloorToInt((float)timeTickNumber / (float)DateAndTimeData.TicksInGameMinute / (float)DateAndTimeData.MinutesInClockIncrement ) * DateAndTimeData.MinutesInClockIncrement;

@@ -309,7 +309,7 @@ public class EditMod : LayoutPanel
 
         if(obj is SerializableVector3)
         {
-            SerializableVector3 vector = obj as SerializableVector3;
+            SerializableVector3 vector = (SerializableVector3)obj;
             box.Text(fieldInfoOfParent.Name + " : {", null);
             // Each component is passed as a boxed float, so an edit writes back through its
             // FieldInfo into the vector.

@@ -376,6 +376,11 @@ public static class ExtensionMethods {
         }
         return (a.x * b.x + a.y * b.y + a.z * b.z) / lengths >= 0.9f;
     }
+
+    // Each component rounded to the nearest whole number.
+    public static Vector2 Round(this Vector2 v) {
+        return new Vector2(Mathf.Round(v.x), Mathf.Round(v.y));
+    }
     #endregion
 
     #region Collections

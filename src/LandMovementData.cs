@@ -391,7 +391,7 @@ public class LandMovementData : ObjectDataChild
 	#region Walking To Final Locations
 	private void WalkToBaskingSpot()
 	{
-		int newBoundsNumber = o.hosting.hostObject.container.GetContainerContainingPosition(contained.offset[0], preferOverwhelmLand: true);
+		int newBoundsNumber = o.hosting.hostObject.container.GetContainerContainingPosition(contained.offset[0], landOnly: true);
 
 		if(newBoundsNumber >= 0)
 		{
@@ -567,7 +567,7 @@ public class LandMovementData : ObjectDataChild
 				UnityEngine.Debug.LogWarning("Could not find a water container in this location. Jump to random.");
 				// Fallback so the animal always leaves land into some bounds, even if it is not
 				// water.
-				newBoundsNumber = o.hosting.hostObject.container.GetRandomBoundsNumber();
+				newBoundsNumber = o.hosting.hostObject.container.GetRandomBoundsNumber(true, false);
 			}
 
 			o.contained.MoveToBounds(newBoundsNumber);

@@ -130,7 +130,7 @@ public class LedgerTable : ScrollViewWrapperPanel
 				// reads as one block.
 				if (ledgerRow != null)
 				{
-					ledgerRow.ShowDivider(show: true);
+					ledgerRow.ShowDivider(b: true);
 				}
 			});
 			objectIndex++;
@@ -259,7 +259,7 @@ public class LedgerTable : ScrollViewWrapperPanel
 		{
 			yield return o.animal.GetGrowthSticker().SetOrder(-10);
 		}
-		foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req.GetBonus(o) != 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec())))
+		foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req.GetBonus(o) != 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec(), stats.GetBasicPoints())))
 		{
 			yield return act;
 		}
@@ -272,20 +272,20 @@ public class LedgerTable : ScrollViewWrapperPanel
 		// from the care list so it is not shown twice.
 		if (stats.baby != null)
 		{
-			yield return stats.baby.GetSticker(o, o.GetSpec()).SetOrder(-10);
-			yield return stats.numberOfBabies.GetSticker(o, o.GetSpec()).SetOrder(-9);
-			foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req != stats.baby && req.GetBonus(o) != 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec())))
+			yield return stats.baby.GetSticker(o, o.GetSpec(), stats.GetBasicPoints()).SetOrder(-10);
+			yield return stats.numberOfBabies.GetSticker(o, o.GetSpec(), stats.GetBasicPoints()).SetOrder(-9);
+			foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req != stats.baby && req.GetBonus(o) != 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec(), stats.GetBasicPoints())))
 			{
 				yield return act;
 			}
 		}
 		else
 		{
-			yield return stats.breeder.GetSticker(o, o.GetSpec()).SetOrder(-10);
+			yield return stats.breeder.GetSticker(o, o.GetSpec(), stats.GetBasicPoints()).SetOrder(-10);
 			if (stats.hybridiser != null)
 			{
-				yield return stats.hybridiser.GetSticker(o, o.GetSpec()).SetOrder(-9);
-				foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req.GetBonus(o) != 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec())))
+				yield return stats.hybridiser.GetSticker(o, o.GetSpec(), stats.GetBasicPoints()).SetOrder(-9);
+				foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req.GetBonus(o) != 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec(), stats.GetBasicPoints())))
 				{
 					yield return act;
 				}
@@ -302,13 +302,13 @@ public class LedgerTable : ScrollViewWrapperPanel
 		AnimalStats stats = o.animal.GetAnimalStats();
 		// Only negative bonuses count here; eats and baby are excluded because they are added
 		// below with fixed orders.
-		foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req != stats.eats && req != stats.baby && req.GetBonus(o) < 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec())))
+		foreach (var act in stats.GetEnumerableCareRequirements().Where((AnimalStats.CareRequirement req) => req != stats.eats && req != stats.baby && req.GetBonus(o) < 0f).Select((AnimalStats.CareRequirement req) => req.GetSticker(o, o.GetSpec(), stats.GetBasicPoints())))
 		{
 			yield return act;
 		}
 		if (stats.eats != null)
 		{
-			yield return stats.eats.GetSticker(o, o.GetSpec()).SetOrder(-10);
+			yield return stats.eats.GetSticker(o, o.GetSpec(), stats.GetBasicPoints()).SetOrder(-10);
 		}
 		if (o.animal.stage.growthTime > 0)
 		{
@@ -318,12 +318,12 @@ public class LedgerTable : ScrollViewWrapperPanel
 		// ChildQualifiesAsProblem uses.
 		if (stats.baby != null && o.animal.GetPercentageHealth() < stats.baby.GetDailySurvivalRate())
 		{
-			yield return stats.baby.GetSticker(o, o.GetSpec()).SetOrder(-8);
+			yield return stats.baby.GetSticker(o, o.GetSpec(), stats.GetBasicPoints()).SetOrder(-8);
 		}
 		if (stats.numberOfBabies != null)
 		{
 			// Order 500 keeps the litter-size sticker after the others.
-			yield return stats.numberOfBabies.GetSticker(o, o.GetSpec()).SetOrder(500);
+			yield return stats.numberOfBabies.GetSticker(o, o.GetSpec(), stats.GetBasicPoints()).SetOrder(500);
 		}
 	}
 

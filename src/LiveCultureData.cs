@@ -68,15 +68,9 @@ public class LiveCultureData : ObjectDataChild
 		// Registered only while the culture still needs food; a culture fed in full gets no task.
 		if(fedAmount < cultureSize)
 		{
-			// howMany 0 leaves the amount open; Feed and TaskFinished derive it from what the
+			// The task carries no amount; Feed and TaskFinished derive it from what the
 			// staff member holds.
-			o.model.tasking.RegisterTask(new Tasking.Task(owner: o, 
-				id: Events.Feed,
-				type: "feeding",
-				method: Events.Feed,
-				item: spec.feedItem,
-				howMany: 0,
-				priority: 1f));
+			o.model.tasking.RegisterTask(new Tasking.Task(o, Events.Feed, "feeding", Events.Feed, spec.feedItem));
 		}
 	}
 	#endregion
@@ -162,13 +156,13 @@ public class LiveCultureData : ObjectDataChild
 
 			// Fill is size over capacity; above 60% shows as positive and below 40% as negative.
 			float fill = (float)cultureSize / spec.GetMaxCapacity();
-			stickers.Add(StickerData.Model(iconType: "{0}/{1}".Insert(ItemData.GetItemCountOnHost(o, foodSpec.id), cultureSize),
-				text: SS.Get("itemBoxLiveCultureSticker", cultureSize, SS.Get(foodSpec.id)) +
+			stickers.Add(StickerData.Model(number: "{0}/{1}".Insert(ItemData.GetItemCountOnHost(o, foodSpec.id), cultureSize),
+				tooltip: SS.Get("itemBoxLiveCultureSticker", cultureSize, SS.Get(foodSpec.id)) +
 					SS.Get("itemBoxLiveCultureObjectSticker", 
 						ExtensionMethods.ToPercent(fill).ColoriseText(fill > 0.6f ? AnimalStats.posColor : (fill < 0.4f ? AnimalStats.negColor : Color.white))) +
 					SS.Get("itemBoxLiveCultureSpecSticker"),
 
-				iconID: foodSpec.id, paddingOrder: paddingOrder));
+				model: foodSpec.id, order: paddingOrder));
 			paddingOrder++;
 
 			var foodSpecExtra = foodSpec.Get<List<StickerData>>(Events.GetStickers);
@@ -178,9 +172,9 @@ public class LiveCultureData : ObjectDataChild
 			}
 		}
 
-		stickers.Add(StickerData.Model(iconType: "{0}/{1}".Insert(fedAmount, cultureSize).ColoriseText(fedAmount < cultureSize ? Color.white : AnimalStats.posColor),
-			text: SS.Get("liveCultureFeedSticker", SS.Get(spec.feedItem)),
-			iconID: spec.feedItem, paddingOrder: paddingOrder));
+		stickers.Add(StickerData.Model(number: "{0}/{1}".Insert(fedAmount, cultureSize).ColoriseText(fedAmount < cultureSize ? Color.white : AnimalStats.posColor),
+			tooltip: SS.Get("liveCultureFeedSticker", SS.Get(spec.feedItem)),
+			model: spec.feedItem, order: paddingOrder));
 
 		return stickers;
 	}

@@ -39,7 +39,7 @@ public class LiveCultureSpec : AbstractObjectSpec
 				SS.Get("itemBoxLiveCultureSticker", GetStartingCultureSize(), SS.Get(foodSpec.id)) +
 					SS.Get("itemBoxLiveCultureSpecSticker"),
 
-				iconID: foodSpec.id, paddingOrder: paddingOrder));
+				model: foodSpec.id, order: paddingOrder));
 			paddingOrder++;
 
 			var foodSpecExtra = foodSpec.Get<Model, List<StickerData>>(EventsSpec.GetStickers, m);

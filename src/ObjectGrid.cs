@@ -53,7 +53,7 @@ public class ObjectGrid : GridLayoutWrapperPanel {
 		return this;
 	}
 	
-	internal ObjectGrid Maskable(bool v) {
+	internal ObjectGrid Maskable(bool v = true) {
 		this.maskable = v;
 		return this;
 	}

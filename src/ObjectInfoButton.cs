@@ -62,7 +62,7 @@ public class ObjectInfoButton :  BasicButton
 
 		Add(out title).TruncateWithHover().Alignment(TextAlignmentOptions.MidlineLeft).Anchor(new Vector2(StartTitleX, StartTextY), new Vector2(MidTextX, EndTextY)).Finish();
 		Add(out cost).Alignment(TextAlignmentOptions.MidlineRight).Anchor(new Vector2(MidTextX, StartTextY), new Vector2(EndTextAndGridX, EndTextY)).Finish();
-		Add(out grid).SetCellCapAndSpacingFactor(50).Anchor(new Vector2(StartGridX, StartGridY), new Vector2(EndTextAndGridX, EndGridY)).Finish();
+		Add(out grid).SetCellCapAndSpacingFactor(50, 0).Anchor(new Vector2(StartGridX, StartGridY), new Vector2(EndTextAndGridX, EndGridY)).Finish();
 
 		OpenStyle(StyleSheet.AnimalCount);
 		Add(out count).Alignment(TextAlignmentOptions.Midline).Anchor(0.07f, 0.23f, 0f, 0.2f).Finish();
@@ -109,7 +109,7 @@ public class ObjectInfoButton :  BasicButton
 	/// When populateInstantly is false the button stays hidden and unpopulated until ShowIfOnScreen
 	/// finds it on screen.
 	/// </summary>
-	public ObjectInfoButton Spec(ObjectSpec spec, bool currentlyBeingResearched, bool interactable, bool buildMenu, bool populateInstantly)
+	public ObjectInfoButton Spec(ObjectSpec spec, bool currentlyBeingResearched, bool interactable, bool buildMenu, bool populateInstantly = true)
 	{
 		this.currentlyBeingResearched = currentlyBeingResearched;
 		mInteractable = interactable;

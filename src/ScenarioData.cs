@@ -88,7 +88,7 @@ public class ScenarioData{
         return false;
     }
 
-    public void Do(ScenarioAction[] doList, ScenarioSection section){
+    public void Do(ScenarioAction[] doList, ScenarioSection section = null){
         if(doList != null){
             foreach(var a in doList){
                 Do(a, section);

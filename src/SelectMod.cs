@@ -182,7 +182,7 @@ public class SelectMod : UIObject {
 	private IEnumerator DisplayMods() {
 		// Mods are listed in reverse order of the static list, one row per frame, so a long list
 		// does not stall a single frame.
-		foreach (var info in ModInfo.StaticModList.Reverse()) {
+		foreach (var info in Enumerable.Reverse(ModInfo.StaticModList)) {
 			if (!info.officialContent) {
 				ModItem modItem = modItemPool.GetInstance<ModItem>();
 				

@@ -370,8 +370,8 @@ public class SnakeMovementData : ObjectDataChild
         Vector3 delta;
 
         // Picks the corner farthest from the animal among all bounds of its host, including
-        // contained objects.
-        foreach (Bounds b in o.hosting.hostObject.container.CycleBounds(includeAllContained: true))
+        // land-only ones.
+        foreach (Bounds b in o.hosting.hostObject.container.CycleBounds(includeLandOnly: true))
         {
             foreach (Vector3 corner in CycleCornerPositions(b))
             {

@@ -381,7 +381,7 @@ public class StaffData : ObjectDataChild {
 
 	private void HeadToExit () {
 		var entrance = o.model.GetObjectByTag("entrance");
-		o.free.move.PathfindTo(new MoveData.Pathfind(entrance.entrance.GetRandomLeaveCoordAngle(), entrance, Events.StaffLeavingAquarium));
+		o.free.move.PathfindTo(new MoveData.Pathfind(entrance.entrance.GetRandomLeaveCoordAngle(), entrance, Events.StaffLeavingAquarium, 0, PathFinding.Parameters.None));
 	}
 	#endregion
 

@@ -242,7 +242,7 @@ public class StaffDesign : ISpec
 		return (1f + StaffDesign.SkillLearnSpeedFromCountAddOn) / ((float)skillCount + StaffDesign.SkillLearnSpeedFromCountAddOn);
 	}
 
-	internal static string GetSkillTooltip(string skillName, Dictionary<string, int> skillValues, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses, ObjectData staffObject)
+	internal static string GetSkillTooltip(string skillName, Dictionary<string, int> skillValues, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses = null, ObjectData staffObject = null)
 	{
 		// Start from the base level only; each talent line below adds its own boost, so the value
 		// shown at the end is built up line by line.
@@ -288,7 +288,7 @@ public class StaffDesign : ISpec
 		return tooltip.ToString();
 	}
 
-	internal static string GetLevelUpTooltip(string skillName, int skillValue, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses, ObjectData staffObject)
+	internal static string GetLevelUpTooltip(string skillName, int skillValue, Dictionary<string, int> talentValues, Dictionary<string, int> talentBonuses = null, ObjectData staffObject = null)
 	{
 		if (skillName == "nothing")
 		{

@@ -158,7 +158,7 @@ public class StaffRow : LayoutPanel
 		var skillValues = new Dictionary<string, int>();
 		var skillPriorities = new Dictionary<string, int>();
 		var skillTooltips = new Dictionary<string, string>();
-		int experience = currentStaff.staff.experience;
+		float experience = currentStaff.staff.experience;
 		foreach(string skill in currentStaff.staff.priorities.Keys) {
 			skillValues[skill] = currentStaff.staff.skills[skill];
 			skillPriorities[skill] = currentStaff.staff.priorities[skill];

@@ -19,7 +19,7 @@ public class StickerData : IEquatable<object>
     {
     }
 
-    public StickerData(string image, string number, string tooltip, int order, bool unhappy = false)
+    public StickerData(string image, string number, string tooltip, int order = 0, bool unhappy = false)
     {
         this.image = image;
         label = number;

@@ -143,6 +143,8 @@ namespace UnityEngine {
                 if (c.Runs(routine)) { c.Stop(); }
             }
         }
+        // Stops coroutines started by method name; this stand-in starts none that way.
+        public void StopCoroutine(string methodName) { }
         public void StopAllCoroutines() {
             foreach (var c in coroutines.ToArray()) { c.Stop(); }
         }

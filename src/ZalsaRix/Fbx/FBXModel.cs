@@ -565,9 +565,9 @@ namespace ZalsaRix.Fbx {
                         }
                     }
                     AnimationCurveNode.Type type = AnimationCurveNode.ConvertToType(animationCurveNodeToJointCollection[j].Groups[3].Value);
-                    // Curve nodes whose property maps to DO_NOT_USE are dropped without being
+                    // Curve nodes whose property maps to Ignore are dropped without being
                     // attached.
-                    if (type != AnimationCurveNode.Type.DO_NOT_USE) {
+                    if (type != AnimationCurveNode.Type.Ignore) {
                         AnimationCurveNode animationCurveNode = animationCurveNodeById[long.Parse(animationCurveNodeToJointCollection[j].Groups[1].Value)];
                         jointData.AddAnimationCurveNode(animationCurveNode, type, flipZ);
                     }

@@ -29,6 +29,11 @@ namespace UnityEngine {
         }
 
         public void Apply() { }
+
+        // No pixels are decoded or kept, since nothing is drawn: reads give clear pixels and
+        // writes are accepted.
+        public Color[] GetPixels() { return new Color[width * height]; }
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) { }
         // Nothing is drawn, so a texture holds no pixels to encode beyond the image it was loaded from.
         public byte[] EncodeToPNG() { return imageBytes ?? new byte[0]; }
 

@@ -13,7 +13,12 @@ namespace UnityEngine.EventSystems {
     }
 
     public class PointerEventData : BaseEventData {
+        public enum InputButton { Left, Right, Middle }
+
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        // The mouse button of a click; Left unless set.
+        public InputButton button { get; set; }
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }

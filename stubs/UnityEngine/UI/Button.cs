@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Button: a click (sent through ExecuteEvents) calls its onClick listeners
+// Stand-in for UnityEngine.UI.Button: a left click (sent through ExecuteEvents) calls its onClick listeners
 // while it is active and interactable.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -10,6 +10,7 @@ namespace UnityEngine.UI {
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
         public virtual void OnPointerClick(PointerEventData eventData) {
+            if (eventData != null && eventData.button != PointerEventData.InputButton.Left) { return; }
             if (!IsActive() || !IsInteractable()) { return; }
             onClick.Invoke();
         }

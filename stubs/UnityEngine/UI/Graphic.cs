@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI {
     public abstract class Graphic : UIBehaviour {
         public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return EnsureRectTransform(); } }
 
         protected override void Awake() {

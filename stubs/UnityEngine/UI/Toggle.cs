@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.Toggle: an on/off control. Setting isOn calls the onValueChanged
-// listeners when the value changes; a click flips it while it is active and interactable. In an
+// listeners when the value changes; a left click flips it while it is active and interactable. In an
 // active ToggleGroup, turning it on turns the others off, and turning the last one off is refused
 // unless the group allows switching off.
 using UnityEngine.Events;
@@ -46,6 +46,7 @@ namespace UnityEngine.UI {
         }
 
         public virtual void OnPointerClick(PointerEventData eventData) {
+            if (eventData != null && eventData.button != PointerEventData.InputButton.Left) { return; }
             if (!IsActive() || !IsInteractable()) { return; }
             isOn = !isOn;
         }

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Expands the floor: a left-button drag marks a rectangle, and on release every cell of it that
+/// isn't floor yet (and isn't a wall that carving leaves alone) becomes a floor tile, at a tile's
+/// price each. New floor must touch the old. Walls on the new tiles go, and new walls close the
+/// new floor in. While the scene shows the game, GameScene.AnimateInTiles shows it happen and
+/// gives the model its new tiles and walls at the end, then calls FinishedPlace; meanwhile the
+/// tool holds the lock and takes no new edit.
+/// </summary>
+public class CarveTool : MouseTool {
+    public static readonly CarveTool instance = new CarveTool();
+
+    private const string TileSpecId = "tile";
+
+    private bool busy;
+    private VOManager preview = new VOManager(true);
+
+    /// <summary>Render thread: the last edit has been shown and is in the model.</summary>
+    public void FinishedPlace() {
+        busy = false;
+        ReleaseLock();
+    }
+
+    public override void OnDeselectTool() {
+        base.OnDeselectTool();
+        VOManager p = preview;
+        Decorate(p.Clear);
+    }
+
+    protected override void Reset() {
+        base.Reset();
+        busy = false;
+        preview = new VOManager(true);
+    }
+
+    public override void MouseOver(Coord c) {
+        base.MouseOver(c);
+        ShowPreview(dragStart ?? c, c);
+    }
+
+    public override void MouseDownAt(Coord c) {
+        if (busy) {
+            return;
+        }
+        base.MouseDownAt(c);
+        ShowPreview(c, c);
+    }
+
+    public override void MouseUpAt(Coord c) {
+        Coord start = dragStart;
+        base.MouseUpAt(c);
+        if (start == null || busy) {
+            return;
+        }
+        Carve(CoordsInRect(start, c));
+        ShowPreview(c, c);
+    }
+
+    /// <summary>Carves the cells into floor, on the model thread.</summary>
+    public void Carve(List<Coord> area) {
+        busy = true;
+        Lock();
+        ModelThread.Do(() => {
+            if (!CarveModelThread(ModelThread.model, area)) {
+                RenderThread.Do(FinishedPlace);
+            }
+        });
+    }
+
+    /// <summary>
+    /// Model thread: works out the tiles and walls, pays, and hands the edit to the scene (or, with
+    /// no scene, to the model at once). False when nothing was carved.
+    /// </summary>
+    private bool CarveModelThread(Model model, List<Coord> area) {
+        if (model == null) {
+            return false;
+        }
+        Dictionary<Coord, ObjectData> walls = GetWallsByCoord(model);
+        List<Coord> newTiles = GetNewTiles(model, area, walls);
+        if (newTiles.Count == 0) {
+            return false;
+        }
+        if (!TouchesFloor(model, newTiles)) {
+            NotifyKey("mustExpandFromFloor");
+            return false;
+        }
+        int cost = newTiles.Count * model.costData.GetCost(TileSpecId);
+        if (cost > 0 && !model.playerData.resources.HasMoney(cost)) {
+            NotifyKey("notEnoughMoney");
+            return false;
+        }
+
+        HashSet<Coord> newTileSet = new HashSet<Coord>(newTiles);
+        List<Coord> removeWalls = new List<Coord>();
+        List<VisualObject> removeWallsVOs = new List<VisualObject>();
+        // Where there was no wall, one is shown and shrunk away, as if the rock were cut out.
+        List<Coord> addRemoveWalls = new List<Coord>();
+        foreach (Coord c in newTiles) {
+            ObjectData wall;
+            if (walls.TryGetValue(c, out wall)) {
+                removeWalls.Add(c);
+                VisualObject vo = wall.GetVisualObject();
+                if (vo != null) {
+                    removeWallsVOs.Add(vo);
+                }
+            }
+            else {
+                addRemoveWalls.Add(c);
+            }
+        }
+        List<Coord> newWalls = new List<Coord>();
+        HashSet<Coord> seen = new HashSet<Coord>();
+        foreach (Coord c in newTiles) {
+            foreach (Coord n in c.neighbours) {
+                if (!newTileSet.Contains(n) && !model.IsFloor(n) && !walls.ContainsKey(n) && seen.Add(n)) {
+                    newWalls.Add(n);
+                }
+            }
+        }
+
+        model.playerData.resources.ChangeMoneyAtMouse(-cost, ResourceData.MoneyType.Building);
+
+        Backbone b = backbone;
+        if (model.assignedToScene && b != null && b.gameScene != null) {
+            GameScene scene = b.gameScene;
+            RenderThread.Do(() => {
+                try {
+                    scene.AnimateInTiles(newTiles, newWalls, addRemoveWalls, removeWalls, removeWallsVOs);
+                }
+                catch (Exception e) {
+                    // Shown or not, the floor is bought: the model gets it, and the tool is free again.
+                    Debug.LogException(e);
+                    ModelThread.Do(() => {
+                        model.CreateNewTilesAndWallsAssignVisuals(newTiles, newWalls, removeWalls, new List<VisualObject>(), new List<VisualObject>());
+                    });
+                    FinishedPlace();
+                }
+            });
+        }
+        else {
+            model.CreateNewTilesAndWallsAssignVisuals(newTiles, newWalls, removeWalls, new List<VisualObject>(), new List<VisualObject>());
+            RenderThread.Do(FinishedPlace);
+        }
+        return true;
+    }
+
+    /// <summary>The cells of the area that can become floor.</summary>
+    private static List<Coord> GetNewTiles(Model model, List<Coord> area, Dictionary<Coord, ObjectData> walls) {
+        List<Coord> newTiles = new List<Coord>();
+        foreach (Coord c in area) {
+            if (model.IsFloor(c) || model.GetImmobileObjectAtCoord(c) != null) {
+                continue;
+            }
+            ObjectData wall;
+            if (walls.TryGetValue(c, out wall) && wall.wall.IgnoresCarvingTools()) {
+                continue;
+            }
+            newTiles.Add(c);
+        }
+        return newTiles;
+    }
+
+    /// <summary>Whether some new tile shares a side with the floor there is.</summary>
+    private static bool TouchesFloor(Model model, List<Coord> newTiles) {
+        foreach (Coord c in newTiles) {
+            foreach (Coord n in c.NonDiagonalAdjacents()) {
+                if (model.IsFloor(n)) {
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    /// <summary>Ghost tiles over the cells that the drag would carve.</summary>
+    private void ShowPreview(Coord from, Coord to) {
+        if (!CanShowPreview() || from == null || to == null) {
+            return;
+        }
+        Model model = ModelThread.model;
+        ObjectSpec tile;
+        if (!backbone.store.allObjectSpecs.TryGetValue(TileSpecId, out tile)) {
+            return;
+        }
+        VOManager p = preview;
+        Decorate(() => {
+            foreach (Coord c in CoordsInRect(from, to)) {
+                if (!model.IsFloor(c) && model.GetImmobileObjectAtCoord(c) == null) {
+                    p.PlaceVO(tile, c);
+                }
+            }
+            p.Finish();
+        });
+    }
+}

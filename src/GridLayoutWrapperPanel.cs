@@ -1,0 +1,18 @@
+using UnityEngine.UI;
+
+/// <summary>
+/// A GridLayoutWrapper on a background image coloured by the style's backgroundColor.
+/// </summary>
+public class GridLayoutWrapperPanel : GridLayoutWrapper {
+    public Image background;
+
+    public override void CreateUI() {
+        background = GetOrAdd<Image>();
+        base.CreateUI();
+    }
+
+    public override void Style() {
+        base.Style();
+        background.color = style.backgroundColor;
+    }
+}

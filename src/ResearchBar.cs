@@ -1,0 +1,110 @@
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// The game bar's gauge for one kind of research points (ecology or science): the thing being
+/// researched, how far the points have got towards it, and the points earned a day. Clicking it
+/// opens that research window.
+/// </summary>
+public class ResearchBar : BasicButton {
+    PointType pointType;
+    ModelWrapper model;
+    Panel fill;
+    TextWrapper label;
+    TextWrapper income;
+    float progress;
+    string researchName;
+
+    public override void CreateUI() {
+        base.CreateUI();
+        Add(out model).Anchor(0f, 0.35f, 0.15f, 1f).Finish();
+        OpenStyle(StyleSheet.TaskProgressBar);
+        var track = Add<Panel>();
+        track.Anchor(0.05f, 0.95f, 0.05f, 0.15f);
+        track.Add(out fill).Anchor(0f, 0f, 0f, 1f).Finish();
+        fill.image.color = track.style.toggleOnColor;
+        CloseStyle();
+        Add(out label).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(0.37f, 1f, 0.55f, 1f).Finish();
+        Add(out income).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(0.37f, 1f, 0.15f, 0.55f).Finish();
+        OnClick(OpenWindow);
+        OnHoverOver(ShowTooltip);
+        OnHoverOut(HideTooltip);
+    }
+
+    public override void Style() {
+        base.Style();
+    }
+
+    public ResearchBar SetPointType(PointType pointType) {
+        this.pointType = pointType;
+        SoundId(pointType.ToString().ToLowerInvariant() + "_bar");
+        return this;
+    }
+
+    /// <summary>
+    /// Takes what is being researched and how far it has got from the model; called once the
+    /// model is shown in the game UI.
+    /// </summary>
+    public void Init() {
+        PointType type = pointType;
+        ModelThread.Do(() => {
+            Model m = ModelThread.model;
+            if (m == null) {
+                return;
+            }
+            ObjectSpec spec = m.playerData.unlockableManager.GetCurrentResearch(type);
+            float p = m.playerData.unlockableManager.GetCurrentProgress(type);
+            RenderThread.Do(() => {
+                if (spec != null) {
+                    SetModel(spec);
+                    SetProgress(p);
+                }
+                else {
+                    NothingResearching();
+                }
+            });
+        });
+    }
+
+    public void SetModel(ObjectSpec spec) {
+        model.gameObject.SetActive(true);
+        model.Model(spec);
+        researchName = SS.Get(spec.GetModifiedId());
+        label.Text(researchName);
+    }
+
+    public void SetProgress(float progress) {
+        this.progress = Mathf.Clamp01(progress);
+        fill.rectTransform.anchorMax = new Vector2(this.progress, 1f);
+        fill.rectTransform.sizeDelta = Vector2.zero;
+    }
+
+    public void NothingResearching() {
+        model.gameObject.SetActive(false);
+        researchName = null;
+        label.Text(SS.Get("nothingResearching"));
+        SetProgress(0f);
+    }
+
+    // The points earned a day.
+    public void SetIncome(int perDay) {
+        income.Text(SS.Get("pointsPerDay", perDay.ToStringWithSign() + Utility.PointSprite(pointType)));
+    }
+
+    void OpenWindow() {
+        ResearchWindow window;
+        if (Backbone.instance.gameUI.researchWindowByPointType.TryGetValue(pointType, out window)) {
+            window.Open(false);
+        }
+    }
+
+    void ShowTooltip() {
+        string text = researchName == null ? SS.Get("nothingResearching")
+            : SS.Get("researchingTooltip", researchName, Mathf.RoundToInt(progress * 100f));
+        Backbone.instance.gameUI.tooltip.SetTooltipNow(text, this, false);
+    }
+
+    void HideTooltip() {
+        Backbone.instance.gameUI.tooltip.HideTooltip(this);
+    }
+}

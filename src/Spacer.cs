@@ -1,0 +1,5 @@
+/// <summary>
+/// An empty widget that only takes up room, or holds other widgets.
+/// </summary>
+public class Spacer : UIObject {
+}
