@@ -1,5 +1,7 @@
 // The host's part of the engine: the objects that the game's scene would hold, made as the game's
 // code finds or reads them.
+using System;
+using System.IO;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
 using ZalsaRix.Fbx;
@@ -8,6 +10,8 @@ public static class Scene {
     /// <summary>Makes the scene's objects, with the engine's data folder at dataPath.</summary>
     public static Backbone Build(string dataPath) {
         Application.dataPath = dataPath;
+        // The game keeps its user data in the documents folder, which a home folder may still lack.
+        Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
 
         new GameObject("UICamera").AddComponent<Camera>();
 

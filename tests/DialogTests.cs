@@ -1,0 +1,25 @@
+using UnityEngine;
+using Xunit;
+
+public class DialogTests {
+    [Fact]
+    public void ConfirmationDialogRunsTheClickedButtonsCallbackAndGoes() {
+        Engine.Reset();
+        UIKit.OpenStyle(StyleSheet.Global);
+        UIKit.OpenStyle(StyleSheet.ConfirmationDialog);
+        string clicked = null;
+        var dialog = UIKit.uiCanvas.Add<ConfirmationDialog>()
+            .Title("Sell the tank?").Text("It holds three fish.")
+            .FlatTextButton("Keep", () => clicked = "keep")
+            .FlatTextButton("Sell", () => clicked = "sell");
+        UIKit.CloseStyle();
+        UIKit.CloseStyle();
+        Assert.Same(UIKit.uiCanvas.transform, dialog.transform.parent);
+
+        TestGame.ClickButton(dialog, "Sell");
+        Engine.RunUntil(() => dialog == null, 120);
+
+        Assert.Equal("sell", clicked);
+        Assert.True(dialog == null);
+    }
+}

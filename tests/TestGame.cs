@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the game as the host does, in a fresh home folder, and drives it as a player would.
+static class TestGame {
+    public static Backbone StartToMainMenu() {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("home").FullName);
+        var backbone = Scene.Build(AppContext.BaseDirectory);
+        Assert.True(Engine.RunUntil(() => backbone.reachedMainMenu, 2000), "the main menu was not reached");
+        Engine.RunUntil(() => false, 60);
+        return backbone;
+    }
+
+    public static T Field<T>(object owner, string name) {
+        var t = owner.GetType();
+        FieldInfo f = null;
+        for (; f == null && t != null; t = t.BaseType) {
+            f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        }
+        return (T)f.GetValue(owner);
+    }
+
+    public static void Click(Component widget) {
+        ExecuteEvents.Execute(widget.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+    }
+
+    // Clicks the button of a dialog whose text is the given one.
+    public static void ClickButton(UIObject dialog, string text) {
+        var button = dialog.GetComponentsInChildren<FlatTextButton>().First(b => b.textWrapper.text.text == text);
+        Click(button);
+    }
+}
