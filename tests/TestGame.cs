@@ -19,6 +19,19 @@ static class TestGame {
         return backbone;
     }
 
+    // Starts a sandbox game from the main menu's sandbox tab and runs until it is shown.
+    public static Backbone StartSandbox() {
+        var backbone = StartToMainMenu();
+        TestGame.Click(Field<UIObject>(backbone.mainMenu, "newGameButton"));
+        Engine.RunUntil(() => false, 30);
+        TestGame.Click(Field<UIObject>(backbone.mainMenu, "sandbox"));
+        Engine.RunUntil(() => false, 30);
+        TestGame.Click(Field<UIObject>(backbone.mainMenu.newGameTab.sandbox, "startGameButton"));
+        Assert.True(Engine.RunUntil(() => backbone.gameUI != null && !backbone.initialisingNewGame, 2000), "the game did not start");
+        Engine.RunUntil(() => false, 60);
+        return backbone;
+    }
+
     public static T Field<T>(object owner, string name) {
         var t = owner.GetType();
         FieldInfo f = null;

@@ -62,6 +62,10 @@ namespace UnityEngine {
                     Stop();
                     return;
                 }
+                if (finished) {
+                    // It was stopped while it ran.
+                    return;
+                }
                 if (!more) {
                     stack.Pop();
                     continue;
