@@ -8,8 +8,7 @@ using UnityEngine;
 ///
 /// Update turns the mouse into calls that a tool overrides: MouseOver when the coord (or the object)
 /// under the mouse changes, MouseDownAt / MouseUpAt for the left button, RightClickAt for the right
-/// one, and Rotate for the rotate keys. ClickAt and DragFromTo make the same calls for a given coord,
-/// so anything that can't move a mouse drives a tool the way the mouse does.
+/// one, and Rotate for the rotate keys.
 ///
 /// Tools run on the render thread: what they change in the game goes to the model with
 /// ModelThread.Do, and what the model reports back returns with RenderThread.Do.
@@ -185,27 +184,6 @@ public abstract class MouseTool {
 
     /// <summary>The rotate keys: by degrees, +90 clockwise.</summary>
     public virtual void Rotate(int degrees) {
-    }
-
-    /// <summary>
-    /// A left click at the coord, as the mouse makes it: over, down, up.
-    /// </summary>
-    public void ClickAt(Coord c) {
-        rayObject = null;
-        SafeMouseOver(c);
-        MouseDownAt(c);
-        MouseUpAt(c);
-    }
-
-    /// <summary>
-    /// A left-button drag from one coord to another, as the mouse makes it.
-    /// </summary>
-    public void DragFromTo(Coord from, Coord to) {
-        rayObject = null;
-        SafeMouseOver(from);
-        MouseDownAt(from);
-        SafeMouseOver(to);
-        MouseUpAt(to);
     }
 
     /// <summary>

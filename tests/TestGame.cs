@@ -12,6 +12,8 @@ using Xunit;
 static class TestGame {
     public static Backbone StartToMainMenu() {
         Engine.Reset();
+        // A new run starts with no game, as a new process would.
+        ModelThread.AssignNewModel(null);
         Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("home").FullName);
         var backbone = Scene.Build(AppContext.BaseDirectory);
         Assert.True(Engine.RunUntil(() => backbone.reachedMainMenu, 2000), "the main menu was not reached");

@@ -77,8 +77,12 @@ namespace UnityEngine {
             return condition();
         }
 
-        /// <summary>Destroys every object of the scene, for a new start in the same process.</summary>
+        /// <summary>Ends the running application (its behaviours get OnApplicationQuit) and destroys
+        /// every object of the scene, for a new start in the same process.</summary>
         public static void Reset() {
+            foreach (var b in Live()) {
+                if (b.isActiveAndEnabled) { b.Message("OnApplicationQuit"); }
+            }
             foreach (var root in roots.ToArray()) { root.DestroyNow(); }
             roots.Clear();
             behaviours.Clear();
