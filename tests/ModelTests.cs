@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ModelTests {
+    static ObjectData BuyTank(Backbone backbone, Coord at) {
+        var model = ModelThread.model;
+        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
+        PlaceTool.instance.MouseOver(at);
+        PlaceTool.instance.MouseDownAt(at);
+        PlaceTool.instance.MouseUpAt(at);
+        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("tank_2_2").Count == 1, 300), "no tank was placed");
+        return model.GetObjectsBySpecId("tank_2_2").Single();
+    }
+
+    [Fact]
+    public void StoreLoadsTheGameDataObjectsAndStrings() {
+        var backbone = TestGame.StartToMainMenu();
+        Assert.Contains("tank_2_2", backbone.store.allObjectSpecs.Keys);
+        Assert.NotNull(backbone.store.allObjectSpecs["tank_2_2"].tank);
+        Assert.Equal("Quit", SS.Get("quit"));
+    }
+
+    [Fact]
+    public void ObjectMadeFromASpecGetsItsChildrenAndAnswersThroughThem() {
+        TestGame.StartSandbox();
+        var model = ModelThread.model;
+        ObjectData tank = null;
+        ModelThread.Do(() => tank = model.CreateObjectDataOnly("tank_2_2"));
+        Assert.True(Engine.RunUntil(() => tank != null, 300));
+
+        Assert.NotNull(tank.tank);
+        Assert.NotNull(tank.hosting);
+        Assert.Null(tank.animal);
+        Assert.Equal(tank.tank.GetVolume(), tank.Get<int>(Events.GetVolume));
+        Assert.True(tank.Get<int>(Events.GetVolume) > 0);
+    }
+
+    [Fact]
+    public void PathGoesAroundAnObjectInTheWay() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        var tank = BuyTank(backbone, new Coord(2, 2));
+        Engine.RunUntil(() => false, 30);
+        var blocked = new HashSet<Coord>();
+        for (int m = -2; m < 10; m++) {
+            for (int n = -2; n < 10; n++) {
+                if (model.GetImmobileObjectAtCoord(new Coord(m, n)) == tank) { blocked.Add(new Coord(m, n)); }
+            }
+        }
+        Assert.NotEmpty(blocked);
+        int row = blocked.First().n;
+        var from = new Coord(blocked.Min(c => c.m) - 1, row);
+        var to = new Coord(blocked.Max(c => c.m) + 1, row);
+
+        var path = model.pathfinding.GetPathBetween(from, to, PathFinding.Parameters.None, 0);
+
+        Assert.NotNull(path);
+        Assert.Equal(to, path.Last());
+        Assert.DoesNotContain(path, c => blocked.Contains(c));
+    }
+
+    [Fact]
+    public void SavedGameLoadsBackWithTheSameObjects() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        BuyTank(backbone, new Coord(2, 2));
+        var before = model.objects.Select(o => o.uid + " " + o.specId).OrderBy(s => s).ToList();
+        bool saved = false;
+        model.SaveFromRenderThread("test", null, () => saved = true);
+        Assert.True(Engine.RunUntil(() => saved, 300), "not saved");
+
+        backbone.Load("test");
+        Assert.True(Engine.RunUntil(() => ModelThread.model != null && ModelThread.model != model && !backbone.initialisingNewGame, 2000), "not loaded");
+
+        var after = ModelThread.model.objects.Select(o => o.uid + " " + o.specId).OrderBy(s => s).ToList();
+        Assert.Equal(before, after);
+    }
+}
