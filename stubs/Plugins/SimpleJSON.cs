@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 
 namespace SimpleJSON {
     public static class JSON {
-        public static JSONNode Parse(string aJSON) { return new JSONNode(JToken.Parse(aJSON)); }
+        public static JSONNode Parse(string text) { return new JSONNode(JToken.Parse(text)); }
     }
 
     public class JSONNode {
@@ -14,11 +14,11 @@ namespace SimpleJSON {
 
         internal JSONNode(JToken token) { this.token = token; }
 
-        public JSONNode this[string aKey] {
-            get { return token is JObject o && o.TryGetValue(aKey, out var v) ? new JSONNode(v) : null; }
+        public JSONNode this[string key] {
+            get { return token is JObject o && o.TryGetValue(key, out var v) ? new JSONNode(v) : null; }
         }
-        public JSONNode this[int aIndex] {
-            get { return token is JArray a && aIndex >= 0 && aIndex < a.Count ? new JSONNode(a[aIndex]) : null; }
+        public JSONNode this[int index] {
+            get { return token is JArray a && index >= 0 && index < a.Count ? new JSONNode(a[index]) : null; }
         }
         public int Count { get { return token is JContainer c ? c.Count : 0; } }
         public string Value {

@@ -7,28 +7,8 @@ namespace UnityEngine.EventSystems {
     public static class ExecuteEvents {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-        static T ValidateEventData<T>(BaseEventData data) where T : class {
-            if (!(data is T)) { throw new ArgumentException("Invalid type: " + (data == null ? "null" : data.GetType().Name) + " passed to event expecting " + typeof(T).Name); }
-            return (T)(object)data;
-        }
-
-        static readonly EventFunction<IPointerEnterHandler> s_pointerEnter = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-        static readonly EventFunction<IPointerExitHandler> s_pointerExit = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
-        static readonly EventFunction<IPointerDownHandler> s_pointerDown = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-        static readonly EventFunction<IPointerUpHandler> s_pointerUp = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
-        static readonly EventFunction<IPointerClickHandler> s_pointerClick = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-        static readonly EventFunction<IBeginDragHandler> s_beginDrag = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
-        static readonly EventFunction<IDragHandler> s_drag = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-        static readonly EventFunction<IEndDragHandler> s_endDrag = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get { return s_pointerEnter; } }
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get { return s_pointerExit; } }
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return s_pointerDown; } }
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return s_pointerUp; } }
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return s_pointerClick; } }
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get { return s_beginDrag; } }
-        public static EventFunction<IDragHandler> dragHandler { get { return s_drag; } }
-        public static EventFunction<IEndDragHandler> endDragHandler { get { return s_endDrag; } }
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
 
         // Behaviours get events only while active and enabled; other components always.
         static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler {
@@ -44,11 +24,11 @@ namespace UnityEngine.EventSystems {
 
         // Calls every handler of T on the target; a handler that throws is logged and the rest still
         // run. Returns whether the target had any handler.
-        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler {
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> send) where T : IEventSystemHandler {
             var handlers = Handlers<T>(target);
             foreach (var h in handlers) {
                 try {
-                    functor(h, eventData);
+                    send(h, eventData);
                 }
                 catch (Exception e) {
                     Debug.LogException(e);
@@ -59,10 +39,10 @@ namespace UnityEngine.EventSystems {
 
         // Sends the event to the root, or else to its nearest parent with a handler of T; returns
         // the object that handled it, or null.
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler {
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> send) where T : IEventSystemHandler {
             if (root == null) { return null; }
             for (var t = root.transform; t != null; t = t.parent) {
-                if (Execute(t.gameObject, eventData, callbackFunction)) { return t.gameObject; }
+                if (Execute(t.gameObject, eventData, send)) { return t.gameObject; }
             }
             return null;
         }

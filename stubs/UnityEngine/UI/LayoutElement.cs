@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
     public class LayoutElement : UIBehaviour {
-        public float minWidth { get; set; } = -1f;
         public float minHeight { get; set; } = -1f;
         public float preferredWidth { get; set; } = -1f;
         public float preferredHeight { get; set; } = -1f;
