@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -12,7 +11,6 @@ public class BasicButton : UIObject {
     public Image background;
     public Button button;
     protected ColorBlock colorBlock = ColorBlock.defaultColorBlock;
-    protected bool hovered;
     bool borderOnlyOnHover;
     Color highlightColor = Color.white;
     ImageWrapper border;
@@ -60,26 +58,6 @@ public class BasicButton : UIObject {
         return this;
     }
 
-    public override bool interactable {
-        get { return base.interactable; }
-        set {
-            base.interactable = value;
-            UpdateState();
-        }
-    }
-
-    public override void OnPointerEnter(PointerEventData eventData) {
-        hovered = true;
-        UpdateState();
-        base.OnPointerEnter(eventData);
-    }
-
-    public override void OnPointerExit(PointerEventData eventData) {
-        hovered = false;
-        UpdateState();
-        base.OnPointerExit(eventData);
-    }
-
     protected override void OnDisable() {
         // A button hidden under the pointer gets no exit.
         hovered = false;
@@ -88,16 +66,10 @@ public class BasicButton : UIObject {
     }
 
     // Shows the state: the background's colour, the hover border, and what subclasses add.
-    protected virtual void UpdateState() {
+    protected override void UpdateState() {
         if (background == null || button == null) { return; }
         bool usable = button.interactable;
-        if (!usable) {
-            background.color = colorBlock.disabledColor;
-        } else if (hovered && !borderOnlyOnHover) {
-            background.color = colorBlock.highlightedColor;
-        } else {
-            background.color = colorBlock.normalColor;
-        }
+        background.color = StateColor(colorBlock, usable, hovered && !borderOnlyOnHover);
         if (border != null) { border.gameObject.SetActive(borderOnlyOnHover && hovered && usable); }
     }
 }

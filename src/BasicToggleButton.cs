@@ -20,7 +20,6 @@ public class BasicToggleButton : UIObject, IPointerClickHandler {
     protected ImageWrapper toggleOnGraphic;
     protected ColorBlock colorBlock = ColorBlock.defaultColorBlock;
     protected Color highlightColor = Color.white;
-    protected bool hovered;
     bool showToggleOnGraphic = true;
     bool borderOnlyOnHover;
     ImageWrapper border;
@@ -121,14 +120,6 @@ public class BasicToggleButton : UIObject, IPointerClickHandler {
         return this;
     }
 
-    public override bool interactable {
-        get { return base.interactable; }
-        set {
-            base.interactable = value;
-            UpdateState();
-        }
-    }
-
     // Comes before the Toggle's own handler, which is added after the widget; a click that the
     // Toggle will refuse (the one that is on in a group that must keep one on) is no change.
     public virtual void OnPointerClick(PointerEventData eventData) {
@@ -149,24 +140,6 @@ public class BasicToggleButton : UIObject, IPointerClickHandler {
         }
     }
 
-    void PlayClickSound() {
-        if (string.IsNullOrEmpty(soundId)) { return; }
-        var backbone = Backbone.instance;
-        if (backbone != null && backbone.soundManager != null) { backbone.PlaySound("click_" + soundId); }
-    }
-
-    public override void OnPointerEnter(PointerEventData eventData) {
-        hovered = true;
-        UpdateState();
-        base.OnPointerEnter(eventData);
-    }
-
-    public override void OnPointerExit(PointerEventData eventData) {
-        hovered = false;
-        UpdateState();
-        base.OnPointerExit(eventData);
-    }
-
     protected override void OnDisable() {
         hovered = false;
         UpdateState();
@@ -175,16 +148,10 @@ public class BasicToggleButton : UIObject, IPointerClickHandler {
 
     // Shows the state: the background's colour, the on graphic, the hover border, and what
     // subclasses add.
-    protected virtual void UpdateState() {
+    protected override void UpdateState() {
         if (background == null || toggle == null) { return; }
         bool usable = toggle.interactable;
-        if (!usable) {
-            background.color = colorBlock.disabledColor;
-        } else if (hovered && !borderOnlyOnHover) {
-            background.color = colorBlock.highlightedColor;
-        } else {
-            background.color = colorBlock.normalColor;
-        }
+        background.color = StateColor(colorBlock, usable, hovered && !borderOnlyOnHover);
         if (toggleOnGraphic != null) {
             toggleOnGraphic.Color(highlightColor);
             toggleOnGraphic.gameObject.SetActive(toggle.isOn && showToggleOnGraphic);

@@ -16,8 +16,6 @@ public class CarryTool : MouseTool {
 
     public int angle;
 
-    private VOManager preview = new VOManager(true);
-
     /// <summary>
     /// Model thread (HandData): the object now on top of the hand, or null when it is empty. With
     /// a returnTool, that is the tool to go back to afterwards; without, the one given before stays.
@@ -44,7 +42,7 @@ public class CarryTool : MouseTool {
                 }
             }
             else if (c.currentTool == this) {
-                ReturnToPreviousTool();
+                ReturnToPreviousTool(returnTool);
             }
         });
     }
@@ -56,7 +54,7 @@ public class CarryTool : MouseTool {
     public void DeselectToolExternal() {
         currentObject = null;
         if (IsCurrent()) {
-            ReturnToPreviousTool();
+            ReturnToPreviousTool(returnTool);
         }
     }
 
@@ -68,7 +66,7 @@ public class CarryTool : MouseTool {
     public override void Update() {
         // Emptied while the tool was being chosen (another tool took the object first).
         if (currentObject == null) {
-            ReturnToPreviousTool();
+            ReturnToPreviousTool(returnTool);
             return;
         }
         base.Update();
@@ -76,7 +74,6 @@ public class CarryTool : MouseTool {
 
     public override void OnDeselectTool() {
         base.OnDeselectTool();
-        ClearPreview();
         // Leaving with something in the hand cancels the move.
         Model model = ModelThread.model;
         if (currentObject != null && model != null && model.playerData.handData.hand.Count > 0) {
@@ -90,7 +87,6 @@ public class CarryTool : MouseTool {
         currentObject = null;
         returnTool = null;
         angle = 0;
-        preview = new VOManager(true);
     }
 
     public override void MouseOver(Coord c) {
@@ -101,13 +97,7 @@ public class CarryTool : MouseTool {
         }
         ObjectData host;
         bool valid = PlaceTool.CanPlace(ModelThread.model, o.GetSpec(), c, angle, o, out host) == null;
-        VOManager p = preview;
-        Decorate(() => {
-            if (valid) {
-                p.PlaceVO(o.GetSpec(), c, angle);
-            }
-            p.Finish();
-        });
+        ShowGhost(o.GetSpec(), c, angle, valid);
     }
 
     public override void MouseDownAt(Coord c) {
@@ -116,7 +106,7 @@ public class CarryTool : MouseTool {
     }
 
     public override void RightClickAt(Coord c) {
-        ReturnToPreviousTool();
+        ReturnToPreviousTool(returnTool);
     }
 
     public override void Rotate(int degrees) {
@@ -162,24 +152,5 @@ public class CarryTool : MouseTool {
             o.Do(Events.AttachToHost, host);
         }
         PlaceTool.PutInWorld(model, o, c, a);
-    }
-
-    private void ReturnToPreviousTool() {
-        Control c = control;
-        if (c == null) {
-            return;
-        }
-        MouseTool next = returnTool ?? NoTool.instance;
-        if (next == this) {
-            next = NoTool.instance;
-        }
-        if (c.currentTool == this) {
-            c.currentTool = next;
-        }
-    }
-
-    private void ClearPreview() {
-        VOManager p = preview;
-        Decorate(p.Clear);
     }
 }

@@ -1,80 +1,34 @@
-using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Expands the floor: a left-button drag marks a rectangle, and on release every cell of it that
 /// isn't floor yet (and isn't a wall that carving leaves alone) becomes a floor tile, at a tile's
 /// price each. New floor must touch the old. Walls on the new tiles go, and new walls close the
 /// new floor in. While the scene shows the game, GameScene.AnimateInTiles shows it happen and
-/// gives the model its new tiles and walls at the end, then calls FinishedPlace; meanwhile the
-/// tool holds the lock and takes no new edit.
+/// gives the model its new tiles and walls at the end (see AreaTool).
 /// </summary>
-public class CarveTool : MouseTool {
+public class CarveTool : AreaTool {
     public static readonly CarveTool instance = new CarveTool();
 
     private const string TileSpecId = "tile";
 
-    private bool busy;
-    private VOManager preview = new VOManager(true);
-
-    /// <summary>Render thread: the last edit has been shown and is in the model.</summary>
-    public void FinishedPlace() {
-        busy = false;
-        ReleaseLock();
-    }
-
-    public override void OnDeselectTool() {
-        base.OnDeselectTool();
-        VOManager p = preview;
-        Decorate(p.Clear);
-    }
-
-    protected override void Reset() {
-        base.Reset();
-        busy = false;
-        preview = new VOManager(true);
-    }
-
-    public override void MouseOver(Coord c) {
-        base.MouseOver(c);
-        ShowPreview(dragStart ?? c, c);
-    }
-
     public override void MouseDownAt(Coord c) {
-        if (busy) {
-            return;
-        }
         base.MouseDownAt(c);
-        ShowPreview(c, c);
-    }
-
-    public override void MouseUpAt(Coord c) {
-        Coord start = dragStart;
-        base.MouseUpAt(c);
-        if (start == null || busy) {
-            return;
+        if (!busy) {
+            ShowPreview(c, c);
         }
-        Carve(CoordsInRect(start, c));
-        ShowPreview(c, c);
     }
 
     /// <summary>Carves the cells into floor, on the model thread.</summary>
     public void Carve(List<Coord> area) {
-        busy = true;
-        Lock();
-        ModelThread.Do(() => {
-            if (!CarveModelThread(ModelThread.model, area)) {
-                RenderThread.Do(FinishedPlace);
-            }
-        });
+        Edit(area);
     }
 
     /// <summary>
     /// Model thread: works out the tiles and walls, pays, and hands the edit to the scene (or, with
     /// no scene, to the model at once). False when nothing was carved.
     /// </summary>
-    private bool CarveModelThread(Model model, List<Coord> area) {
+    protected override bool EditModelThread(Model model, List<Coord> area) {
         if (model == null) {
             return false;
         }
@@ -123,27 +77,11 @@ public class CarveTool : MouseTool {
 
         model.playerData.resources.ChangeMoneyAtMouse(-cost, ResourceData.MoneyType.Building);
 
-        Backbone b = backbone;
-        if (model.assignedToScene && b != null && b.gameScene != null) {
-            GameScene scene = b.gameScene;
-            RenderThread.Do(() => {
-                try {
-                    scene.AnimateInTiles(newTiles, newWalls, addRemoveWalls, removeWalls, removeWallsVOs);
-                }
-                catch (Exception e) {
-                    // Shown or not, the floor is bought: the model gets it, and the tool is free again.
-                    Debug.LogException(e);
-                    ModelThread.Do(() => {
-                        model.CreateNewTilesAndWallsAssignVisuals(newTiles, newWalls, removeWalls, new List<VisualObject>(), new List<VisualObject>());
-                    });
-                    FinishedPlace();
-                }
-            });
-        }
-        else {
+        ShowEdit(model, scene => {
+            scene.AnimateInTiles(newTiles, newWalls, addRemoveWalls, removeWalls, removeWallsVOs);
+        }, () => {
             model.CreateNewTilesAndWallsAssignVisuals(newTiles, newWalls, removeWalls, new List<VisualObject>(), new List<VisualObject>());
-            RenderThread.Do(FinishedPlace);
-        }
+        });
         return true;
     }
 
@@ -175,24 +113,12 @@ public class CarveTool : MouseTool {
         return false;
     }
 
-    /// <summary>Ghost tiles over the cells that the drag would carve.</summary>
-    private void ShowPreview(Coord from, Coord to) {
-        if (!CanShowPreview() || from == null || to == null) {
-            return;
-        }
-        Model model = ModelThread.model;
-        ObjectSpec tile;
-        if (!backbone.store.allObjectSpecs.TryGetValue(TileSpecId, out tile)) {
-            return;
-        }
-        VOManager p = preview;
-        Decorate(() => {
-            foreach (Coord c in CoordsInRect(from, to)) {
-                if (!model.IsFloor(c) && model.GetImmobileObjectAtCoord(c) == null) {
-                    p.PlaceVO(tile, c);
-                }
-            }
-            p.Finish();
-        });
+    /// <summary>Ghost tiles show the cells that the drag would carve.</summary>
+    protected override string PreviewSpecId {
+        get { return TileSpecId; }
+    }
+
+    protected override bool WouldChange(Model model, Coord c) {
+        return !model.IsFloor(c) && model.GetImmobileObjectAtCoord(c) == null;
     }
 }

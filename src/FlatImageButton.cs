@@ -31,12 +31,6 @@ public class FlatImageButton : BasicButton {
     protected override void UpdateState() {
         base.UpdateState();
         if (icon == null || button == null) { return; }
-        if (tempIgnoreColorBlock) {
-            icon.Color(Color.white);
-        } else if (!button.interactable) {
-            icon.Color(iconColorBlock.disabledColor);
-        } else {
-            icon.Color(hovered ? iconColorBlock.highlightedColor : iconColorBlock.normalColor);
-        }
+        icon.Color(tempIgnoreColorBlock ? Color.white : StateColor(iconColorBlock, button.interactable, hovered));
     }
 }

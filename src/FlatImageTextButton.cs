@@ -14,9 +14,16 @@ public class FlatImageTextButton : FlatImageButton {
 
     public override void CreateUI() {
         base.CreateUI();
+        textWrapper = AddTextBesideIcon(this, icon);
+    }
+
+    // Moves the button's icon to its left and adds the label beside it; FlatTextImageToggleButton
+    // lays out the same.
+    internal static TextWrapper AddTextBesideIcon(UIObject button, ImageWrapper icon) {
         icon.Anchor(UIAnchor.CenterLeft).X(IconRoom / 2f);
-        Add(out textWrapper).Anchor(UIAnchor.Stretch).Finish();
+        button.Add(out TextWrapper textWrapper).Anchor(UIAnchor.Stretch).Finish();
         textWrapper.Alignment(TMPro.TextAlignmentOptions.MidlineLeft).Margin(IconRoom, 10f, 0f, 0f);
+        return textWrapper;
     }
 
     public override void Style() {
@@ -37,6 +44,6 @@ public class FlatImageTextButton : FlatImageButton {
     protected override void UpdateState() {
         base.UpdateState();
         if (textWrapper == null || button == null) { return; }
-        textWrapper.Color(!button.interactable ? fontColors.disabledColor : hovered ? fontColors.highlightedColor : fontColors.normalColor);
+        textWrapper.Color(StateColor(fontColors, button.interactable, hovered));
     }
 }

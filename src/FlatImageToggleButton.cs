@@ -50,12 +50,7 @@ public class FlatImageToggleButton : BasicToggleButton {
     protected override void UpdateState() {
         base.UpdateState();
         if (icon == null || toggle == null) { return; }
-        Color c;
-        if (!toggle.interactable) {
-            c = iconColorBlock.disabledColor;
-        } else {
-            c = hovered ? iconColorBlock.highlightedColor : iconColorBlock.normalColor;
-        }
+        Color c = StateColor(iconColorBlock, toggle.interactable, hovered);
         icon.Color(c);
         if (plus != null) { plus.Color(c); }
     }

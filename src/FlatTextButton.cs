@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -12,7 +11,6 @@ public class FlatTextButton : UIObject {
     public Button button;
     public TextWrapper textWrapper;
     ColorBlock fontColors = ColorBlock.defaultColorBlock;
-    bool hovered;
 
     public override void CreateUI() {
         base.CreateUI();
@@ -29,7 +27,7 @@ public class FlatTextButton : UIObject {
         button.colors = s.buttonColorBlock;
         background.color = s.buttonColorBlock.normalColor;
         fontColors = s.fontColorBlock;
-        UpdateTextColor();
+        UpdateState();
     }
 
     public virtual FlatTextButton Text(string text) {
@@ -43,29 +41,9 @@ public class FlatTextButton : UIObject {
         return this;
     }
 
-    public override bool interactable {
-        get { return base.interactable; }
-        set {
-            base.interactable = value;
-            UpdateTextColor();
-        }
-    }
-
-    public override void OnPointerEnter(PointerEventData eventData) {
-        hovered = true;
-        UpdateTextColor();
-        base.OnPointerEnter(eventData);
-    }
-
-    public override void OnPointerExit(PointerEventData eventData) {
-        hovered = false;
-        UpdateTextColor();
-        base.OnPointerExit(eventData);
-    }
-
-    void UpdateTextColor() {
+    // Shows the state on the label's colour.
+    protected override void UpdateState() {
         if (textWrapper == null) { return; }
-        Color c = !button.interactable ? fontColors.disabledColor : hovered ? fontColors.highlightedColor : fontColors.normalColor;
-        textWrapper.text.color = c;
+        textWrapper.text.color = StateColor(fontColors, button.interactable, hovered);
     }
 }

@@ -6,17 +6,12 @@ using UnityEngine.UI;
 /// the style's fontColorBlock as the icon's follows iconColorBlock.
 /// </summary>
 public class FlatTextImageToggleButton : FlatImageToggleButton {
-    // The room kept at the left for the icon, in native-screen units.
-    const float IconRoom = 90f;
-
     public TextWrapper textWrapper;
     ColorBlock fontColors = ColorBlock.defaultColorBlock;
 
     public override void CreateUI() {
         base.CreateUI();
-        icon.Anchor(UIAnchor.CenterLeft).X(IconRoom / 2f);
-        Add(out textWrapper).Anchor(UIAnchor.Stretch).Finish();
-        textWrapper.Alignment(TMPro.TextAlignmentOptions.MidlineLeft).Margin(IconRoom, 10f, 0f, 0f);
+        textWrapper = FlatImageTextButton.AddTextBesideIcon(this, icon);
     }
 
     public override void Style() {
@@ -42,6 +37,6 @@ public class FlatTextImageToggleButton : FlatImageToggleButton {
     protected override void UpdateState() {
         base.UpdateState();
         if (textWrapper == null || toggle == null) { return; }
-        textWrapper.Color(!toggle.interactable ? fontColors.disabledColor : hovered ? fontColors.highlightedColor : fontColors.normalColor);
+        textWrapper.Color(StateColor(fontColors, toggle.interactable, hovered));
     }
 }

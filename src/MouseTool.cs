@@ -28,6 +28,9 @@ public abstract class MouseTool {
     /// <summary>Where a left-button drag began, null while the button is up.</summary>
     protected Coord dragStart;
 
+    /// <summary>The tool's ghosts: what a click or a drag would build.</summary>
+    protected VOManager preview = new VOManager(true);
+
     private ObjectData rayObject;
     private ObjectData highlighted;
     private Vector3 lastMousePosition;
@@ -81,6 +84,7 @@ public abstract class MouseTool {
     public virtual void OnDeselectTool() {
         dragStart = null;
         HideHighlight();
+        ClearPreview();
     }
 
     /// <summary>
@@ -94,6 +98,7 @@ public abstract class MouseTool {
         highlighted = null;
         dragStart = null;
         needsHover = true;
+        preview = new VOManager(true);
     }
 
     /// <summary>
@@ -111,6 +116,24 @@ public abstract class MouseTool {
         }
         if (c.currentTool == this) {
             c.currentTool = NoTool.instance;
+        }
+    }
+
+    /// <summary>
+    /// Gives way to the tool it was started from (NoTool when there is none, or it is this one),
+    /// if this tool is still current.
+    /// </summary>
+    protected void ReturnToPreviousTool(MouseTool previous) {
+        Control c = control;
+        if (c == null) {
+            return;
+        }
+        MouseTool next = previous ?? NoTool.instance;
+        if (next == this) {
+            next = NoTool.instance;
+        }
+        if (c.currentTool == this) {
+            c.currentTool = next;
         }
     }
 
@@ -358,6 +381,22 @@ public abstract class MouseTool {
     private static HighlightManager GetHighlightManager() {
         Backbone b = backbone;
         return b == null || b.gameUI == null ? null : b.gameUI.highlightManager;
+    }
+
+    /// <summary>The ghost of the spec at the coord, shown while it may stand there.</summary>
+    protected void ShowGhost(ObjectSpec spec, Coord c, int a, bool valid) {
+        VOManager p = preview;
+        Decorate(() => {
+            if (valid) {
+                p.PlaceVO(spec, c, a);
+            }
+            p.Finish();
+        });
+    }
+
+    protected void ClearPreview() {
+        VOManager p = preview;
+        Decorate(p.Clear);
     }
 
     /// <summary>

@@ -11,7 +11,6 @@ public class PartitionTool : MouseTool {
     public static readonly PartitionTool instance = new PartitionTool();
 
     private ObjectSpec spec;
-    private VOManager preview = new VOManager(true);
 
     /// <summary>The wall spec this tool builds.</summary>
     public ObjectSpec GetSpec() {
@@ -29,16 +28,9 @@ public class PartitionTool : MouseTool {
         return spec;
     }
 
-    public override void OnDeselectTool() {
-        base.OnDeselectTool();
-        VOManager p = preview;
-        Decorate(p.Clear);
-    }
-
     protected override void Reset() {
         base.Reset();
         spec = null;
-        preview = new VOManager(true);
     }
 
     public override void MouseOver(Coord c) {

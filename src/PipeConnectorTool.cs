@@ -48,7 +48,7 @@ public class PipeConnectorTool : MouseTool {
         if (o == currentObject) {
             currentObject = null;
             if (IsCurrent()) {
-                ReturnToPreviousTool();
+                ReturnToPreviousTool(returnTool);
             }
         }
     }
@@ -70,7 +70,7 @@ public class PipeConnectorTool : MouseTool {
         ObjectData o = currentObject;
         if (o == null || !o.isAlive) {
             currentObject = null;
-            ReturnToPreviousTool();
+            ReturnToPreviousTool(returnTool);
             return;
         }
         base.Update();
@@ -101,7 +101,7 @@ public class PipeConnectorTool : MouseTool {
     }
 
     public override void RightClickAt(Coord c) {
-        ReturnToPreviousTool();
+        ReturnToPreviousTool(returnTool);
     }
 
     /// <summary>Connects the two on the model thread, if they may be.</summary>
@@ -120,7 +120,7 @@ public class PipeConnectorTool : MouseTool {
                 HideHighlight();
                 if (!canTakeMore && currentObject == start) {
                     currentObject = null;
-                    ReturnToPreviousTool();
+                    ReturnToPreviousTool(returnTool);
                 }
             });
         });
@@ -189,20 +189,6 @@ public class PipeConnectorTool : MouseTool {
         }
         List<ObjectData> connected = o.Get<List<ObjectData>>(Events.GetConnectedObjects);
         return connected != null && connected.Count < limit;
-    }
-
-    private void ReturnToPreviousTool() {
-        Control c = control;
-        if (c == null) {
-            return;
-        }
-        MouseTool next = returnTool ?? NoTool.instance;
-        if (next == this) {
-            next = NoTool.instance;
-        }
-        if (c.currentTool == this) {
-            c.currentTool = next;
-        }
     }
 
     #region The line

@@ -17,8 +17,6 @@ public class PlaceTool : MouseTool {
 
     public int angle;
 
-    private VOManager preview = new VOManager(true);
-
     /// <summary>
     /// Chooses the spec to place and makes this the current tool. A paint spec is applied with
     /// the paint tool instead.
@@ -45,16 +43,10 @@ public class PlaceTool : MouseTool {
         return currentSpec != null && currentSpec.HasSpec(specName);
     }
 
-    public override void OnDeselectTool() {
-        base.OnDeselectTool();
-        ClearPreview();
-    }
-
     protected override void Reset() {
         base.Reset();
         currentSpec = null;
         angle = 0;
-        preview = new VOManager(true);
     }
 
     public override void MouseOver(Coord c) {
@@ -65,7 +57,9 @@ public class PlaceTool : MouseTool {
         }
         ObjectData host;
         bool valid = CanPlace(ModelThread.model, spec, c, angle, null, out host) == null;
-        ShowPreview(spec, c, angle, valid);
+        if (CanShowPreview()) {
+            ShowGhost(spec, c, angle, valid);
+        }
     }
 
     public override void MouseDownAt(Coord c) {
@@ -267,27 +261,6 @@ public class PlaceTool : MouseTool {
             wrap = 360;
         }
         return Utility.Mod(current + degrees, wrap);
-    }
-    #endregion
-
-    #region Preview
-    /// <summary>The ghost of the spec at the coord, shown while it may stand there.</summary>
-    private void ShowPreview(ObjectSpec spec, Coord c, int a, bool valid) {
-        if (!CanShowPreview()) {
-            return;
-        }
-        VOManager p = preview;
-        Decorate(() => {
-            if (valid) {
-                p.PlaceVO(spec, c, a);
-            }
-            p.Finish();
-        });
-    }
-
-    private void ClearPreview() {
-        VOManager p = preview;
-        Decorate(p.Clear);
     }
     #endregion
 }

@@ -14,7 +14,6 @@ public class PlatformTool : MouseTool {
 
     private readonly bool stairs;
     private ObjectSpec spec;
-    private VOManager preview = new VOManager(true);
 
     public int angle;
 
@@ -39,17 +38,10 @@ public class PlatformTool : MouseTool {
         return spec;
     }
 
-    public override void OnDeselectTool() {
-        base.OnDeselectTool();
-        VOManager p = preview;
-        Decorate(p.Clear);
-    }
-
     protected override void Reset() {
         base.Reset();
         spec = null;
         angle = 0;
-        preview = new VOManager(true);
     }
 
     public override void Rotate(int degrees) {
@@ -66,13 +58,7 @@ public class PlatformTool : MouseTool {
         }
         ObjectData host;
         bool valid = PlaceTool.CanPlace(ModelThread.model, s, c, angle, null, out host) == null;
-        VOManager p = preview;
-        Decorate(() => {
-            if (valid) {
-                p.PlaceVO(s, c, angle);
-            }
-            p.Finish();
-        });
+        ShowGhost(s, c, angle, valid);
     }
 
     public override void MouseDownAt(Coord c) {

@@ -1,4 +1,3 @@
-using TMPro;
 using UnityEngine;
 
 /// <summary>
@@ -15,22 +14,8 @@ public class PrestigeBar : BasicButton {
         base.CreateUI();
         SoundId("prestige_bar");
         Add<ImageWrapper>().Image("prestige", 0.5f, false).Anchor(0f, 0.25f, 0.15f, 1f).Finish();
-        OpenStyle(StyleSheet.TaskProgressBar);
-        var track = Add<Panel>();
-        track.Anchor(0.05f, 0.95f, 0.05f, 0.15f);
-        track.Add(out fill).Anchor(0f, 0f, 0f, 1f).Finish();
-        fill.image.color = track.style.toggleOnColor;
-        CloseStyle();
-        Add(out rankText).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(0.27f, 1f, 0.55f, 1f).Finish();
-        Add(out ratingText).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(0.27f, 1f, 0.15f, 0.55f).Finish();
-        OnClick(OpenWindow);
-        OnHoverOver(ShowTooltip);
-        OnHoverOut(HideTooltip);
+        fill = ResearchBar.AddGauge(this, 0.27f, out rankText, out ratingText, OpenWindow, TooltipText);
         SetIncome(0, 0, 0);
-    }
-
-    public override void Style() {
-        base.Style();
     }
 
     /// <summary>
@@ -42,21 +27,14 @@ public class PrestigeBar : BasicButton {
         this.rankNumber = rankNumber;
         rankText.Text(SS.Get("rankX", rankNumber + 1));
         ratingText.Text(nextRankAt > 0 ? "{0} / {1}".Insert(rating, nextRankAt) : rating.ToString());
-        float progress = nextRankAt > 0 ? Mathf.Clamp01((float)rating / nextRankAt) : 1f;
-        fill.rectTransform.anchorMax = new Vector2(progress, 1f);
-        fill.rectTransform.sizeDelta = Vector2.zero;
+        ResearchBar.ShowProgress(fill, nextRankAt > 0 ? Mathf.Clamp01((float)rating / nextRankAt) : 1f);
     }
 
     void OpenWindow() {
         Backbone.instance.gameUI.prestigeWindow.Open(false);
     }
 
-    void ShowTooltip() {
-        string text = nextRankAt > 0 ? SS.Get("prestigeBarTooltip", rating, nextRankAt, rankNumber + 2) : SS.Get("prestigeBarTooltipMaxRank", rating);
-        Backbone.instance.gameUI.tooltip.SetTooltipNow(text, this, false);
-    }
-
-    void HideTooltip() {
-        Backbone.instance.gameUI.tooltip.HideTooltip(this);
+    string TooltipText() {
+        return nextRankAt > 0 ? SS.Get("prestigeBarTooltip", rating, nextRankAt, rankNumber + 2) : SS.Get("prestigeBarTooltipMaxRank", rating);
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using TMPro;
 using UnityEngine;
 
@@ -18,21 +19,35 @@ public class ResearchBar : BasicButton {
     public override void CreateUI() {
         base.CreateUI();
         Add(out model).Anchor(0f, 0.35f, 0.15f, 1f).Finish();
-        OpenStyle(StyleSheet.TaskProgressBar);
-        var track = Add<Panel>();
-        track.Anchor(0.05f, 0.95f, 0.05f, 0.15f);
-        track.Add(out fill).Anchor(0f, 0f, 0f, 1f).Finish();
-        fill.image.color = track.style.toggleOnColor;
-        CloseStyle();
-        Add(out label).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(0.37f, 1f, 0.55f, 1f).Finish();
-        Add(out income).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(0.37f, 1f, 0.15f, 0.55f).Finish();
-        OnClick(OpenWindow);
-        OnHoverOver(ShowTooltip);
-        OnHoverOut(HideTooltip);
+        fill = AddGauge(this, 0.37f, out label, out income, OpenWindow, TooltipText);
     }
 
-    public override void Style() {
-        base.Style();
+    /// <summary>
+    /// Adds what the game bar's gauges (this and PrestigeBar) share, right of the picture at their
+    /// left: a track along the bottom, whose fill it returns for ShowProgress, and two lines of
+    /// text from textLeft across. A click opens the gauge's window, and while the pointer is over
+    /// the gauge the game's tooltip shows its text.
+    /// </summary>
+    internal static Panel AddGauge(BasicButton bar, float textLeft, out TextWrapper top, out TextWrapper bottom,
+        Action openWindow, Func<string> tooltipText) {
+        bar.OpenStyle(StyleSheet.TaskProgressBar);
+        var track = bar.Add<Panel>();
+        track.Anchor(0.05f, 0.95f, 0.05f, 0.15f);
+        track.Add(out Panel fill).Anchor(0f, 0f, 0f, 1f).Finish();
+        fill.image.color = track.style.toggleOnColor;
+        bar.CloseStyle();
+        bar.Add(out top).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(textLeft, 1f, 0.55f, 1f).Finish();
+        bar.Add(out bottom).Alignment(TextAlignmentOptions.MidlineLeft).Anchor(textLeft, 1f, 0.15f, 0.55f).Finish();
+        bar.OnClick(openWindow);
+        bar.OnHoverOver(() => Backbone.instance.gameUI.tooltip.SetTooltipNow(tooltipText(), bar, false));
+        bar.OnHoverOut(() => Backbone.instance.gameUI.tooltip.HideTooltip(bar));
+        return fill;
+    }
+
+    // Fills a gauge's track to the given part of its length.
+    internal static void ShowProgress(Panel fill, float progress) {
+        fill.rectTransform.anchorMax = new Vector2(progress, 1f);
+        fill.rectTransform.sizeDelta = Vector2.zero;
     }
 
     public ResearchBar SetPointType(PointType pointType) {
@@ -75,8 +90,7 @@ public class ResearchBar : BasicButton {
 
     public void SetProgress(float progress) {
         this.progress = Mathf.Clamp01(progress);
-        fill.rectTransform.anchorMax = new Vector2(this.progress, 1f);
-        fill.rectTransform.sizeDelta = Vector2.zero;
+        ShowProgress(fill, this.progress);
     }
 
     public void NothingResearching() {
@@ -98,13 +112,8 @@ public class ResearchBar : BasicButton {
         }
     }
 
-    void ShowTooltip() {
-        string text = researchName == null ? SS.Get("nothingResearching")
+    string TooltipText() {
+        return researchName == null ? SS.Get("nothingResearching")
             : SS.Get("researchingTooltip", researchName, Mathf.RoundToInt(progress * 100f));
-        Backbone.instance.gameUI.tooltip.SetTooltipNow(text, this, false);
-    }
-
-    void HideTooltip() {
-        Backbone.instance.gameUI.tooltip.HideTooltip(this);
     }
 }

@@ -24,6 +24,10 @@ public class UIObject : UIBehaviour, IPointerEnterHandler, IPointerExitHandler {
     Func<string> getTooltip;
     Button clickButton;
 
+    // Whether the pointer is over the widget, as its enter and exit say. A widget hidden under the
+    // pointer gets no exit; BasicButton and BasicToggleButton clear it when they are disabled.
+    protected bool hovered;
+
     public RectTransform rectTransform {
         get {
             if (!(transform is RectTransform)) { gameObject.AddComponent<RectTransform>(); }
@@ -329,6 +333,7 @@ public class UIObject : UIBehaviour, IPointerEnterHandler, IPointerExitHandler {
             var selectables = GetComponents<Selectable>();
             foreach (var s in selectables) { s.interactable = value; }
             if (selectables.Length == 0) { canvasGroup.interactable = value; }
+            UpdateState();
         }
     }
 
@@ -355,7 +360,19 @@ public class UIObject : UIBehaviour, IPointerEnterHandler, IPointerExitHandler {
         return this;
     }
 
+    // Shows the widget's state; runs when the pointer comes over the widget or leaves it and when it
+    // is made interactable or not. Widgets that show their state override it.
+    protected virtual void UpdateState() { }
+
+    // A colour block's colour for a widget's state: disabled while it can't be used, else
+    // highlighted, else normal.
+    protected static Color StateColor(ColorBlock block, bool usable, bool highlighted) {
+        return !usable ? block.disabledColor : highlighted ? block.highlightedColor : block.normalColor;
+    }
+
     public virtual void OnPointerEnter(PointerEventData eventData) {
+        hovered = true;
+        UpdateState();
         PlaySound("hover_");
         if (getTooltip != null) {
             var tooltip = FindTooltip();
@@ -365,6 +382,8 @@ public class UIObject : UIBehaviour, IPointerEnterHandler, IPointerExitHandler {
     }
 
     public virtual void OnPointerExit(PointerEventData eventData) {
+        hovered = false;
+        UpdateState();
         if (getTooltip != null) {
             var tooltip = FindTooltip();
             if (tooltip != null) { tooltip.HideTooltip(this); }
@@ -380,7 +399,7 @@ public class UIObject : UIBehaviour, IPointerEnterHandler, IPointerExitHandler {
         return backbone.mainMenu != null ? backbone.mainMenu.mainMenuTooltip : null;
     }
 
-    void PlayClickSound() { PlaySound("click_"); }
+    protected void PlayClickSound() { PlaySound("click_"); }
 
     void PlaySound(string prefix) {
         if (string.IsNullOrEmpty(soundId)) { return; }

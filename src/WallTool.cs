@@ -1,77 +1,25 @@
-using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Fills floor back in (the build window's fill-in button): a left-button drag marks a rectangle,
 /// and on release every floor tile of it that nothing stands on goes. Where the removed floor
 /// borders the floor that stays, a wall closes it off; walls left with no floor beside them go;
 /// the rest is shown as a wall fading away. While the scene shows the game, GameScene.AnimateInWalls
-/// shows the new walls (and gives them to the model) and then calls FinishedPlace; meanwhile the
-/// tool holds the lock and takes no new edit.
+/// shows the new walls and gives them to the model (see AreaTool).
 /// </summary>
-public class WallTool : MouseTool {
+public class WallTool : AreaTool {
     public static readonly WallTool instance = new WallTool();
-
-    private bool busy;
-    private VOManager preview = new VOManager(true);
-
-    /// <summary>Render thread: the last edit has been shown and is in the model.</summary>
-    public void FinishedPlace() {
-        busy = false;
-        ReleaseLock();
-    }
-
-    public override void OnDeselectTool() {
-        base.OnDeselectTool();
-        VOManager p = preview;
-        Decorate(p.Clear);
-    }
-
-    protected override void Reset() {
-        base.Reset();
-        busy = false;
-        preview = new VOManager(true);
-    }
-
-    public override void MouseOver(Coord c) {
-        base.MouseOver(c);
-        ShowPreview(dragStart ?? c, c);
-    }
-
-    public override void MouseDownAt(Coord c) {
-        if (busy) {
-            return;
-        }
-        base.MouseDownAt(c);
-    }
-
-    public override void MouseUpAt(Coord c) {
-        Coord start = dragStart;
-        base.MouseUpAt(c);
-        if (start == null || busy) {
-            return;
-        }
-        FillIn(CoordsInRect(start, c));
-        ShowPreview(c, c);
-    }
 
     /// <summary>Fills the floor of the cells in, on the model thread.</summary>
     public void FillIn(List<Coord> area) {
-        busy = true;
-        Lock();
-        ModelThread.Do(() => {
-            if (!FillInModelThread(ModelThread.model, area)) {
-                RenderThread.Do(FinishedPlace);
-            }
-        });
+        Edit(area);
     }
 
     /// <summary>
     /// Model thread: takes the tiles out of the model, removes the walls left alone and hands the
     /// new walls to the scene (or, with no scene, to the model at once). False when nothing changed.
     /// </summary>
-    private bool FillInModelThread(Model model, List<Coord> area) {
+    protected override bool EditModelThread(Model model, List<Coord> area) {
         if (model == null) {
             return false;
         }
@@ -120,28 +68,11 @@ public class WallTool : MouseTool {
             }
         }
 
-        Backbone b = backbone;
-        if (model.assignedToScene && b != null && b.gameScene != null) {
-            GameScene scene = b.gameScene;
-            HashSet<VisualObject> vosToAnimateAway = new HashSet<VisualObject>();
-            RenderThread.Do(() => {
-                try {
-                    scene.AnimateInWalls(addWalls, addRemoveWalls, vosToAnimateAway);
-                }
-                catch (Exception e) {
-                    // Shown or not, the walls are built: the model gets them, and the tool is free again.
-                    Debug.LogException(e);
-                    ModelThread.Do(() => {
-                        model.AssignVisualObjectsToWalls(addWalls);
-                    });
-                    FinishedPlace();
-                }
-            });
-        }
-        else {
+        ShowEdit(model, scene => {
+            scene.AnimateInWalls(addWalls, addRemoveWalls, new HashSet<VisualObject>());
+        }, () => {
             model.AssignVisualObjectsToWalls(addWalls);
-            RenderThread.Do(FinishedPlace);
-        }
+        });
         return true;
     }
 
@@ -192,24 +123,12 @@ public class WallTool : MouseTool {
         return false;
     }
 
-    /// <summary>Ghost walls over the floor that the drag would fill in.</summary>
-    private void ShowPreview(Coord from, Coord to) {
-        if (!CanShowPreview() || from == null || to == null) {
-            return;
-        }
-        Model model = ModelThread.model;
-        ObjectSpec wall;
-        if (!backbone.store.allObjectSpecs.TryGetValue("wall", out wall)) {
-            return;
-        }
-        VOManager p = preview;
-        Decorate(() => {
-            foreach (Coord c in CoordsInRect(from, to)) {
-                if (model.IsFloor(c) && model.GetImmobileObjectAtCoord(c) == null) {
-                    p.PlaceVO(wall, c);
-                }
-            }
-            p.Finish();
-        });
+    /// <summary>Ghost walls show the floor that the drag would fill in.</summary>
+    protected override string PreviewSpecId {
+        get { return "wall"; }
+    }
+
+    protected override bool WouldChange(Model model, Coord c) {
+        return model.IsFloor(c) && model.GetImmobileObjectAtCoord(c) == null;
     }
 }
