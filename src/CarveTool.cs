@@ -19,11 +19,6 @@ public class CarveTool : AreaTool {
         }
     }
 
-    /// <summary>Carves the cells into floor, on the model thread.</summary>
-    public void Carve(List<Coord> area) {
-        Edit(area);
-    }
-
     /// <summary>
     /// Model thread: works out the tiles and walls, pays, and hands the edit to the scene (or, with
     /// no scene, to the model at once). False when nothing was carved.

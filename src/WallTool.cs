@@ -10,11 +10,6 @@ using System.Collections.Generic;
 public class WallTool : AreaTool {
     public static readonly WallTool instance = new WallTool();
 
-    /// <summary>Fills the floor of the cells in, on the model thread.</summary>
-    public void FillIn(List<Coord> area) {
-        Edit(area);
-    }
-
     /// <summary>
     /// Model thread: takes the tiles out of the model, removes the walls left alone and hands the
     /// new walls to the scene (or, with no scene, to the model at once). False when nothing changed.
