@@ -11,14 +11,18 @@ using Xunit;
 // Starts the game as the host does, in a fresh home folder, and drives it as a player would.
 static class TestGame {
     public static Backbone StartToMainMenu() {
-        Engine.Reset();
-        // A new run starts with no game, as a new process would.
-        ModelThread.AssignNewModel(null);
-        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("home").FullName);
-        var backbone = Scene.Build(AppContext.BaseDirectory);
+        var backbone = Start(Directory.CreateTempSubdirectory("home").FullName);
         Assert.True(Engine.RunUntil(() => backbone.reachedMainMenu, 2000), "the main menu was not reached");
         Engine.RunUntil(() => false, 60);
         return backbone;
+    }
+
+    // Starts the scene as a new process would, with the given home folder.
+    public static Backbone Start(string home) {
+        Engine.Reset();
+        ModelThread.AssignNewModel(null);
+        Environment.SetEnvironmentVariable("HOME", home);
+        return Scene.Build(AppContext.BaseDirectory);
     }
 
     // Starts a sandbox game from the main menu's sandbox tab and runs until it is shown.

@@ -22,6 +22,12 @@ public class ToolTests {
         Assert.True(tank.inGameWorld);
         int afterBuying = model.playerData.resources.money;
 
+        // A second tank where the first stands is refused and costs nothing.
+        Click(PlaceTool.instance, new Coord(2, 2));
+        Engine.RunUntil(() => false, 60);
+        Assert.Single(model.GetObjectsBySpecId("tank_2_2"));
+        Assert.Equal(afterBuying, model.playerData.resources.money);
+
         backbone.control.currentTool = DeleteTool.instance;
         Click(DeleteTool.instance, new Coord(2, 2));
         Assert.True(Engine.RunUntil(() => !tank.isAlive && model.playerData.resources.money > afterBuying, 300), "the tank was not sold");
