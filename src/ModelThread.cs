@@ -57,39 +57,6 @@ public static class ModelThread {
         public volatile bool exited;
     }
 
-    /// <summary>
-    /// Work queued under an id: while it waits, newer work under the same id replaces it, and only
-    /// the newest runs (in the place of the newest call).
-    /// </summary>
-    private class KeyedWork {
-        private readonly string id;
-        private Action action;
-
-        public KeyedWork(string id, Action action) {
-            this.id = id;
-            this.action = action;
-        }
-
-        public void Cancel() {
-            action = null;
-        }
-
-        public void Run() {
-            Action toRun;
-            lock (pendingById) {
-                KeyedWork current;
-                if (pendingById.TryGetValue(id, out current) && current == this) {
-                    pendingById.Remove(id);
-                }
-                toRun = action;
-                action = null;
-            }
-            if (toRun != null) {
-                toRun();
-            }
-        }
-    }
-
     #region Handing work over
     /// <summary>
     /// Runs the work on the model thread, in order with other work handed over, before the next
@@ -123,15 +90,7 @@ public static class ModelThread {
             RunSafely(action);
             return;
         }
-        KeyedWork work = new KeyedWork(id, action);
-        lock (pendingById) {
-            KeyedWork waiting;
-            if (pendingById.TryGetValue(id, out waiting)) {
-                waiting.Cancel();
-            }
-            pendingById[id] = work;
-        }
-        Enqueue(doQueue, work.Run);
+        Enqueue(doQueue, KeyedWork.Replace(pendingById, id, action).Run);
     }
 
     /// <summary>

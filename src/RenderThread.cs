@@ -29,39 +29,6 @@ public static class RenderThread {
     }
 
     /// <summary>
-    /// Work queued under an id: while it waits, newer work under the same id replaces it, and only
-    /// the newest runs (in the place of the newest call).
-    /// </summary>
-    private class KeyedWork : Work {
-        private readonly string id;
-        private Action action;
-
-        public KeyedWork(string id, Action action) {
-            this.id = id;
-            this.action = action;
-        }
-
-        public void Cancel() {
-            action = null;
-        }
-
-        public override void Run() {
-            Action toRun;
-            lock (pendingById) {
-                KeyedWork current;
-                if (pendingById.TryGetValue(id, out current) && current == this) {
-                    pendingById.Remove(id);
-                }
-                toRun = action;
-                action = null;
-            }
-            if (toRun != null) {
-                toRun();
-            }
-        }
-    }
-
-    /// <summary>
     /// A call with its arguments, for callers that keep one delegate and pass their data as
     /// arguments so that nothing is allocated per call: the items are pooled.
     /// </summary>
@@ -123,15 +90,7 @@ public static class RenderThread {
         if (action == null) {
             return;
         }
-        KeyedWork work = new KeyedWork(id, action);
-        lock (pendingById) {
-            KeyedWork waiting;
-            if (pendingById.TryGetValue(id, out waiting)) {
-                waiting.Cancel();
-            }
-            pendingById[id] = work;
-        }
-        queue.Enqueue(work);
+        queue.Enqueue((Action)KeyedWork.Replace(pendingById, id, action).Run);
     }
 
     public static void Do<T1, T2, T3>(Action<T1, T2, T3> action, T1 arg1, T2 arg2, T3 arg3) {
