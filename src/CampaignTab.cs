@@ -150,7 +150,7 @@ public class CampaignTab : LayoutPanel {
 		row.rectTransform.SetAsLastSibling();
 		currentRows.Add(row);
 		bool open = IsOpen(e);
-		string label = e.campaign != null && e.number > 0 ? "{0}. {1}".Insert(e.number, e.name) : e.name;
+		string label = e.campaign != null && e.number > 0 ? "{0}. {1}".Insert(new object[] { e.number, e.name }) : e.name;
 		row.Text(open ? label : label + " " + SS.Get("lockedLevel"));
 		row.ClearCallbacks();
 		row.interactable = open;
