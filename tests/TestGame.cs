@@ -51,6 +51,13 @@ static class TestGame {
         ExecuteEvents.Execute(widget.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
     }
 
+    // A click of the mouse tool on a cell of the map, as the player makes it.
+    public static void Use(MouseTool tool, Coord c) {
+        tool.MouseOver(c);
+        tool.MouseDownAt(c);
+        tool.MouseUpAt(c);
+    }
+
     // Clicks the button of a dialog whose text is the given one.
     public static void ClickButton(UIObject dialog, string text) {
         var button = dialog.GetComponentsInChildren<FlatTextButton>().First(b => b.textWrapper.text.text == text);
