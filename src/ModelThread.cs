@@ -60,8 +60,9 @@ public static class ModelThread {
     #region Handing work over
     /// <summary>
     /// Runs the work on the model thread, in order with other work handed over, before the next
-    /// tick. On the model thread itself it runs at once, and so it does when no model thread
-    /// runs (no game is running, or a game is being set up before StartModel).
+    /// tick. On the model thread itself it runs at once, and so it does while a game is being set
+    /// up before StartModel. With no game at all (after a game has stopped) the work waits, and the
+    /// next game's start drops it: it was for a model that is gone.
     /// </summary>
     public static void Do(Action action) {
         if (action == null) {
@@ -125,7 +126,7 @@ public static class ModelThread {
     }
 
     private static bool RunsHere() {
-        return onModelThread || runner == null;
+        return onModelThread || (runner == null && model != null);
     }
 
     private static void Enqueue(ConcurrentQueue<Action> queue, Action action) {

@@ -47,18 +47,12 @@ public class VOCollectionManager
     }
 
     /// <summary>
-    /// Empties and forgets every collection. The game scene destroys their objects along with
-    /// its other children; new ones are made when objects are shown again.
+    /// Forgets every collection. The game scene destroys their objects along with its other
+    /// children, the visual objects among them, which take their vertices out as they go; new
+    /// collections are made when objects are shown again.
     /// </summary>
     public void Clear()
     {
-        foreach (HighlightableVOCollection collection in collectionByKey.Values)
-        {
-            if (collection != null)
-            {
-                collection.ClearEverything();
-            }
-        }
         collectionByKey.Clear();
     }
 }
