@@ -98,6 +98,7 @@ public class CarryTool : MouseTool {
         ObjectData host;
         bool valid = PlaceTool.CanPlace(ModelThread.model, o.GetSpec(), c, angle, o, out host) == null;
         ShowGhost(o.GetSpec(), c, angle, valid);
+        ShowChangeHover(valid ? host : null, o, null);
     }
 
     public override void MouseDownAt(Coord c) {

@@ -36,6 +36,7 @@ public class GameUI : UIObject {
     public DayAnnouncer dayAnnouncer;
     public FloatTextManager floatTextManager;
     public HandUI hand;
+    public ChangeHover changeHover;
     public HighlightManager highlightManager = new HighlightManager();
     // The confirmation dialog open over the game, if any (set by whoever opens one).
     public ConfirmationDialog dialog;
@@ -83,6 +84,7 @@ public class GameUI : UIObject {
         Add(out floatTextManager).Finish();
         Add(out hand).Finish();
         Add(out staffTooltip).Finish();
+        Add(out changeHover).Finish();
         Add(out tooltip).Z(-200f).Finish();
 
         CloseStyle();
@@ -97,6 +99,7 @@ public class GameUI : UIObject {
         dayAnnouncer.gameObject.SetActive(false);
         notificationBox.gameObject.SetActive(false);
         staffTooltip.gameObject.SetActive(false);
+        changeHover.gameObject.SetActive(false);
         tooltip.gameObject.SetActive(false);
 
         Model model = ModelThread.model;

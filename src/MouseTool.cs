@@ -85,6 +85,7 @@ public abstract class MouseTool {
         dragStart = null;
         HideHighlight();
         ClearPreview();
+        ShowChangeHover(null, null, null);
     }
 
     /// <summary>
@@ -392,6 +393,37 @@ public abstract class MouseTool {
             }
             p.Finish();
         });
+    }
+
+    /// <summary>
+    /// The change hover shows how the tank would change with what is in hand (the object, else the
+    /// spec) while host is a tank that takes it; otherwise it hides.
+    /// </summary>
+    protected static void ShowChangeHover(ObjectData host, ObjectData objectInHand, ObjectSpec specInHand) {
+        Backbone b = backbone;
+        ChangeHover hover = b == null || b.gameUI == null ? null : b.gameUI.changeHover;
+        if (hover == null) {
+            return;
+        }
+        if (host == null || host.tank == null) {
+            hover.HideChangeHover();
+            hover.UpdateValues();
+        }
+        else if (objectInHand != null) {
+            hover.ShowChangeHover(host, objectInHand);
+        }
+        else {
+            hover.ShowChangeHover(host, specInHand);
+        }
+    }
+
+    /// <summary>What draws lines over the game's scene, null while there is no scene.</summary>
+    protected static LineManager GetLineManager() {
+        Backbone b = backbone;
+        if (b == null || b.gameScene == null) {
+            return null;
+        }
+        return b.worldCamera.lineManager;
     }
 
     protected void ClearPreview() {

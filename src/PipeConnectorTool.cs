@@ -219,13 +219,5 @@ public class PipeConnectorTool : MouseTool {
         line = null;
         lineObject = null;
     }
-
-    private static LineManager GetLineManager() {
-        Backbone b = backbone;
-        if (b == null || b.gameScene == null) {
-            return null;
-        }
-        return b.worldCamera.lineManager;
-    }
     #endregion
 }

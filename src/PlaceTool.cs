@@ -60,6 +60,7 @@ public class PlaceTool : MouseTool {
         if (CanShowPreview()) {
             ShowGhost(spec, c, angle, valid);
         }
+        ShowChangeHover(valid ? host : null, null, spec);
     }
 
     public override void MouseDownAt(Coord c) {
