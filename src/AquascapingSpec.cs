@@ -17,9 +17,9 @@ public class AquascapingSpec : AbstractObjectSpec
 	{
 		this.spec = spec;
 		spec.RegisterGet(this, EventsSpec.GetStickers, (Model m) => GetStickers(m));
-        spec.RegisterGet(this, EventsSpec.GetAnimalStats, (Model m) => GetAnimalStats());
-        spec.RegisterGet(this, EventsSpec.GetAnimalStatsFullyGrown, (Model m) => GetAnimalStats());
-        spec.RegisterGet(this, EventsSpec.PrestigeEnjoyChance, (Model m) => PrestigeEnjoyChance());
+        spec.RegisterGet(this, EventsSpec.GetAnimalStats, () => GetAnimalStats());
+        spec.RegisterGet(this, EventsSpec.GetAnimalStatsFullyGrown, () => GetAnimalStats());
+        spec.RegisterGet(this, EventsSpec.PrestigeEnjoyChance, () => PrestigeEnjoyChance());
 		// The unique thought getter is only registered when a code is set, so lookups for other
 		// specs find no handler.
 		if (uniqueThoughtCode != null)

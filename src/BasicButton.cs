@@ -1,19 +1,23 @@
+using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
 /// A plain button: an engine Button on a background image whose colour follows a colour block (the
 /// style's buttonColorBlock unless given another) as the pointer goes over it and as it is enabled
 /// or disabled. With SetBorderOnlyOnHover the background keeps its colour under the pointer and a
-/// border in the highlight colour shows instead. The base of the flat buttons.
+/// border in the highlight colour shows instead. A right click runs the OnRightClick callbacks
+/// instead of the click ones. The base of the flat buttons.
 /// </summary>
-public class BasicButton : UIObject {
+public class BasicButton : UIObject, IPointerClickHandler {
     public Image background;
     public Button button;
     protected ColorBlock colorBlock = ColorBlock.defaultColorBlock;
     bool borderOnlyOnHover;
     Color highlightColor = Color.white;
     ImageWrapper border;
+    Action onRightClick;
 
     public override void CreateUI() {
         base.CreateUI();
@@ -56,6 +60,22 @@ public class BasicButton : UIObject {
         }
         UpdateState();
         return this;
+    }
+
+    public virtual BasicButton OnRightClick(Action callback) {
+        onRightClick += callback;
+        return this;
+    }
+
+    public override UIObject ClearCallbacks() {
+        onRightClick = null;
+        return base.ClearCallbacks();
+    }
+
+    public virtual void OnPointerClick(PointerEventData eventData) {
+        if (eventData == null || eventData.button != PointerEventData.InputButton.Right) { return; }
+        if (!button.IsActive() || !button.IsInteractable()) { return; }
+        if (onRightClick != null) { onRightClick(); }
     }
 
     protected override void OnDisable() {

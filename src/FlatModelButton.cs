@@ -1,20 +1,17 @@
 using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// A flat button showing a 3D model (a ModelWrapper) over a label. A right click runs the
-/// OnRightClick callbacks instead of the click ones. Desaturate greys the model out.
+/// A flat button showing a 3D model (a ModelWrapper) over a label. Desaturate greys the model out.
 /// </summary>
-public class FlatModelButton : BasicButton, IPointerClickHandler {
+public class FlatModelButton : BasicButton {
     // The part of the button's height that the label takes at its bottom.
     const float TextHeight = 0.25f;
     static readonly Color DesaturatedTint = new Color(0.5f, 0.5f, 0.5f, 0.6f);
 
     public ModelWrapper model;
     public TextWrapper textWrapper;
-    Action onRightClick;
     bool desaturated;
 
     public override void CreateUI() {
@@ -84,19 +81,8 @@ public class FlatModelButton : BasicButton, IPointerClickHandler {
         return this;
     }
 
-    public virtual FlatModelButton OnRightClick(Action callback) {
-        onRightClick += callback;
+    public override FlatModelButton OnRightClick(Action callback) {
+        base.OnRightClick(callback);
         return this;
-    }
-
-    public override UIObject ClearCallbacks() {
-        onRightClick = null;
-        return base.ClearCallbacks();
-    }
-
-    public virtual void OnPointerClick(PointerEventData eventData) {
-        if (eventData == null || eventData.button != PointerEventData.InputButton.Right) { return; }
-        if (!button.IsActive() || !button.IsInteractable()) { return; }
-        if (onRightClick != null) { onRightClick(); }
     }
 }

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// that has something unlocked, and the unlocked specs of the chosen tag below (specs carry their
 /// category and tag as menuButton and menuTag). In search mode a text field replaces the toggles
 /// and the list shows the unlocked specs that match it (SpecSearch). Clicking a spec picks it up
-/// for the place tool.
+/// for the place tool (a paint, for the paint tool); a right click on a paint makes it the default.
 ///
 /// The specs are chosen on the model thread and the buttons are made a few a frame by the
 /// coroutine Refresh, which the build window runs (one at a time).
@@ -90,6 +90,7 @@ public class PlaceButtonGrid : LayoutPanel {
         CloseStyle();
         CloseStyle();
         button.OnClick(() => SelectSpec(button.spec));
+        button.OnRightClick(() => SetDefaultPaint(button.spec));
         return button;
     }
 
@@ -278,7 +279,19 @@ public class PlaceButtonGrid : LayoutPanel {
             return;
         }
         PlaceTool.instance.SetSpec(spec);
-        Backbone.instance.control.currentTool = PlaceTool.instance;
+    }
+
+    // A right click on a paint makes its theme the one that new paintable objects get; the
+    // buttons are made again to show which paint is the default.
+    void SetDefaultPaint(ObjectSpec spec) {
+        if (spec == null || spec.paint == null) {
+            return;
+        }
+        string theme = spec.paint.theme;
+        ModelThread.Do(() => {
+            ModelThread.model.defaultTheme = theme;
+            RenderThread.Do(RefreshLater);
+        });
     }
 
     void OnSearchFinished(string text) {
