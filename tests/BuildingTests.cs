@@ -59,4 +59,53 @@ public class BuildingTests {
         Assert.True(Engine.RunUntil(() => buttons.Any(b => b.spec.id == "paint_theme_2") && Cost("paint_theme_2") == SS.Get("defaultPaint"), 300), "the button does not show the default");
         Assert.Equal(string.Empty, Cost("paint_theme_1"));
     }
+
+    // A tall tank is reached only from a platform at its side, and the platform only by stairs.
+    [Fact]
+    public void StairsAndAPlatformReachATallTank() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        TestGame.Click(OpenBuildButton(backbone, "tankButton", "tank", "tankTall_2_2"));
+        Click(PlaceTool.instance, new Coord(2, 2));
+        ObjectData tank = null;
+        Assert.True(Engine.RunUntil(() => (tank = model.GetObjectsBySpecId("tankTall_2_2").SingleOrDefault()) != null && tank.inGameWorld, 300), "no tank was bought");
+        Assert.False(tank.map.IsAccessibleCoord('c', true));
+
+        var platformSide = new Coord(1, 2);
+        TestGame.Click(backbone.gameUI.buildWindow.platformTool);
+        Click(PlatformTool.instance, platformSide);
+        Assert.True(Engine.RunUntil(() => model.pathfinding.GetHeightLevel(platformSide) == 2, 300), "no platform was built");
+        Assert.True(tank.map.IsAccessibleCoord('c', true));
+        var floor = new Coord(0, 5);
+        Assert.Null(model.pathfinding.GetPathBetween(floor, platformSide, PathFinding.Parameters.None, 200));
+
+        TestGame.Click(backbone.gameUI.buildWindow.stairsTool);
+        Click(StairsTool.instance, new Coord(0, 2));
+        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("stairs").Count == 1, 300), "no stairs were built");
+        Assert.NotNull(model.pathfinding.GetPathBetween(floor, platformSide, PathFinding.Parameters.None, 200));
+    }
+
+    // A pump bought in the build window takes up the pipe tool, which joins it to two tanks.
+    [Fact]
+    public void PumpConnectsTwoTanks() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
+        Click(PlaceTool.instance, new Coord(1, 2));
+        Click(PlaceTool.instance, new Coord(5, 2));
+        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("tank_2_2").Count(t => t.inGameWorld) == 2, 300), "no tanks were bought");
+
+        TestGame.Click(OpenBuildButton(backbone, "equipmentButton", "pump", "pump"));
+        Click(PlaceTool.instance, new Coord(3, 5));
+        Assert.True(Engine.RunUntil(() => backbone.control.currentTool == PipeConnectorTool.instance, 300), "the pipe tool did not take the pump");
+        var pump = model.GetObjectsBySpecId("pump").Single();
+        Click(PipeConnectorTool.instance, new Coord(1, 2));
+        Assert.True(Engine.RunUntil(() => pump.pump.connectedToUID.Count == 1, 300), "the first tank was not connected");
+        Click(PipeConnectorTool.instance, new Coord(5, 2));
+        Assert.True(Engine.RunUntil(() => pump.pump.connectedToUID.Count == 2 && backbone.control.currentTool != PipeConnectorTool.instance, 300), "the second tank was not connected");
+
+        var tanks = model.GetObjectsBySpecId("tank_2_2");
+        Assert.NotNull(model.systemManager.GetPoolByNodeObject(tanks[0]));
+        Assert.Same(model.systemManager.GetPoolByNodeObject(tanks[0]), model.systemManager.GetPoolByNodeObject(tanks[1]));
+    }
 }
