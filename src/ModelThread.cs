@@ -262,8 +262,9 @@ public static class ModelThread {
 
     /// <summary>
     /// Asks the model thread to stop after the work or tick it is doing now. The returned routine
-    /// is for a coroutine to yield on: it ends once the thread has stopped, and then the model is
-    /// unassigned and the work still queued for it is dropped.
+    /// is for a coroutine to yield on: it ends once the thread has stopped, and then the work the
+    /// model handed to the render thread runs, the model is unassigned and the work still queued
+    /// for it is dropped.
     /// </summary>
     public static IEnumerator StopCurrentModel() {
         Runner stopping = runner;
@@ -278,6 +279,8 @@ public static class ModelThread {
         while (stopping != null && !stopping.exited) {
             yield return null;
         }
+        // What the model handed over before it stopped runs while the model is still there.
+        RenderThread.LateUpdate();
         model = null;
         renderThreadReady = false;
         ClearQueues();
