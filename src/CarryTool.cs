@@ -42,7 +42,7 @@ public class CarryTool : MouseTool {
                 }
             }
             else if (c.currentTool == this) {
-                ReturnToPreviousTool(returnTool);
+                ReturnToPreviousTool(this.returnTool);
             }
         });
     }

@@ -23,9 +23,7 @@ public class GeneralOptions : Layout
 		.Add(out limitSimulationSpeedDropdown).SetDropdownButtonStyle(StyleSheet.WindowDropdownButtonBackground).SetItemStyle(StyleSheet.OptionsDropdown).SetItemHeight(40).SetOnSelected(OnSelectLimitSimulation).Width(300).Height(40f).Finish();
 
 		languageDropdown.SetOptions(SS.GetAvailableLanguagesForDropdown());
-		string currentLanguage = GlobalSave.instance.GetGenericSetting<string>("language", null);
-		// With no saved language the id passed is null, so what shows depends on how SS handles a
-		// null language.
+		string currentLanguage = GlobalSave.instance.language;
 		languageDropdown.SetCurrentDropdownData(new DropdownData(currentLanguage, SS.GetForLanguage("languageName", currentLanguage),SS.GetForLanguage("font", currentLanguage)));
 
 		resolutionDropdown.SetOptions(Parameters.values.GetResolutions());

@@ -491,8 +491,8 @@ public class ObjectData
     /// <summary>
     /// Puts the object into the world: with assignToScene it gets its visual objects (vo, or new
     /// ones when vo is null) and the post-assign events first; without, the caller shows it later
-    /// (the placing animation assigns it at its end). Then AddedToGameWorld runs, the object and
-    /// its hosted children are in the world, and they are counted.
+    /// (the placing animation assigns it at its end). Then it is in the world and AddedToGameWorld
+    /// runs (a handler may remove it again), its hosted children join it, and they are counted.
     /// </summary>
     public void AddToGameWorld(bool assignToScene = true, VisualObject vo = null)
     {
@@ -504,8 +504,8 @@ public class ObjectData
             PostAssignToGameScene2();
         }
 
-        Do(Events.AddedToGameWorld);
         inGameWorld = true;
+        Do(Events.AddedToGameWorld);
 
         if (hosting != null)
         {
@@ -855,6 +855,20 @@ public class ObjectData
         DeleteChecks = null;
     }
 
+    ObjectData HostedTaskOwner(string eventName, ObjectData staff)
+    {
+        if (staff == null || staff.taskfinder == null || staff.taskfinder.currentTask == null)
+        {
+            return null;
+        }
+        Tasking.Task task = staff.taskfinder.currentTask.task;
+        if (task == null || task.eventId != eventName || task.parent.hosting == null || task.parent.hosting.hostObject != this)
+        {
+            return null;
+        }
+        return task.parent;
+    }
+
     void WarnUnexpectedHandler(string eventName, Registration r)
     {
         Debug.LogWarning("Handler for event '" + eventName + "' on object " + specId + " " + uid +
@@ -941,6 +955,14 @@ public class ObjectData
 
     public void Do<T>(string eventName, T param)
     {
+        // A staff member sent to the host of the object whose task it is (TaskfinderData.GotoTask)
+        // arrives at the host; the task's event goes on to that object.
+        ObjectData taskOwner = HostedTaskOwner(eventName, param as ObjectData);
+        if (taskOwner != null)
+        {
+            taskOwner.Do(eventName, param);
+            return;
+        }
         foreach (Registration r in GetRegistrations(eventName))
         {
             Action<T> handler = r.handler as Action<T>;

@@ -38,6 +38,7 @@ public class WallTool : AreaTool {
             model.floorObjectByCoord.Remove(c);
             model.pathfinding.SetCoordToFloor(c, false);
         }
+        model.playerData.zoneManager.RemoveCoordsFromAllZones(removeSet);
 
         Dictionary<Coord, ObjectData> walls = GetWallsByCoord(model);
         HashSet<CoordVisualObject> addWalls = new HashSet<CoordVisualObject>();

@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine.UI.ToggleGroup: of its active toggles at most one is on, and unless
-// allowSwitchOff is set the one that is on can't be turned off by itself.
+// allowSwitchOff is set the one that is on can't be turned off by itself. When the group is enabled,
+// only the first of its toggles that are on stays on (the first is turned on where none is and
+// switching off isn't allowed).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
@@ -25,6 +27,12 @@ namespace UnityEngine.UI {
         }
 
         public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
+
+        protected override void OnEnable() {
+            base.OnEnable();
+            if (!allowSwitchOff && !AnyTogglesOn() && toggles.Count != 0) { toggles[0].isOn = true; }
+            foreach (var t in toggles.Where(t => t.isOn).Skip(1).ToArray()) { t.isOn = false; }
+        }
 
         public void SetAllTogglesOff(bool sendCallback = true) {
             bool allowed = allowSwitchOff;
