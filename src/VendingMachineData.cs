@@ -71,7 +71,9 @@ public class VendingMachineData : ObjectDataChild {
 	}
 
 	private void AttractionViewedBy(ObjectData viewingObject){
-		if(!ItemData.DoesHostHaveItem(o, this.spec.itemSpec.id)){
+		// A guest who comes while another is being served is turned away rather than restarting
+		// the sale, which would leave both waiting.
+		if(!ItemData.DoesHostHaveItem(o, this.spec.itemSpec.id) || this.timer != -1){
 			return;
 		}
 		float margin = CalculateMargin();
