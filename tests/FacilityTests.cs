@@ -36,8 +36,9 @@ public class FacilityTests {
         PlaceTool.instance.MouseOver(at);
         PlaceTool.instance.MouseDownAt(at);
         PlaceTool.instance.MouseUpAt(at);
-        Assert.True(Until(() => model.GetObjectsBySpecId(id).Count > before, 300), id + " was not placed");
-        return model.GetObjectsBySpecId(id).Last();
+        ObjectData placed = null;
+        Assert.True(Until(() => (placed = model.GetObjectsBySpecId(id).Skip(before).FirstOrDefault()) != null, 300), id + " was not placed");
+        return placed;
     }
 
     // Hires, from the staff window's hire tab, the first candidate who has the skill.
@@ -72,8 +73,9 @@ public class FacilityTests {
 
     static ObjectData FirstGuest() {
         var model = ModelThread.model;
-        Assert.True(Until(() => model.GetObjectsByHasSpec("guest").Any(g => g.inGameWorld), 2000), "no guest came in");
-        return model.GetObjectsByHasSpec("guest").First(g => g.inGameWorld);
+        ObjectData guest = null;
+        Assert.True(Until(() => (guest = model.GetObjectsByHasSpec("guest").FirstOrDefault(g => g.inGameWorld)) != null, 2000), "no guest came in");
+        return guest;
     }
 
     static ObjectData Held(ObjectData host, string id) {
@@ -96,9 +98,11 @@ public class FacilityTests {
 
         var sales = model.playerData.resources.moneyHistoryByType.Last();
         Assert.True(Until(() => Held(guest, "cola") != null && sales[ResourceData.MoneyType.FoodAndDrinkSales] > 0, 3000), "the guest bought no cola");
+        // Binned once drunk: it goes before the time a guest with no bin in reach would drop it.
         var can = Held(guest, "cola");
-        Assert.True(Until(() => !can.isAlive, 3000), "the can was not thrown away");
-        Assert.Empty(model.GetObjectsBySpecId("rubbish"));
+        int drunk = 0;
+        Assert.True(Until(() => { if (can.isAlive) { drunk = can.item.useTimer; } return !can.isAlive; }, 3000), "the can was not thrown away");
+        Assert.InRange(drunk, can.GetSpec().item.consumptionTime, can.GetSpec().item.consumptionTime + can.GetSpec().item.dropTime - 1);
     }
 
     [Fact]
@@ -112,9 +116,11 @@ public class FacilityTests {
         // Each finished can is dropped on the floor by chance, so guests keep buying until one is.
         ObjectData rubbish = null;
         for (int i = 0; i < 100 && rubbish == null; i++) {
-            foreach (var g in model.GetObjectsByHasSpec("guest").Where(g => g.inGameWorld && !g.hosting.GetObjectsHostedOnMe().Any()).ToList()) {
-                MakeNeed(g, GuestData.Moodlet.thirst);
-            }
+            ModelThread.Do(() => {
+                foreach (var g in model.GetObjectsByHasSpec("guest").Where(g => g.inGameWorld && !g.hosting.GetObjectsHostedOnMe().Any())) {
+                    g.guest.moodlets[GuestData.Moodlet.thirst] = -1;
+                }
+            });
             Until(() => (rubbish = model.GetObjectsBySpecId("rubbish").FirstOrDefault()) != null, 60);
         }
         Assert.NotNull(rubbish);
@@ -150,8 +156,13 @@ public class FacilityTests {
         Assert.False(fish.animal.fed);
         int money = model.playerData.resources.money;
 
-        // The food the feeder's window offers, chosen as its dropdown does.
-        ModelThread.Do(() => feeder.autofeeder.SetFoodType("orangePellet"));
+        // The feeder's window offers the foods; picking one fills the feeder and feeds the tank.
+        var window = backbone.gameUI.windowManager.OpenWindow(feeder);
+        Engine.RunUntil(() => false, 60);
+        var food = TestGame.Field<DropdownWrapper>(window.GetComponentsInChildren<WindowComponents.Autofeeder>().Single(), "foodSelector");
+        TestGame.Click(food.button);
+        Engine.RunUntil(() => false, 10);
+        TestGame.Click(food.GetComponentsInChildren<FlatTextButton>().First(b => b.textWrapper.text.text == SS.Get("orangePellet")));
         Assert.True(Until(() => fish.animal.fed, 300), "the feeder fed nothing");
         Assert.True(feeder.autofeeder.contents > 0);
         Assert.True(model.playerData.resources.money < money);
