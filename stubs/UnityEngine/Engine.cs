@@ -98,7 +98,7 @@ namespace UnityEngine {
 
         static void StepCoroutines(bool endOfFrame) {
             inEndOfFrame = endOfFrame;
-            foreach (var mb in Live().OfType<MonoBehaviour>().ToArray()) {
+            foreach (var mb in Live().OfType<MonoBehaviour>().Where(mb => mb.coroutines.Count > 0).ToArray()) {
                 foreach (var c in mb.coroutines.ToArray()) {
                     if (c.finished || mb.destroyed || c.endOfFrame != endOfFrame || c.IsWaiting()) { continue; }
                     if ((endOfFrame ? c.steppedEndFrame : c.steppedFrame) == Time.frameCount) { continue; }

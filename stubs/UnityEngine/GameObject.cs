@@ -31,8 +31,20 @@ namespace UnityEngine {
         public Transform transform { get { return _transform; } }
 
         public bool activeSelf { get { return _activeSelf; } }
+        // Any change of active state, parent or destruction anywhere in the scene moves the version
+        // on; until then an object keeps the answer it last worked out (version and answer in one
+        // value, so that a read on another thread never pairs an answer with the wrong version).
+        internal static int hierarchyVersion;
+        int activeCache = -1;
         public bool activeInHierarchy {
-            get { return !destroyed && _activeSelf && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy); }
+            get {
+                int version = hierarchyVersion & 0x3FFFFFFF;
+                int cache = activeCache;
+                if (cache >> 1 == version) { return (cache & 1) != 0; }
+                bool active = !destroyed && _activeSelf && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
+                activeCache = version << 1 | (active ? 1 : 0);
+                return active;
+            }
         }
 
         public void SetActive(bool value) {
@@ -40,6 +52,7 @@ namespace UnityEngine {
             var affected = _transform.SelfAndDescendants().Select(t => t.gameObject).ToList();
             var wasActive = affected.Select(g => g.activeInHierarchy).ToList();
             _activeSelf = value;
+            hierarchyVersion++;
             for (int i = 0; i < affected.Count; i++) {
                 bool now = affected[i].activeInHierarchy;
                 if (now != wasActive[i]) { affected[i].ActiveChanged(now); }
@@ -64,6 +77,7 @@ namespace UnityEngine {
                     rt.TakeOver(_transform);
                     components[components.IndexOf(_transform)] = rt;
                     _transform = rt;
+                    hierarchyVersion++;
                 }
                 return _transform;
             }
@@ -154,6 +168,7 @@ namespace UnityEngine {
             _transform.SetParent(null, false);
             Engine.roots.Remove(this);
             destroyed = true;
+            hierarchyVersion++;
         }
     }
 }

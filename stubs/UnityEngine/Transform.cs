@@ -57,6 +57,7 @@ namespace UnityEngine {
             Quaternion rot = rotation;
             Siblings().Remove(Me());
             _parent = parent;
+            GameObject.hierarchyVersion++;
             Siblings().Add(Me());
             if (worldPositionStays) {
                 position = pos;
