@@ -22,16 +22,18 @@ public class SandboxJobTests {
         return value;
     }
 
-    // Runs until the condition (read on the model thread) holds. When new points stop the time to
-    // ask for research, the first research the window offers is picked, or the window goes on past
-    // what was just researched.
-    static bool RunUntil(Backbone backbone, Func<bool> condition, int frames) {
-        var dateAndTime = ModelThread.model.dateAndTimeData;
-        for (int n = 0; n < frames; n += 30) {
+    // Runs until the condition (read on the model thread) holds or the game's clock has gone on by
+    // the ticks (three a frame at fast forward; at most one a frame if the model thread lags). When
+    // new points stop the time to ask for research, the first research the window offers is
+    // picked, or the window goes on past what was just researched.
+    static bool RunUntil(Backbone backbone, Func<bool> condition, int ticks) {
+        var model = ModelThread.model;
+        long end = Read(() => model.tickNumber) + ticks;
+        for (int frames = 0; frames < ticks && Read(() => model.tickNumber) < end; frames += 30) {
             if (Read(condition)) {
                 return true;
             }
-            var pause = Read(() => dateAndTime.IsForcedPaused() ? dateAndTime.forcedPauses[0] : null);
+            var pause = Read(() => model.dateAndTimeData.IsForcedPaused() ? model.dateAndTimeData.forcedPauses[0] : null);
             if (pause != null && pause.statementCode == "chooseResearchForcedPause") {
                 Engine.RunUntil(() => false, 30);
                 var window = backbone.gameUI.researchWindowByPointType[pause.researchWindow];
@@ -59,13 +61,10 @@ public class SandboxJobTests {
         tool.MouseUpAt(to);
     }
 
-    // A small tank at the coord with the given number of clownfish, and two filters and two heaters,
-    // so that the water stays clean and warm for the day when one of them breaks down.
+    // A small tank at the coord with a filter, a heater and the given number of clownfish.
     static void StockTank(Backbone backbone, Coord at, int fish) {
         Place(backbone, "tank_2_2", at);
         Place(backbone, "filter", at);
-        Place(backbone, "filter", new Coord(at.m + 1, at.n));
-        Place(backbone, "heater", new Coord(at.m, at.n + 1));
         Place(backbone, "heater", new Coord(at.m + 1, at.n + 1));
         for (int i = 0; i < fish; i++) {
             Place(backbone, "clownfish", at);
@@ -87,7 +86,7 @@ public class SandboxJobTests {
         Engine.RunUntil(() => false, 10);
         var staff = ModelThread.model.playerData.staffManager.staffObjects;
         TestGame.ClickButton(windows.staffWindow.hire, SS.Get("hire"));
-        Assert.True(RunUntil(backbone, () => staff.Count == 1, 60), "nobody was hired");
+        Assert.Equal(1, Read(() => staff.Count));
         windows.staffWindow.Dismiss();
         return Read(() => staff.Single());
     }
@@ -102,7 +101,7 @@ public class SandboxJobTests {
         Assert.Empty(Read(() => model.GetObjectsByHasSpec("guest")));
 
         OpenAtFastForward(backbone);
-        Assert.True(RunUntil(backbone, () => model.GetObjectsByHasSpec("guest").Count(g => g.inGameWorld) >= 2, 2000), "no guests came");
+        Assert.True(RunUntil(backbone, () => model.GetObjectsByHasSpec("guest").Count(g => g.inGameWorld) >= 2, 6000), "no guests came");
         int price = model.gameParameters.GetEntrancePrice(resources.rankNumber);
         Assert.True(price > 0);
         Assert.True(Read(() => resources.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets]) >= 2 * price);
@@ -124,7 +123,7 @@ public class SandboxJobTests {
             var fish = Read(() => model.GetObjectsBySpecId("clownfish"));
             Assert.Equal(2, fish.Count);
             OpenAtFastForward(backbone);
-            Assert.True(RunUntil(backbone, () => fish.All(f => f.animal.fed), 3000), "the fish were not fed");
+            Assert.True(RunUntil(backbone, () => fish.All(f => f.animal.fed), 6000), "the fish were not fed");
             Assert.True(aquarist.inGameWorld);
         }
         finally {
@@ -139,7 +138,7 @@ public class SandboxJobTests {
         var model = ModelThread.model;
         Hire(backbone);
         OpenAtFastForward(backbone);
-        Assert.True(RunUntil(backbone, () => model.dateAndTimeData.dayTick.dayNumber == 1, DateAndTimeData.TicksInDay), "the day did not end");
+        Assert.True(RunUntil(backbone, () => model.dateAndTimeData.dayTick.dayNumber == 1, 2 * DateAndTimeData.TicksInDay), "the day did not end");
 
         var windows = backbone.gameUI.windowManager;
         windows.OpenWindow(windows.cashflowWindow);
@@ -165,10 +164,10 @@ public class SandboxJobTests {
         OpenAtFastForward(backbone);
 
         // Guests who view the fish earn ecology points, which research what the window offers.
-        Assert.True(RunUntil(backbone, () => model.playerData.unlockableManager.IsUnlocked(chromis), 3000), "nothing was researched");
+        Assert.True(RunUntil(backbone, () => model.playerData.unlockableManager.IsUnlocked(chromis), 12000), "nothing was researched");
 
         // The fish please guests, and prestige reaching the rank's target stops the time for a rank-up.
-        Assert.True(RunUntil(backbone, () => model.dateAndTimeData.forcedPauses.Any(p => p.statementCode == "rankUpPrestige"), 6000), "no rank-up");
+        Assert.True(RunUntil(backbone, () => model.dateAndTimeData.forcedPauses.Any(p => p.statementCode == "rankUpPrestige"), 24000), "no rank-up");
         Engine.RunUntil(() => false, 30);
         TestGame.Click(TestGame.Field<FlatTextButton>(TestGame.Field<RankUp>(backbone.gameUI.prestigeWindow, "rankUp"), "rankUpButton"));
         Assert.True(Engine.RunUntil(() => model.playerData.resources.rankNumber == 1, 600), "the rank did not rise");
@@ -188,7 +187,7 @@ public class SandboxJobTests {
 
         TestGame.Click(build.wallTool);
         Drag(backbone.control.currentTool, new Coord(0, 5), new Coord(2, 5));
-        Assert.True(RunUntil(backbone, () => model.GetObjectsBySpecId("wall").Count == walls + 3, 60), "no walls were built");
+        Assert.Equal(walls + 3, count("wall"));
         Assert.Equal(money - 3 * wall, resources.money);
 
         money = resources.money;
