@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The jobs of a sandbox game, played from the main menu: the aquarium opens and guests pay, a hired
+// aquarist feeds the fish, a day's money shows in the cashflow, points bring research and rank, and
+// building costs money. Time runs at the game bar's fast forward.
+public class SandboxJobTests {
+    // Reads the model on its own thread, between ticks, as the game's windows do. The model thread
+    // runs handed-over work without waiting for frames.
+    static T Read<T>(Func<T> read) {
+        T value = default(T);
+        bool done = false;
+        ModelThread.Do(() => {
+            value = read();
+            done = true;
+        });
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => done, 10000), "the model did not answer");
+        return value;
+    }
+
+    // Runs until the condition (read on the model thread) holds or the game's clock has gone on by
+    // the ticks (three a frame at fast forward; at most one a frame if the model thread lags). When
+    // new points stop the time to ask for research, the first research the window offers is
+    // picked, or the window goes on past what was just researched.
+    static bool RunUntil(Backbone backbone, Func<bool> condition, int ticks) {
+        var model = ModelThread.model;
+        long end = Read(() => model.tickNumber) + ticks;
+        for (int frames = 0; frames < ticks && Read(() => model.tickNumber) < end; frames += 30) {
+            if (Read(condition)) {
+                return true;
+            }
+            var pause = Read(() => model.dateAndTimeData.IsForcedPaused() ? model.dateAndTimeData.forcedPauses[0] : null);
+            if (pause != null && pause.statementCode == "chooseResearchForcedPause") {
+                Engine.RunUntil(() => false, 30);
+                var window = backbone.gameUI.researchWindowByPointType[pause.researchWindow];
+                var next = TestGame.Field<FlatTextButton>(window, "pickNextResearch");
+                TestGame.Click(next.gameObject.activeInHierarchy ? next : window.GetComponentsInChildren<ObjectInfoButton>().First());
+            }
+            Engine.RunUntil(() => false, 30);
+        }
+        return Read(condition);
+    }
+
+    // Buys an object of the spec where the map is clicked, as a build window button and a click do.
+    static void Place(Backbone backbone, string specId, Coord at) {
+        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs[specId]);
+        PlaceTool.instance.MouseOver(at);
+        PlaceTool.instance.MouseDownAt(at);
+        PlaceTool.instance.MouseUpAt(at);
+        Read(() => true);
+    }
+
+    static void Drag(MouseTool tool, Coord from, Coord to) {
+        tool.MouseOver(from);
+        tool.MouseDownAt(from);
+        tool.MouseOver(to);
+        tool.MouseUpAt(to);
+    }
+
+    // A small tank at the coord with a filter, a heater and the given number of clownfish.
+    static void StockTank(Backbone backbone, Coord at, int fish) {
+        Place(backbone, "tank_2_2", at);
+        Place(backbone, "filter", at);
+        Place(backbone, "heater", new Coord(at.m + 1, at.n + 1));
+        for (int i = 0; i < fish; i++) {
+            Place(backbone, "clownfish", at);
+        }
+    }
+
+    // The clock's first click opens the aquarium; then fast forward.
+    static void OpenAtFastForward(Backbone backbone) {
+        TestGame.Click(backbone.gameUI.gameBar.dateAndTimeControls);
+        TestGame.Click(backbone.gameUI.gameBar.fastForwardButton);
+        Assert.True(Read(() => ModelThread.model.GetObjectByTag("entrance").entrance.open), "the aquarium did not open");
+        Assert.Equal(GameBar.FastForwardSpeed, ModelThread.GetGameSpeed());
+    }
+
+    // Hires the aquarist that the staff window shows first.
+    static ObjectData Hire(Backbone backbone) {
+        var windows = backbone.gameUI.windowManager;
+        windows.OpenWindow(windows.staffWindow);
+        Engine.RunUntil(() => false, 10);
+        var staff = ModelThread.model.playerData.staffManager.staffObjects;
+        TestGame.ClickButton(windows.staffWindow.hire, SS.Get("hire"));
+        Assert.Equal(1, Read(() => staff.Count));
+        windows.staffWindow.Dismiss();
+        return Read(() => staff.Single());
+    }
+
+    [Fact]
+    public void ClockOpensTheAquariumAndGuestsComeInAndPayTickets() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        var resources = model.playerData.resources;
+        int money = resources.money;
+        Engine.RunUntil(() => false, 300);
+        Assert.Empty(Read(() => model.GetObjectsByHasSpec("guest")));
+
+        OpenAtFastForward(backbone);
+        Assert.True(RunUntil(backbone, () => model.GetObjectsByHasSpec("guest").Count(g => g.inGameWorld) >= 2, 6000), "no guests came");
+        int price = model.gameParameters.GetEntrancePrice(resources.rankNumber);
+        Assert.True(price > 0);
+        Assert.True(Read(() => resources.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets]) >= 2 * price);
+        Assert.True(resources.money >= money + 2 * price);
+    }
+
+    [Fact]
+    public void HiredAquaristFeedsTheFishOfTwoStockedTanks() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        var log = new StringWriter();
+        var console = Console.Error;
+        Console.SetError(TextWriter.Synchronized(log));
+        try {
+            StockTank(backbone, new Coord(1, 3), 1);
+            StockTank(backbone, new Coord(5, 3), 1);
+            Place(backbone, "foodBox", new Coord(1, 1));
+            var aquarist = Hire(backbone);
+            var fish = Read(() => model.GetObjectsBySpecId("clownfish"));
+            Assert.Equal(2, fish.Count);
+            OpenAtFastForward(backbone);
+            Assert.True(RunUntil(backbone, () => fish.All(f => f.animal.fed), 6000), "the fish were not fed");
+            Assert.True(aquarist.inGameWorld);
+        }
+        finally {
+            Console.SetError(console);
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    [Fact]
+    public void ADaysWagesAndTicketsShowInTheCashflow() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        Hire(backbone);
+        OpenAtFastForward(backbone);
+        Assert.True(RunUntil(backbone, () => model.dateAndTimeData.dayTick.dayNumber == 1, 2 * DateAndTimeData.TicksInDay), "the day did not end");
+
+        var windows = backbone.gameUI.windowManager;
+        windows.OpenWindow(windows.cashflowWindow);
+        Engine.RunUntil(() => false, 20);
+        var day = Read(() => new Dictionary<ResourceData.MoneyType, int>(model.playerData.resources.moneyHistoryByType[0]));
+        Assert.True(day[ResourceData.MoneyType.EntranceTickets] > 0);
+        Assert.True(day[ResourceData.MoneyType.StaffSalaries] < 0);
+        var rows = TestGame.Field<List<TextWrapperPanel>>(TestGame.Field<CashflowContent>(windows.cashflowWindow, "cashflow"), "rows");
+        Assert.Contains(Utility.GetMoneyString(day[ResourceData.MoneyType.EntranceTickets], 0.8f), rows[1].text.text);
+        Assert.Contains(Utility.GetMoneyString(day[ResourceData.MoneyType.StaffSalaries], 0.8f), rows[5].text.text);
+    }
+
+    [Fact]
+    public void PointsBringAResearchUnlockAndPrestigeARankUp() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        var chromis = backbone.store.allObjectSpecs["chromis"];
+        foreach (var at in new[] { new Coord(1, 2), new Coord(1, 4), new Coord(5, 2), new Coord(5, 4) }) {
+            StockTank(backbone, at, 4);
+        }
+        Place(backbone, "foodBox", new Coord(1, 0));
+        Hire(backbone);
+        OpenAtFastForward(backbone);
+
+        // Guests who view the fish earn ecology points, which research what the window offers.
+        Assert.True(RunUntil(backbone, () => model.playerData.unlockableManager.IsUnlocked(chromis), 12000), "nothing was researched");
+
+        // The fish please guests, and prestige reaching the rank's target stops the time for a rank-up.
+        Assert.True(RunUntil(backbone, () => model.dateAndTimeData.forcedPauses.Any(p => p.statementCode == "rankUpPrestige"), 24000), "no rank-up");
+        Engine.RunUntil(() => false, 30);
+        TestGame.Click(TestGame.Field<FlatTextButton>(TestGame.Field<RankUp>(backbone.gameUI.prestigeWindow, "rankUp"), "rankUpButton"));
+        Assert.True(Engine.RunUntil(() => model.playerData.resources.rankNumber == 1, 600), "the rank did not rise");
+    }
+
+    [Fact]
+    public void WallsAndNewFloorCostMoneyAndAreRefusedWithoutIt() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        var build = backbone.gameUI.buildWindow;
+        var resources = model.playerData.resources;
+        int wall = model.costData.GetCost("wall"), tile = model.costData.GetCost("tile");
+        Assert.True(wall > 0 && tile > 0);
+        Func<string, int> count = id => Read(() => model.GetObjectsBySpecId(id).Count);
+        int walls = count("wall"), tiles = count("tile");
+        int money = resources.money;
+
+        TestGame.Click(build.wallTool);
+        Drag(backbone.control.currentTool, new Coord(0, 5), new Coord(2, 5));
+        Assert.Equal(walls + 3, count("wall"));
+        Assert.Equal(money - 3 * wall, resources.money);
+
+        money = resources.money;
+        TestGame.Click(build.expandTool);
+        Drag(backbone.control.currentTool, new Coord(8, 0), new Coord(9, 2));
+        Assert.True(Engine.RunUntil(() => !TestGame.Field<bool>(CarveTool.instance, "busy"), 600), "the floor was not expanded");
+        Assert.Equal(tiles + 6, count("tile"));
+        Assert.Equal(money - 6 * tile, resources.money);
+        walls = count("wall");
+
+        // With less money than a tile costs, the floor stays as it is, and so does a wall's line.
+        Read(() => resources.money = tile - 1);
+        Drag(backbone.control.currentTool, new Coord(10, 0), new Coord(10, 2));
+        Assert.True(Engine.RunUntil(() => !TestGame.Field<bool>(CarveTool.instance, "busy"), 600));
+        TestGame.Click(build.wallTool);
+        Drag(backbone.control.currentTool, new Coord(0, 4), new Coord(2, 4));
+        Engine.RunUntil(() => false, 30);
+        Assert.Equal(tiles + 6, count("tile"));
+        Assert.Equal(walls, count("wall"));
+        Assert.Equal(tile - 1, resources.money);
+        Assert.Equal(SS.Get("notEnoughMoney"), TestGame.Field<TextWrapper>(backbone.gameUI.notificationBox, "textWrapper").text.text);
+    }
+}
