@@ -179,15 +179,17 @@ public class SandboxJobTests {
         var model = ModelThread.model;
         var build = backbone.gameUI.buildWindow;
         var resources = model.playerData.resources;
-        int wall = model.costData.GetCost("wall"), tile = model.costData.GetCost("tile");
+        // The walls button builds the partition tool's wall.
+        string wallId = PartitionTool.instance.GetSpec().id;
+        int wall = model.costData.GetCost(wallId), tile = model.costData.GetCost("tile");
         Assert.True(wall > 0 && tile > 0);
         Func<string, int> count = id => Read(() => model.GetObjectsBySpecId(id).Count);
-        int walls = count("wall"), tiles = count("tile");
+        int walls = count(wallId), tiles = count("tile");
         int money = resources.money;
 
         TestGame.Click(build.wallTool);
         Drag(backbone.control.currentTool, new Coord(0, 5), new Coord(2, 5));
-        Assert.Equal(walls + 3, count("wall"));
+        Assert.Equal(walls + 3, count(wallId));
         Assert.Equal(money - 3 * wall, resources.money);
 
         money = resources.money;
@@ -196,7 +198,7 @@ public class SandboxJobTests {
         Assert.True(Engine.RunUntil(() => !TestGame.Field<bool>(CarveTool.instance, "busy"), 600), "the floor was not expanded");
         Assert.Equal(tiles + 6, count("tile"));
         Assert.Equal(money - 6 * tile, resources.money);
-        walls = count("wall");
+        walls = count(wallId);
 
         // With less money than a tile costs, the floor stays as it is, and so does a wall's line.
         Read(() => resources.money = tile - 1);
@@ -206,7 +208,7 @@ public class SandboxJobTests {
         Drag(backbone.control.currentTool, new Coord(0, 4), new Coord(2, 4));
         Engine.RunUntil(() => false, 30);
         Assert.Equal(tiles + 6, count("tile"));
-        Assert.Equal(walls, count("wall"));
+        Assert.Equal(walls, count(wallId));
         Assert.Equal(tile - 1, resources.money);
         Assert.Equal(SS.Get("notEnoughMoney"), TestGame.Field<TextWrapper>(backbone.gameUI.notificationBox, "textWrapper").text.text);
     }
