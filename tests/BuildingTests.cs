@@ -5,12 +5,6 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 public class BuildingTests {
-    static void Click(MouseTool tool, Coord c) {
-        tool.MouseOver(c);
-        tool.MouseDownAt(c);
-        tool.MouseUpAt(c);
-    }
-
     // Opens a category of the build window, picks its tag and returns the button of the spec.
     static ObjectInfoButton OpenBuildButton(Backbone backbone, string category, string tag, string specId) {
         BuildWindow window = backbone.gameUI.buildWindow;
@@ -24,6 +18,14 @@ public class BuildingTests {
         return buttons.First(b => b.spec.id == specId);
     }
 
+    // The livestock button lists the animals unlocked at the start; a click picks one up to place.
+    [Fact]
+    public void LivestockButtonListsTheAnimals() {
+        var backbone = TestGame.StartSandbox();
+        TestGame.Click(OpenBuildButton(backbone, "livestockButton", "fish", "clownfish"));
+        Assert.Equal("clownfish", PlaceTool.instance.currentSpec.id);
+    }
+
     // Builds a partition wall with the walls button and paints it with the build window's paint.
     [Fact]
     public void PaintToolPaintsAWall() {
@@ -31,14 +33,14 @@ public class BuildingTests {
         var model = ModelThread.model;
         TestGame.Click(backbone.gameUI.buildWindow.wallTool);
         Assert.Same(PartitionTool.instance, backbone.control.currentTool);
-        Click(PartitionTool.instance, new Coord(6, 3));
+        TestGame.Use(PartitionTool.instance, new Coord(6, 3));
         ObjectData wall = null;
         Assert.True(Engine.RunUntil(() => (wall = model.GetObjectsBySpecId("partition").SingleOrDefault()) != null && wall.inGameWorld && wall.paintable.theme == "theme_1", 300), "no wall was built");
 
         TestGame.Click(OpenBuildButton(backbone, "layoutButton", "paint", "paint_theme_2"));
         Assert.Same(PaintTool.instance, backbone.control.currentTool);
         int money = model.playerData.resources.money;
-        Click(PaintTool.instance, new Coord(6, 3));
+        TestGame.Use(PaintTool.instance, new Coord(6, 3));
         Assert.True(Engine.RunUntil(() => wall.paintable.theme == "theme_2", 300), "the wall was not painted");
         Assert.True(model.playerData.resources.money < money);
     }
@@ -66,21 +68,21 @@ public class BuildingTests {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
         TestGame.Click(OpenBuildButton(backbone, "tankButton", "tank", "tankTall_2_2"));
-        Click(PlaceTool.instance, new Coord(2, 2));
+        TestGame.Use(PlaceTool.instance, new Coord(2, 2));
         ObjectData tank = null;
         Assert.True(Engine.RunUntil(() => (tank = model.GetObjectsBySpecId("tankTall_2_2").SingleOrDefault()) != null && tank.inGameWorld, 300), "no tank was bought");
         Assert.False(tank.map.IsAccessibleCoord('c', true));
 
         var platformSide = new Coord(1, 2);
         TestGame.Click(backbone.gameUI.buildWindow.platformTool);
-        Click(PlatformTool.instance, platformSide);
+        TestGame.Use(PlatformTool.instance, platformSide);
         Assert.True(Engine.RunUntil(() => model.pathfinding.GetHeightLevel(platformSide) == 2, 300), "no platform was built");
         Assert.True(tank.map.IsAccessibleCoord('c', true));
         var floor = new Coord(0, 5);
         Assert.Null(model.pathfinding.GetPathBetween(floor, platformSide, PathFinding.Parameters.None, 200));
 
         TestGame.Click(backbone.gameUI.buildWindow.stairsTool);
-        Click(StairsTool.instance, new Coord(0, 2));
+        TestGame.Use(StairsTool.instance, new Coord(0, 2));
         Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("stairs").Count == 1, 300), "no stairs were built");
         Assert.NotNull(model.pathfinding.GetPathBetween(floor, platformSide, PathFinding.Parameters.None, 200));
     }
@@ -91,17 +93,17 @@ public class BuildingTests {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
         PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
-        Click(PlaceTool.instance, new Coord(1, 2));
-        Click(PlaceTool.instance, new Coord(5, 2));
+        TestGame.Use(PlaceTool.instance, new Coord(1, 2));
+        TestGame.Use(PlaceTool.instance, new Coord(5, 2));
         Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("tank_2_2").Count(t => t.inGameWorld) == 2, 300), "no tanks were bought");
 
         TestGame.Click(OpenBuildButton(backbone, "equipmentButton", "pump", "pump"));
-        Click(PlaceTool.instance, new Coord(3, 5));
+        TestGame.Use(PlaceTool.instance, new Coord(3, 5));
         Assert.True(Engine.RunUntil(() => backbone.control.currentTool == PipeConnectorTool.instance, 300), "the pipe tool did not take the pump");
         var pump = model.GetObjectsBySpecId("pump").Single();
-        Click(PipeConnectorTool.instance, new Coord(1, 2));
+        TestGame.Use(PipeConnectorTool.instance, new Coord(1, 2));
         Assert.True(Engine.RunUntil(() => pump.pump.connectedToUID.Count == 1, 300), "the first tank was not connected");
-        Click(PipeConnectorTool.instance, new Coord(5, 2));
+        TestGame.Use(PipeConnectorTool.instance, new Coord(5, 2));
         Assert.True(Engine.RunUntil(() => pump.pump.connectedToUID.Count == 2 && backbone.control.currentTool != PipeConnectorTool.instance, 300), "the second tank was not connected");
 
         var tanks = model.GetObjectsBySpecId("tank_2_2");

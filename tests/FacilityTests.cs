@@ -41,23 +41,6 @@ public class FacilityTests {
         return placed;
     }
 
-    // Hires, from the staff window's hire tab, the first candidate who has the skill.
-    static ObjectData Hire(Backbone backbone, string skill) {
-        var windows = backbone.gameUI.windowManager;
-        if (!windows.staffWindow.gameObject.activeInHierarchy) {
-            windows.OpenWindow(windows.staffWindow);
-        }
-        Engine.RunUntil(() => false, 10);
-        var candidates = ModelThread.model.staffManager.GetAvailableStaff();
-        int i = candidates.FindIndex(o => o.staff.priorities.ContainsKey(skill));
-        var chosen = candidates[i];
-        windows.staffWindow.hire.SetStaff(i);
-        Engine.RunUntil(() => false, 10);
-        TestGame.Click(windows.staffWindow.hire.GetComponentsInChildren<FlatTextButton>().First());
-        Assert.True(Until(() => chosen.inGameWorld, 300), "the staff member did not come in");
-        return chosen;
-    }
-
     // Runs frames until the condition holds; the model runs on its own thread, so a read that meets
     // a collection while the model changes it counts as not yet.
     static bool Until(System.Func<bool> condition, int frames) {
@@ -125,7 +108,7 @@ public class FacilityTests {
         }
         Assert.NotNull(rubbish);
 
-        var cleaner = Hire(backbone, "cleaning");
+        var cleaner = TestGame.Hire(backbone, "cleaning");
         Assert.True(Until(() => !rubbish.isAlive, 3000), "the rubbish was not swept");
         Assert.NotNull(Held(cleaner, "26_broom"));
     }
@@ -135,7 +118,7 @@ public class FacilityTests {
         var backbone = StartAtRank4();
         Place(backbone, "toolCupboard", 6, 1);
         var table = Place(backbone, "picnicTable", 5, 4);
-        var cleaner = Hire(backbone, "cleaning");
+        var cleaner = TestGame.Hire(backbone, "cleaning");
         OpenAtFastForward(backbone);
         var guest = FirstGuest();
         MakeNeed(guest, GuestData.Moodlet.energy);
@@ -175,7 +158,7 @@ public class FacilityTests {
         var seahorse = Place(backbone, "seahorse", 1, 3);
         var culture = Place(backbone, "brineShrimpCulture", 0, 1);
         Place(backbone, "foodBox", 7, 1);
-        Hire(backbone, "feeding");
+        TestGame.Hire(backbone, "feeding");
         OpenAtFastForward(backbone);
 
         Assert.True(Until(() => seahorse.animal.fed, 3000), "the seahorse got no brine shrimp");

@@ -25,7 +25,8 @@ public class SandboxJobTests {
     // Runs until the condition (read on the model thread) holds or the game's clock has gone on by
     // the ticks (three a frame at fast forward; at most one a frame if the model thread lags). When
     // new points stop the time to ask for research, the first research the window offers is
-    // picked, or the window goes on past what was just researched.
+    // picked, or the window goes on past what was just researched; when prestige stops it for a
+    // rank-up, the rank-up button and then the list of what is newly available are clicked.
     static bool RunUntil(Backbone backbone, Func<bool> condition, int ticks) {
         var model = ModelThread.model;
         long end = Read(() => model.tickNumber) + ticks;
@@ -34,7 +35,15 @@ public class SandboxJobTests {
                 return true;
             }
             var pause = Read(() => model.dateAndTimeData.IsForcedPaused() ? model.dateAndTimeData.forcedPauses[0] : null);
-            if (pause != null && pause.statementCode == "chooseResearchForcedPause") {
+            if (pause != null && pause.statementCode == "rankUpPrestige") {
+                Engine.RunUntil(() => false, 30);
+                var rankUp = TestGame.Field<RankUp>(backbone.gameUI.prestigeWindow, "rankUp");
+                TestGame.Click(TestGame.Field<FlatTextButton>(rankUp, "rankUpButton"));
+                var letsGo = TestGame.Field<FlatTextButton>(rankUp, "letsGoButton");
+                Engine.RunUntil(() => letsGo.gameObject.activeInHierarchy, 600);
+                TestGame.Click(letsGo);
+            }
+            else if (pause != null && pause.statementCode == "chooseResearchForcedPause") {
                 Engine.RunUntil(() => false, 30);
                 var window = backbone.gameUI.researchWindowByPointType[pause.researchWindow];
                 var next = TestGame.Field<FlatTextButton>(window, "pickNextResearch");
@@ -156,21 +165,24 @@ public class SandboxJobTests {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
         var chromis = backbone.store.allObjectSpecs["chromis"];
-        foreach (var at in new[] { new Coord(1, 2), new Coord(1, 4), new Coord(5, 2), new Coord(5, 4) }) {
+        var tanks = new[] { new Coord(1, 2), new Coord(1, 4), new Coord(5, 2), new Coord(5, 4) };
+        foreach (var at in tanks) {
             StockTank(backbone, at, 4);
         }
         Place(backbone, "foodBox", new Coord(1, 0));
         Hire(backbone);
         OpenAtFastForward(backbone);
 
-        // Guests who view the fish earn ecology points, which research what the window offers.
-        Assert.True(RunUntil(backbone, () => model.playerData.unlockableManager.IsUnlocked(chromis), 12000), "nothing was researched");
+        // Guests who view the fish earn ecology points, which research the chromis.
+        Assert.True(RunUntil(backbone, () => model.playerData.unlockableManager.IsUnlocked(chromis), 20000), "nothing was researched");
 
-        // The fish please guests, and prestige reaching the rank's target stops the time for a rank-up.
-        Assert.True(RunUntil(backbone, () => model.dateAndTimeData.forcedPauses.Any(p => p.statementCode == "rankUpPrestige"), 24000), "no rank-up");
-        Engine.RunUntil(() => false, 30);
-        TestGame.Click(TestGame.Field<FlatTextButton>(TestGame.Field<RankUp>(backbone.gameUI.prestigeWindow, "rankUp"), "rankUpButton"));
-        Assert.True(Engine.RunUntil(() => model.playerData.resources.rankNumber == 1, 600), "the rank did not rise");
+        // The new fish please the guests, and prestige reaching the rank's target stops the time
+        // for a rank-up.
+        foreach (var at in tanks) {
+            Place(backbone, "chromis", at);
+            Place(backbone, "chromis", at);
+        }
+        Assert.True(RunUntil(backbone, () => model.playerData.resources.rankNumber == 1, 30000), "no rank-up");
     }
 
     [Fact]

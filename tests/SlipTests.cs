@@ -5,12 +5,6 @@ using UnityEngine;
 using Xunit;
 
 public class SlipTests {
-    static void Click(MouseTool tool, Coord c) {
-        tool.MouseOver(c);
-        tool.MouseDownAt(c);
-        tool.MouseUpAt(c);
-    }
-
     static void Drag(MouseTool tool, Coord from, Coord to) {
         tool.MouseOver(from);
         tool.MouseDownAt(from);
@@ -22,7 +16,7 @@ public class SlipTests {
         var model = ModelThread.model;
         int before = model.GetObjectsBySpecId(specId).Count;
         PlaceTool.instance.SetSpec(Backbone.instance.store.allObjectSpecs[specId]);
-        Click(PlaceTool.instance, c);
+        TestGame.Use(PlaceTool.instance, c);
         Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId(specId).Count > before, 300), "no " + specId + " was placed");
         Engine.RunUntil(() => false, 60);
         return model.GetObjectsBySpecId(specId).Last();
@@ -35,16 +29,16 @@ public class SlipTests {
         var tank = Place("tank_2_2", new Coord(2, 2));
 
         backbone.control.currentTool = MoveTool.instance;
-        Click(MoveTool.instance, new Coord(2, 2));
+        TestGame.Use(MoveTool.instance, new Coord(2, 2));
         Assert.True(Engine.RunUntil(() => backbone.control.currentTool == CarryTool.instance, 300), "nothing was picked up");
-        Click(CarryTool.instance, new Coord(5, 3));
+        TestGame.Use(CarryTool.instance, new Coord(5, 3));
         Assert.True(Engine.RunUntil(() => tank.inGameWorld, 300), "the tank was not put down");
         Engine.RunUntil(() => false, 30);
         Assert.Same(MoveTool.instance, backbone.control.currentTool);
 
         // The sand takes itself away once in the tank, and leaves its sand there.
         PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["sand"]);
-        Click(PlaceTool.instance, new Coord(5, 3));
+        TestGame.Use(PlaceTool.instance, new Coord(5, 3));
         Assert.True(Engine.RunUntil(() => tank.tank.sandTexture == "sand", 300), "the tank's sand was not set");
         Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("sand").Count == 0, 60), "the sand stayed");
         Assert.Equal(0, model.objectsInGameWorldCounts["sand"]);

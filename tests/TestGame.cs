@@ -20,6 +20,8 @@ static class TestGame {
     // Starts the scene as a new process would, with the given home folder.
     public static Backbone Start(string home) {
         Engine.Reset();
+        // A new process has fresh mouse tools and no model.
+        MouseTool.Clear();
         ModelThread.AssignNewModel(null);
         Environment.SetEnvironmentVariable("HOME", home);
         return Scene.Build(AppContext.BaseDirectory);
@@ -56,6 +58,23 @@ static class TestGame {
         tool.MouseOver(c);
         tool.MouseDownAt(c);
         tool.MouseUpAt(c);
+    }
+
+    // Hires, from the staff window's hire tab, the first candidate who has the skill.
+    public static ObjectData Hire(Backbone backbone, string skill) {
+        var windows = backbone.gameUI.windowManager;
+        if (!windows.staffWindow.gameObject.activeInHierarchy) {
+            windows.OpenWindow(windows.staffWindow);
+        }
+        Engine.RunUntil(() => false, 10);
+        var candidates = ModelThread.model.staffManager.GetAvailableStaff();
+        int i = candidates.FindIndex(o => o.staff.priorities.ContainsKey(skill));
+        var chosen = candidates[i];
+        windows.staffWindow.hire.SetStaff(i);
+        Engine.RunUntil(() => false, 10);
+        TestGame.Click(windows.staffWindow.hire.GetComponentsInChildren<FlatTextButton>().First());
+        Assert.True(Engine.RunUntil(() => chosen.inGameWorld, 300), "the staff member did not come in");
+        return chosen;
     }
 
     // Clicks the button of a dialog whose text is the given one.
