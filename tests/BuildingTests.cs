@@ -35,7 +35,7 @@ public class BuildingTests {
         Assert.Same(PartitionTool.instance, backbone.control.currentTool);
         TestGame.Use(PartitionTool.instance, new Coord(6, 3));
         ObjectData wall = null;
-        Assert.True(Engine.RunUntil(() => (wall = model.GetObjectsBySpecId("partition").SingleOrDefault()) != null && wall.inGameWorld && wall.paintable.theme == "theme_1", 300), "no wall was built");
+        Assert.True(Engine.RunUntil(() => (wall = TestGame.Read(() => model.GetObjectsBySpecId("partition").SingleOrDefault())) != null && wall.inGameWorld && wall.paintable.theme == "theme_1", 300), "no wall was built");
 
         TestGame.Click(OpenBuildButton(backbone, "layoutButton", "paint", "paint_theme_2"));
         Assert.Same(PaintTool.instance, backbone.control.currentTool);
@@ -70,7 +70,7 @@ public class BuildingTests {
         TestGame.Click(OpenBuildButton(backbone, "tankButton", "tank", "tankTall_2_2"));
         TestGame.Use(PlaceTool.instance, new Coord(2, 2));
         ObjectData tank = null;
-        Assert.True(Engine.RunUntil(() => (tank = model.GetObjectsBySpecId("tankTall_2_2").SingleOrDefault()) != null && tank.inGameWorld, 300), "no tank was bought");
+        Assert.True(Engine.RunUntil(() => (tank = TestGame.Read(() => model.GetObjectsBySpecId("tankTall_2_2").SingleOrDefault())) != null && tank.inGameWorld, 300), "no tank was bought");
         Assert.False(tank.map.IsAccessibleCoord('c', true));
 
         var platformSide = new Coord(1, 2);
@@ -83,7 +83,7 @@ public class BuildingTests {
 
         TestGame.Click(backbone.gameUI.buildWindow.stairsTool);
         TestGame.Use(StairsTool.instance, new Coord(0, 2));
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("stairs").Count == 1, 300), "no stairs were built");
+        Assert.True(Engine.RunUntil(() => TestGame.Read(() => model.GetObjectsBySpecId("stairs").Count) == 1, 300), "no stairs were built");
         Assert.NotNull(model.pathfinding.GetPathBetween(floor, platformSide, PathFinding.Parameters.None, 200));
     }
 
@@ -95,18 +95,18 @@ public class BuildingTests {
         PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
         TestGame.Use(PlaceTool.instance, new Coord(1, 2));
         TestGame.Use(PlaceTool.instance, new Coord(5, 2));
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("tank_2_2").Count(t => t.inGameWorld) == 2, 300), "no tanks were bought");
+        Assert.True(Engine.RunUntil(() => TestGame.Read(() => model.GetObjectsBySpecId("tank_2_2").Count(t => t.inGameWorld)) == 2, 300), "no tanks were bought");
 
         TestGame.Click(OpenBuildButton(backbone, "equipmentButton", "pump", "pump"));
         TestGame.Use(PlaceTool.instance, new Coord(3, 5));
         Assert.True(Engine.RunUntil(() => backbone.control.currentTool == PipeConnectorTool.instance, 300), "the pipe tool did not take the pump");
-        var pump = model.GetObjectsBySpecId("pump").Single();
+        var pump = TestGame.Read(() => model.GetObjectsBySpecId("pump").Single());
         TestGame.Use(PipeConnectorTool.instance, new Coord(1, 2));
         Assert.True(Engine.RunUntil(() => pump.pump.connectedToUID.Count == 1, 300), "the first tank was not connected");
         TestGame.Use(PipeConnectorTool.instance, new Coord(5, 2));
         Assert.True(Engine.RunUntil(() => pump.pump.connectedToUID.Count == 2 && backbone.control.currentTool != PipeConnectorTool.instance, 300), "the second tank was not connected");
 
-        var tanks = model.GetObjectsBySpecId("tank_2_2");
+        var tanks = TestGame.Read(() => model.GetObjectsBySpecId("tank_2_2"));
         Assert.NotNull(model.systemManager.GetPoolByNodeObject(tanks[0]));
         Assert.Same(model.systemManager.GetPoolByNodeObject(tanks[0]), model.systemManager.GetPoolByNodeObject(tanks[1]));
     }

@@ -43,10 +43,7 @@ public class CampaignTests {
         Assert.Equal("Build a small tank (0/1)", shown());
 
         PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
-        var c = new Coord(2, 2);
-        PlaceTool.instance.MouseOver(c);
-        PlaceTool.instance.MouseDownAt(c);
-        PlaceTool.instance.MouseUpAt(c);
+        TestGame.Use(PlaceTool.instance, new Coord(2, 2));
         Assert.True(Engine.RunUntil(() => backbone.mainMenu.gameObject.activeSelf && ModelThread.model == null, 2000), "the level did not end");
         Assert.Equal(new[] { "1. First tank", "2. First fish" }, Labels(backbone));
 

@@ -29,16 +29,7 @@ public class FacilityTests {
     }
 
     static ObjectData Place(Backbone backbone, string id, int m, int n) {
-        var model = ModelThread.model;
-        int before = model.GetObjectsBySpecId(id).Count;
-        var at = new Coord(m, n);
-        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs[id]);
-        PlaceTool.instance.MouseOver(at);
-        PlaceTool.instance.MouseDownAt(at);
-        PlaceTool.instance.MouseUpAt(at);
-        ObjectData placed = null;
-        Assert.True(Until(() => (placed = model.GetObjectsBySpecId(id).Skip(before).FirstOrDefault()) != null, 300), id + " was not placed");
-        return placed;
+        return TestGame.Place(backbone, id, new Coord(m, n));
     }
 
     // Runs frames until the condition holds; the model runs on its own thread, so a read that meets

@@ -23,10 +23,7 @@ public class HoverTests {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
         var tank = new Coord(2, 2);
-        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
-        PlaceTool.instance.MouseOver(tank);
-        PlaceTool.instance.MouseDownAt(tank);
-        Assert.True(Engine.RunUntil(() => model.GetImmobileObjectAtCoord(tank) != null, 300), "no tank was bought");
+        TestGame.Place(backbone, "tank_2_2", tank);
 
         // A clownfish from the build menu: the tank would grow by its size.
         var hover = backbone.gameUI.changeHover;
@@ -36,9 +33,7 @@ public class HoverTests {
         Assert.True(Hover(PlaceTool.instance, new Coord(6, 6), hover, false), "the change hover stayed");
 
         // The same clownfish, bought and picked up again, carried over its tank.
-        PlaceTool.instance.MouseDownAt(tank);
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("clownfish").Count == 1, 300), "no clownfish was bought");
-        MoveTool.instance.PickUp(model.GetObjectsBySpecId("clownfish").Single());
+        MoveTool.instance.PickUp(TestGame.Place(backbone, "clownfish", tank));
         Assert.True(Engine.RunUntil(() => backbone.control.currentTool == CarryTool.instance, 300), "the clownfish was not picked up");
         Assert.True(Hover(CarryTool.instance, tank, hover, true), "the change hover did not show for the carried clownfish");
         Assert.True(Hover(CarryTool.instance, new Coord(6, 6), hover, false), "the change hover stayed");

@@ -86,12 +86,8 @@ public class MenuTests {
     [Fact]
     public void AClickOnATankOpensItsWindowWithItsContents() {
         var backbone = TestGame.StartSandbox();
-        var model = ModelThread.model;
-        foreach (var specId in new[] { "tank_2_2", "filter" }) {
-            PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs[specId]);
-            TestGame.Use(PlaceTool.instance, new Coord(2, 2));
-            Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId(specId).Count == 1, 300), "no " + specId + " was placed");
-        }
+        TestGame.Place(backbone, "tank_2_2", new Coord(2, 2));
+        TestGame.Place(backbone, "filter", new Coord(2, 2));
 
         backbone.control.currentTool = NoTool.instance;
         NoTool.instance.MouseOver(new Coord(2, 3));
@@ -108,16 +104,14 @@ public class MenuTests {
     public void TheLevelEditorRewritesALevelThatThenLoadsAsAGame() {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
-        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
-        TestGame.Use(PlaceTool.instance, new Coord(2, 2));
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("tank_2_2").Count == 1, 300), "no tank was placed");
+        TestGame.Place(backbone, "tank_2_2", new Coord(2, 2));
 
         var level = Path.Combine(Directory.CreateTempSubdirectory("level").FullName, "level.sav");
         CopySandboxMapTo(level);
         LevelEditor.OverwriteLevel(level);
 
         backbone.Load(level, true);
-        Assert.True(Engine.RunUntil(() => ModelThread.model != model && !backbone.initialisingNewGame && ModelThread.model.GetObjectsBySpecId("tile").Count > 0, 2000), "the level did not load");
-        Assert.Single(ModelThread.model.GetObjectsBySpecId("tank_2_2"));
+        Assert.True(Engine.RunUntil(() => ModelThread.model != model && !backbone.initialisingNewGame && TestGame.Read(() => ModelThread.model.GetObjectsBySpecId("tile").Count) > 0, 2000), "the level did not load");
+        Assert.Single(TestGame.Read(() => ModelThread.model.GetObjectsBySpecId("tank_2_2")));
     }
 }

@@ -4,16 +4,6 @@ using UnityEngine;
 using Xunit;
 
 public class ModelTests {
-    static ObjectData BuyTank(Backbone backbone, Coord at) {
-        var model = ModelThread.model;
-        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
-        PlaceTool.instance.MouseOver(at);
-        PlaceTool.instance.MouseDownAt(at);
-        PlaceTool.instance.MouseUpAt(at);
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("tank_2_2").Count == 1, 300), "no tank was placed");
-        return model.GetObjectsBySpecId("tank_2_2").Single();
-    }
-
     [Fact]
     public void StoreLoadsTheGameDataObjectsAndStrings() {
         var backbone = TestGame.StartToMainMenu();
@@ -41,20 +31,23 @@ public class ModelTests {
     public void PathGoesAroundAnObjectInTheWay() {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
-        var tank = BuyTank(backbone, new Coord(2, 2));
+        var tank = TestGame.Place(backbone, "tank_2_2", new Coord(2, 2));
         Engine.RunUntil(() => false, 30);
-        var blocked = new HashSet<Coord>();
-        for (int m = -2; m < 10; m++) {
-            for (int n = -2; n < 10; n++) {
-                if (model.GetImmobileObjectAtCoord(new Coord(m, n)) == tank) { blocked.Add(new Coord(m, n)); }
+        var blocked = TestGame.Read(() => {
+            var cells = new HashSet<Coord>();
+            for (int m = -2; m < 10; m++) {
+                for (int n = -2; n < 10; n++) {
+                    if (model.GetImmobileObjectAtCoord(new Coord(m, n)) == tank) { cells.Add(new Coord(m, n)); }
+                }
             }
-        }
+            return cells;
+        });
         Assert.NotEmpty(blocked);
         int row = blocked.First().n;
         var from = new Coord(blocked.Min(c => c.m) - 1, row);
         var to = new Coord(blocked.Max(c => c.m) + 1, row);
 
-        var path = model.pathfinding.GetPathBetween(from, to, PathFinding.Parameters.None, 0);
+        var path = TestGame.Read(() => model.pathfinding.GetPathBetween(from, to, PathFinding.Parameters.None, 0));
 
         Assert.NotNull(path);
         Assert.Equal(to, path.Last());
@@ -65,8 +58,8 @@ public class ModelTests {
     public void SavedGameLoadsBackWithTheSameObjects() {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
-        BuyTank(backbone, new Coord(2, 2));
-        var before = model.objects.Select(o => o.uid + " " + o.specId).OrderBy(s => s).ToList();
+        TestGame.Place(backbone, "tank_2_2", new Coord(2, 2));
+        var before = TestGame.Read(() => model.objects.Select(o => o.uid + " " + o.specId).OrderBy(s => s).ToList());
         bool saved = false;
         model.SaveFromRenderThread("test", null, () => saved = true);
         Assert.True(Engine.RunUntil(() => saved, 300), "not saved");
@@ -74,7 +67,7 @@ public class ModelTests {
         backbone.Load("test");
         Assert.True(Engine.RunUntil(() => ModelThread.model != null && ModelThread.model != model && !backbone.initialisingNewGame, 2000), "not loaded");
 
-        var after = ModelThread.model.objects.Select(o => o.uid + " " + o.specId).OrderBy(s => s).ToList();
+        var after = TestGame.Read(() => ModelThread.model.objects.Select(o => o.uid + " " + o.specId).OrderBy(s => s).ToList());
         Assert.Equal(before, after);
     }
 }

@@ -9,19 +9,6 @@ using Xunit;
 // aquarist feeds the fish, a day's money shows in the cashflow, points bring research and rank, and
 // building costs money. Time runs at the game bar's fast forward.
 public class SandboxJobTests {
-    // Reads the model on its own thread, between ticks, as the game's windows do. The model thread
-    // runs handed-over work without waiting for frames.
-    static T Read<T>(Func<T> read) {
-        T value = default(T);
-        bool done = false;
-        ModelThread.Do(() => {
-            value = read();
-            done = true;
-        });
-        Assert.True(System.Threading.SpinWait.SpinUntil(() => done, 10000), "the model did not answer");
-        return value;
-    }
-
     // Runs until the condition (read on the model thread) holds or the game's clock has gone on by
     // the ticks (three a frame at fast forward; at most one a frame if the model thread lags). When
     // new points stop the time to ask for research, the first research the window offers is
@@ -29,12 +16,12 @@ public class SandboxJobTests {
     // rank-up, the rank-up button and then the list of what is newly available are clicked.
     static bool RunUntil(Backbone backbone, Func<bool> condition, int ticks) {
         var model = ModelThread.model;
-        long end = Read(() => model.tickNumber) + ticks;
-        for (int frames = 0; frames < ticks && Read(() => model.tickNumber) < end; frames += 30) {
-            if (Read(condition)) {
+        long end = TestGame.Read(() => model.tickNumber) + ticks;
+        for (int frames = 0; frames < ticks && TestGame.Read(() => model.tickNumber) < end; frames += 30) {
+            if (TestGame.Read(condition)) {
                 return true;
             }
-            var pause = Read(() => model.dateAndTimeData.IsForcedPaused() ? model.dateAndTimeData.forcedPauses[0] : null);
+            var pause = TestGame.Read(() => model.dateAndTimeData.IsForcedPaused() ? model.dateAndTimeData.forcedPauses[0] : null);
             if (pause != null && pause.statementCode == "rankUpPrestige") {
                 Engine.RunUntil(() => false, 30);
                 var rankUp = TestGame.Field<RankUp>(backbone.gameUI.prestigeWindow, "rankUp");
@@ -51,16 +38,7 @@ public class SandboxJobTests {
             }
             Engine.RunUntil(() => false, 30);
         }
-        return Read(condition);
-    }
-
-    // Buys an object of the spec where the map is clicked, as a build window button and a click do.
-    static void Place(Backbone backbone, string specId, Coord at) {
-        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs[specId]);
-        PlaceTool.instance.MouseOver(at);
-        PlaceTool.instance.MouseDownAt(at);
-        PlaceTool.instance.MouseUpAt(at);
-        Read(() => true);
+        return TestGame.Read(condition);
     }
 
     static void Drag(MouseTool tool, Coord from, Coord to) {
@@ -72,11 +50,11 @@ public class SandboxJobTests {
 
     // A small tank at the coord with a filter, a heater and the given number of clownfish.
     static void StockTank(Backbone backbone, Coord at, int fish) {
-        Place(backbone, "tank_2_2", at);
-        Place(backbone, "filter", at);
-        Place(backbone, "heater", new Coord(at.m + 1, at.n + 1));
+        TestGame.Place(backbone, "tank_2_2", at);
+        TestGame.Place(backbone, "filter", at);
+        TestGame.Place(backbone, "heater", new Coord(at.m + 1, at.n + 1));
         for (int i = 0; i < fish; i++) {
-            Place(backbone, "clownfish", at);
+            TestGame.Place(backbone, "clownfish", at);
         }
     }
 
@@ -84,7 +62,7 @@ public class SandboxJobTests {
     static void OpenAtFastForward(Backbone backbone) {
         TestGame.Click(backbone.gameUI.gameBar.dateAndTimeControls);
         TestGame.Click(backbone.gameUI.gameBar.fastForwardButton);
-        Assert.True(Read(() => ModelThread.model.GetObjectByTag("entrance").entrance.open), "the aquarium did not open");
+        Assert.True(TestGame.Read(() => ModelThread.model.GetObjectByTag("entrance").entrance.open), "the aquarium did not open");
         Assert.Equal(GameBar.FastForwardSpeed, ModelThread.GetGameSpeed());
     }
 
@@ -95,9 +73,9 @@ public class SandboxJobTests {
         Engine.RunUntil(() => false, 10);
         var staff = ModelThread.model.playerData.staffManager.staffObjects;
         TestGame.ClickButton(windows.staffWindow.hire, SS.Get("hire"));
-        Assert.Equal(1, Read(() => staff.Count));
+        Assert.Equal(1, TestGame.Read(() => staff.Count));
         windows.staffWindow.Dismiss();
-        return Read(() => staff.Single());
+        return TestGame.Read(() => staff.Single());
     }
 
     [Fact]
@@ -107,13 +85,13 @@ public class SandboxJobTests {
         var resources = model.playerData.resources;
         int money = resources.money;
         Engine.RunUntil(() => false, 300);
-        Assert.Empty(Read(() => model.GetObjectsByHasSpec("guest")));
+        Assert.Empty(TestGame.Read(() => model.GetObjectsByHasSpec("guest")));
 
         OpenAtFastForward(backbone);
         Assert.True(RunUntil(backbone, () => model.GetObjectsByHasSpec("guest").Count(g => g.inGameWorld) >= 2, 6000), "no guests came");
         int price = model.gameParameters.GetEntrancePrice(resources.rankNumber);
         Assert.True(price > 0);
-        Assert.True(Read(() => resources.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets]) >= 2 * price);
+        Assert.True(TestGame.Read(() => resources.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets]) >= 2 * price);
         Assert.True(resources.money >= money + 2 * price);
     }
 
@@ -127,9 +105,9 @@ public class SandboxJobTests {
         try {
             StockTank(backbone, new Coord(1, 3), 1);
             StockTank(backbone, new Coord(5, 3), 1);
-            Place(backbone, "foodBox", new Coord(1, 1));
+            TestGame.Place(backbone, "foodBox", new Coord(1, 1));
             var aquarist = Hire(backbone);
-            var fish = Read(() => model.GetObjectsBySpecId("clownfish"));
+            var fish = TestGame.Read(() => model.GetObjectsBySpecId("clownfish"));
             Assert.Equal(2, fish.Count);
             OpenAtFastForward(backbone);
             Assert.True(RunUntil(backbone, () => fish.All(f => f.animal.fed), 6000), "the fish were not fed");
@@ -152,7 +130,7 @@ public class SandboxJobTests {
         var windows = backbone.gameUI.windowManager;
         windows.OpenWindow(windows.cashflowWindow);
         Engine.RunUntil(() => false, 20);
-        var day = Read(() => new Dictionary<ResourceData.MoneyType, int>(model.playerData.resources.moneyHistoryByType[0]));
+        var day = TestGame.Read(() => new Dictionary<ResourceData.MoneyType, int>(model.playerData.resources.moneyHistoryByType[0]));
         Assert.True(day[ResourceData.MoneyType.EntranceTickets] > 0);
         Assert.True(day[ResourceData.MoneyType.StaffSalaries] < 0);
         var rows = TestGame.Field<List<TextWrapperPanel>>(TestGame.Field<CashflowContent>(windows.cashflowWindow, "cashflow"), "rows");
@@ -169,7 +147,7 @@ public class SandboxJobTests {
         foreach (var at in tanks) {
             StockTank(backbone, at, 4);
         }
-        Place(backbone, "foodBox", new Coord(1, 0));
+        TestGame.Place(backbone, "foodBox", new Coord(1, 0));
         Hire(backbone);
         OpenAtFastForward(backbone);
 
@@ -179,8 +157,8 @@ public class SandboxJobTests {
         // The new fish please the guests, and prestige reaching the rank's target stops the time
         // for a rank-up.
         foreach (var at in tanks) {
-            Place(backbone, "chromis", at);
-            Place(backbone, "chromis", at);
+            TestGame.Place(backbone, "chromis", at);
+            TestGame.Place(backbone, "chromis", at);
         }
         Assert.True(RunUntil(backbone, () => model.playerData.resources.rankNumber == 1, 30000), "no rank-up");
     }
@@ -195,7 +173,7 @@ public class SandboxJobTests {
         string wallId = PartitionTool.instance.GetSpec().id;
         int wall = model.costData.GetCost(wallId), tile = model.costData.GetCost("tile");
         Assert.True(wall > 0 && tile > 0);
-        Func<string, int> count = id => Read(() => model.GetObjectsBySpecId(id).Count);
+        Func<string, int> count = id => TestGame.Read(() => model.GetObjectsBySpecId(id).Count);
         int walls = count(wallId), tiles = count("tile");
         int money = resources.money;
 
@@ -213,7 +191,7 @@ public class SandboxJobTests {
         walls = count(wallId);
 
         // With less money than a tile costs, the floor stays as it is, and so does a wall's line.
-        Read(() => resources.money = tile - 1);
+        TestGame.Read(() => resources.money = tile - 1);
         Drag(backbone.control.currentTool, new Coord(10, 0), new Coord(10, 2));
         Assert.True(Engine.RunUntil(() => !TestGame.Field<bool>(CarveTool.instance, "busy"), 600));
         TestGame.Click(build.wallTool);

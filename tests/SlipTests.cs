@@ -13,13 +13,9 @@ public class SlipTests {
     }
 
     static ObjectData Place(string specId, Coord c) {
-        var model = ModelThread.model;
-        int before = model.GetObjectsBySpecId(specId).Count;
-        PlaceTool.instance.SetSpec(Backbone.instance.store.allObjectSpecs[specId]);
-        TestGame.Use(PlaceTool.instance, c);
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId(specId).Count > before, 300), "no " + specId + " was placed");
+        var placed = TestGame.Place(Backbone.instance, specId, c);
         Engine.RunUntil(() => false, 60);
-        return model.GetObjectsBySpecId(specId).Last();
+        return placed;
     }
 
     [Fact]
@@ -40,7 +36,7 @@ public class SlipTests {
         PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["sand"]);
         TestGame.Use(PlaceTool.instance, new Coord(5, 3));
         Assert.True(Engine.RunUntil(() => tank.tank.sandTexture == "sand", 300), "the tank's sand was not set");
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("sand").Count == 0, 60), "the sand stayed");
+        Assert.True(Engine.RunUntil(() => TestGame.Read(() => model.GetObjectsBySpecId("sand").Count) == 0, 60), "the sand stayed");
         Assert.Equal(0, model.objectsInGameWorldCounts["sand"]);
     }
 

@@ -53,6 +53,31 @@ static class TestGame {
         ExecuteEvents.Execute(widget.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
     }
 
+    // Reads the model on its own thread, between ticks, as the game's windows do. The model thread
+    // runs handed-over work without waiting for frames.
+    public static T Read<T>(Func<T> read) {
+        T value = default(T);
+        bool done = false;
+        ModelThread.Do(() => {
+            value = read();
+            done = true;
+        });
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => done, 10000), "the model did not answer");
+        return value;
+    }
+
+    // Buys an object of the spec where the map is clicked, as a build window button and a click do,
+    // and returns it once the model has it.
+    public static ObjectData Place(Backbone backbone, string specId, Coord at) {
+        var model = ModelThread.model;
+        int before = Read(() => model.GetObjectsBySpecId(specId).Count);
+        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs[specId]);
+        Use(PlaceTool.instance, at);
+        ObjectData placed = null;
+        Assert.True(Engine.RunUntil(() => (placed = Read(() => model.GetObjectsBySpecId(specId).Skip(before).FirstOrDefault())) != null, 300), "no " + specId + " was placed");
+        return placed;
+    }
+
     // A click of the mouse tool on a cell of the map, as the player makes it.
     public static void Use(MouseTool tool, Coord c) {
         tool.MouseOver(c);

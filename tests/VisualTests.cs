@@ -6,13 +6,7 @@ public class VisualTests {
     [Fact]
     public void PlacedObjectGetsAVisualObjectWithVerticesInTheMeshBuffers() {
         var backbone = TestGame.StartSandbox();
-        var model = ModelThread.model;
-        PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["tank_2_2"]);
-        PlaceTool.instance.MouseOver(new Coord(2, 2));
-        PlaceTool.instance.MouseDownAt(new Coord(2, 2));
-        PlaceTool.instance.MouseUpAt(new Coord(2, 2));
-        Assert.True(Engine.RunUntil(() => model.GetObjectsBySpecId("tank_2_2").Count == 1, 300));
-        var tank = model.GetObjectsBySpecId("tank_2_2").Single();
+        var tank = TestGame.Place(backbone, "tank_2_2", new Coord(2, 2));
         Assert.True(Engine.RunUntil(() => tank.GetVisualObject() != null, 300), "no visual object");
         Engine.RunUntil(() => false, 60);
 
