@@ -31,7 +31,6 @@ public class GameTests {
         Assert.True(Engine.RunUntil(() => rows.Count == 2, 300), "the levels were not listed");
         TestGame.Click(rows[1]);
         Assert.True(Engine.RunUntil(() => backbone.gameUI != null && !backbone.initialisingNewGame, 2000), "level 2 did not start");
-        var model = ModelThread.model;
 
         var log = new StringWriter();
         var stderr = Console.Error;

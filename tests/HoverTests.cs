@@ -21,7 +21,6 @@ public class HoverTests {
     [Fact]
     public void AnAnimalHeldOverATankShowsTheChangeHoverAndMovingOffHidesIt() {
         var backbone = TestGame.StartSandbox();
-        var model = ModelThread.model;
         var tank = new Coord(2, 2);
         TestGame.Place(backbone, "tank_2_2", tank);
 
@@ -46,10 +45,7 @@ public class HoverTests {
     [Fact]
     public void ZoneToolShowsTheStaffZoneAndHighlightsAHoveredZone() {
         var backbone = TestGame.StartSandbox();
-        var model = ModelThread.model;
-        ModelThread.Do(() => model.staffManager.HireStaff(model.staffManager.GetAvailableStaff()[0]));
-        Assert.True(Engine.RunUntil(() => model.playerData.staffManager.GetStaffCopy().Count == 1, 300), "no staff was hired");
-        backbone.gameUI.OpenZoneUI(model.playerData.staffManager.GetStaffCopy()[0]);
+        backbone.gameUI.OpenZoneUI(TestGame.Hire(backbone, "feeding"));
         Assert.True(Engine.RunUntil(() => backbone.control.currentTool == ZoneTool.instance, 300), "the zone tool was not chosen");
         Engine.RunUntil(() => false, 30);
 

@@ -66,18 +66,6 @@ public class SandboxJobTests {
         Assert.Equal(GameBar.FastForwardSpeed, ModelThread.GetGameSpeed());
     }
 
-    // Hires the aquarist that the staff window shows first.
-    static ObjectData Hire(Backbone backbone) {
-        var windows = backbone.gameUI.windowManager;
-        windows.OpenWindow(windows.staffWindow);
-        Engine.RunUntil(() => false, 10);
-        var staff = ModelThread.model.playerData.staffManager.staffObjects;
-        TestGame.ClickButton(windows.staffWindow.hire, SS.Get("hire"));
-        Assert.Equal(1, TestGame.Read(() => staff.Count));
-        windows.staffWindow.Dismiss();
-        return TestGame.Read(() => staff.Single());
-    }
-
     [Fact]
     public void ClockOpensTheAquariumAndGuestsComeInAndPayTickets() {
         var backbone = TestGame.StartSandbox();
@@ -106,7 +94,7 @@ public class SandboxJobTests {
             StockTank(backbone, new Coord(1, 3), 1);
             StockTank(backbone, new Coord(5, 3), 1);
             TestGame.Place(backbone, "foodBox", new Coord(1, 1));
-            var aquarist = Hire(backbone);
+            var aquarist = TestGame.Hire(backbone, "feeding");
             var fish = TestGame.Read(() => model.GetObjectsBySpecId("clownfish"));
             Assert.Equal(2, fish.Count);
             OpenAtFastForward(backbone);
@@ -123,7 +111,7 @@ public class SandboxJobTests {
     public void ADaysWagesAndTicketsShowInTheCashflow() {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
-        Hire(backbone);
+        TestGame.Hire(backbone, "feeding");
         OpenAtFastForward(backbone);
         Assert.True(RunUntil(backbone, () => model.dateAndTimeData.dayTick.dayNumber == 1, 2 * DateAndTimeData.TicksInDay), "the day did not end");
 
@@ -148,7 +136,7 @@ public class SandboxJobTests {
             StockTank(backbone, at, 4);
         }
         TestGame.Place(backbone, "foodBox", new Coord(1, 0));
-        Hire(backbone);
+        TestGame.Hire(backbone, "feeding");
         OpenAtFastForward(backbone);
 
         // Guests who view the fish earn ecology points, which research the chromis.

@@ -117,7 +117,7 @@ public class SlipTests {
         var shelf = Place("toolShelf", new Coord(6, 3));
         Assert.Equal(1, shelf.itemBox.GetContents("15_toolbox"));
 
-        ModelThread.Do(() => model.staffManager.HireStaff(model.staffManager.GetAvailableStaff().First(s => s.staff.skills.ContainsKey("fixing"))));
+        TestGame.Hire(backbone, "fixing");
         TestGame.Click(backbone.gameUI.gameBar.dateAndTimeControls);
         TestGame.Click(backbone.gameUI.gameBar.fastForwardButton);
         ModelThread.Do(() => filter.chemistry.breakdownOnTick = model.tickNumber - 1);
