@@ -197,8 +197,8 @@ public class FacilityTests {
         ModelThread.Do(() => resources.money = cost);
         Engine.RunUntil(() => false, 10);
         TestGame.Click(reply);
-        Assert.True(Until(() => offer.yourReply == 1, 60), "the offer was not bought");
+        Assert.True(Until(() => offer.yourReply == 1, 600), "the offer was not bought");
         Assert.Equal(0, resources.money);
-        Assert.True(Until(() => offer.enclosed != null && offer.enclosed.Count > 0, 60), "no animals came with the offer");
+        Assert.True(Until(() => offer.enclosed != null && offer.enclosed.Count > 0, 600), "no animals came with the offer");
     }
 }

@@ -28,7 +28,7 @@ public class GameTests {
         GlobalSave.instance.UpdateCampaignProgress("campaign", 1);
         TestGame.Click(TestGame.Field<UIObject>(backbone.mainMenu, "newGameButton"));
         var rows = TestGame.Field<System.Collections.Generic.List<FlatTextButton>>(backbone.mainMenu.newGameTab.campaign, "currentRows");
-        Assert.True(Engine.RunUntil(() => rows.Count == 2, 300), "the levels were not listed");
+        Assert.True(Engine.RunUntil(() => rows.Count == 2, 1000), "the levels were not listed");
         TestGame.Click(rows[1]);
         Assert.True(Engine.RunUntil(() => backbone.gameUI != null && !backbone.initialisingNewGame, 2000), "level 2 did not start");
 

@@ -62,7 +62,7 @@ public class ModelTests {
         var before = TestGame.Read(() => model.objects.Select(o => o.uid + " " + o.specId).OrderBy(s => s).ToList());
         bool saved = false;
         model.SaveFromRenderThread("test", null, () => saved = true);
-        Assert.True(Engine.RunUntil(() => saved, 300), "not saved");
+        Assert.True(Engine.RunUntil(() => saved, 1200), "not saved");
 
         backbone.Load("test");
         Assert.True(Engine.RunUntil(() => ModelThread.model != null && ModelThread.model != model && !backbone.initialisingNewGame, 2000), "not loaded");

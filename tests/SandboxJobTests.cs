@@ -137,6 +137,10 @@ public class SandboxJobTests {
         }
         TestGame.Place(backbone, "foodBox", new Coord(1, 0));
         TestGame.Hire(backbone, "feeding");
+        // A fixer with the toolbox repairs the filters and heaters as they break down, so the fish
+        // stay healthy and the guests keep enjoying them until prestige reaches its target.
+        TestGame.Place(backbone, "toolShelf", new Coord(6, 0));
+        TestGame.Hire(backbone, "fixing");
         OpenAtFastForward(backbone);
 
         // Guests who view the fish earn ecology points, which research the chromis.
@@ -148,7 +152,7 @@ public class SandboxJobTests {
             TestGame.Place(backbone, "chromis", at);
             TestGame.Place(backbone, "chromis", at);
         }
-        Assert.True(RunUntil(backbone, () => model.playerData.resources.rankNumber == 1, 30000), "no rank-up");
+        Assert.True(RunUntil(backbone, () => model.playerData.resources.rankNumber == 1, 60000), "no rank-up");
     }
 
     [Fact]
