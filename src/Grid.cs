@@ -157,7 +157,18 @@ public class Grid
     /// </summary>
     public bool HeightBetweenWalkable(int m1, int n1, int m2, int n2)
     {
-        return SectorMap.IsHeightsAdjacent(GetHeight(m1, n1), GetHeight(m2, n2));
+        return SectorMap.IsHeightsAdjacent(GetHeight(m1, n1), GetHeight(m2, n2)) && CanConnect(m1, n1, m2, n2);
+    }
+
+    /// <summary>
+    /// Asked besides the heights for a step between two side by side cells (PathFinding refuses
+    /// entering stairs from their side); a copy made by Clone lets every step by.
+    /// </summary>
+    public Func<Coord, Coord, bool> connects;
+
+    public bool CanConnect(int m1, int n1, int m2, int n2)
+    {
+        return connects == null || connects(new Coord(m1, n1), new Coord(m2, n2));
     }
 
     /// <summary>

@@ -55,6 +55,16 @@ public class PathFinding
     {
         this.model = model;
         pathfinder = new Pathfinder<Coord, Parameters>(StepCost, Estimate, IsPathable);
+        grid.connects = (a, b) => StairsConnect(a, b) && StairsConnect(b, a);
+    }
+
+    /// <summary>
+    /// Stairs are walked onto and off only at their two ends; any other cell connects to all sides.
+    /// </summary>
+    bool StairsConnect(Coord stairs, Coord other)
+    {
+        ObjectData o = model.GetImmobileObjectAtCoord(stairs);
+        return o == null || o.platform == null || o.platform.CanConnect(other);
     }
 
     /// <summary>

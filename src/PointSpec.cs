@@ -186,10 +186,6 @@ public class PointGeneratorData : ObjectDataChild
 		o.model.playerData.resources.UpdateEstimatedPointIncome(o, Mathf.Max(nViewersToday,nViewersYesterday) * cachedPointIncome);
 	}
 	
-	/// <summary>
-	/// addObject and addSpec are accepted, but the sum uses only this object and what it already
-	/// hosts.
-	/// </summary>
 	PointValueSet GetCurrentPointValue(ObjectData addObject = null, ObjectSpec addSpec = null)
 	{
 		var pvs = new PointValueSet();
@@ -208,6 +204,15 @@ public class PointGeneratorData : ObjectDataChild
 					AddPoints(ref pvs, obj);
 				}
 			}
+		}
+		if(addObject != null)
+		{
+			AddPoints(ref pvs, addObject);
+		}
+		var addStats = addSpec != null ? addSpec.Get<AnimalStats>(EventsSpec.GetAnimalStats) : null;
+		if(addStats != null)
+		{
+			addStats.AddAdjustedPoints(pvs, o);
 		}
 		return pvs;
 	}

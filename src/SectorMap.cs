@@ -379,7 +379,7 @@ public class SectorMap {
     bool HeightBetweenWalkable(int i1, int j1, int i2, int j2) {
         int h1 = grid.GetHeight(i1, j1);
         int h2 = grid.GetHeight(i2, j2);
-        bool slope = IsHeightsAdjacent(h1, h2);
+        bool slope = IsHeightsAdjacent(h1, h2) && grid.CanConnect(i1, j1, i2, j2);
 
         return slope;
     }

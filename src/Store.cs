@@ -399,13 +399,15 @@ public class Store {
     }
 
     /// <summary>
-    /// The chosen language if any file has it, else English, else the first one found.
+    /// The chosen language if any file has it, else English, else the first one found, which is then
+    /// kept as the choice.
     /// </summary>
     void SetLanguage(bool updateSearchTags) {
         List<string> available = SS.GetAvailableLanguages();
         string language = GlobalSave.instance.language;
         if (!available.Contains(language)) {
             language = available.Contains("en") || available.Count == 0 ? "en" : available[0];
+            GlobalSave.instance.SetGenericSetting("language", language);
         }
         SS.SetLanguage(language, updateSearchTags);
         languageSet = true;

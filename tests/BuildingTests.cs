@@ -62,7 +62,8 @@ public class BuildingTests {
         Assert.Equal(string.Empty, Cost("paint_theme_1"));
     }
 
-    // A tall tank is reached only from a platform at its side, and the platform only by stairs.
+    // A tall tank is reached only from a platform at its side, and the platform only by the end of
+    // stairs, not by their side.
     [Fact]
     public void StairsAndAPlatformReachATallTank() {
         var backbone = TestGame.StartSandbox();
@@ -84,6 +85,9 @@ public class BuildingTests {
         TestGame.Click(backbone.gameUI.buildWindow.stairsTool);
         TestGame.Use(StairsTool.instance, new Coord(0, 2));
         Assert.True(Engine.RunUntil(() => TestGame.Read(() => model.GetObjectsBySpecId("stairs").Count) == 1, 300), "no stairs were built");
+        Assert.Null(model.pathfinding.GetPathBetween(floor, platformSide, PathFinding.Parameters.None, 200));
+        TestGame.Use(StairsTool.instance, new Coord(1, 1));
+        Assert.True(Engine.RunUntil(() => TestGame.Read(() => model.GetObjectsBySpecId("stairs").Count) == 2, 300), "no stairs were built");
         Assert.NotNull(model.pathfinding.GetPathBetween(floor, platformSide, PathFinding.Parameters.None, 200));
     }
 

@@ -5,8 +5,8 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 public class HoverTests {
-    static string SizeChange(ChangeHover hover) {
-        return hover.GetComponentsInChildren<StatColumn>().Select(c => c.text.text).FirstOrDefault(t => t.Contains("size"));
+    static string StatChange(ChangeHover hover, string icon = "size") {
+        return hover.GetComponentsInChildren<StatColumn>().Where(c => c.text.gameObject.activeInHierarchy).Select(c => c.text.text).FirstOrDefault(t => t.Contains(icon));
     }
 
     // The mouse held over the coord (the still mouse of the stand-in points elsewhere) until the
@@ -14,7 +14,7 @@ public class HoverTests {
     static bool Hover(MouseTool tool, Coord c, ChangeHover hover, bool shown) {
         return Engine.RunUntil(() => {
             tool.MouseOver(c);
-            return hover.gameObject.activeSelf == shown && (!shown || SizeChange(hover) != null);
+            return hover.gameObject.activeSelf == shown && (!shown || StatChange(hover) != null);
         }, 300);
     }
 
@@ -28,13 +28,16 @@ public class HoverTests {
         var hover = backbone.gameUI.changeHover;
         PlaceTool.instance.SetSpec(backbone.store.allObjectSpecs["clownfish"]);
         Assert.True(Hover(PlaceTool.instance, tank, hover, true), "the change hover did not show");
-        Assert.EndsWith("+ 2", SizeChange(hover));
+        Assert.EndsWith("+ 2", StatChange(hover));
+        Assert.Matches(@"\+ [1-9]", StatChange(hover, "ecology"));
+        Assert.Matches(@"\+ [1-9]", StatChange(hover, "prestige"));
         Assert.True(Hover(PlaceTool.instance, new Coord(6, 6), hover, false), "the change hover stayed");
 
         // The same clownfish, bought and picked up again, carried over its tank.
         MoveTool.instance.PickUp(TestGame.Place(backbone, "clownfish", tank));
         Assert.True(Engine.RunUntil(() => backbone.control.currentTool == CarryTool.instance, 300), "the clownfish was not picked up");
         Assert.True(Hover(CarryTool.instance, tank, hover, true), "the change hover did not show for the carried clownfish");
+        Assert.Matches(@"\+ [1-9]", StatChange(hover, "ecology"));
         Assert.True(Hover(CarryTool.instance, new Coord(6, 6), hover, false), "the change hover stayed");
     }
 

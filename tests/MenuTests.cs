@@ -7,11 +7,16 @@ using Xunit;
 // The main menu's jobs beside the sandbox: custom maps, options, mods, the object window and the
 // level editor.
 public class MenuTests {
-    static string NewHomeWithMod(string modName, out string mod) {
+    static string NewHomeWithMod(string modName, string info, out string mod) {
         var home = Directory.CreateTempSubdirectory("home").FullName;
         mod = Path.Combine(home, "Documents", "My Games", Backbone.GAME_NAME, "Mods", modName);
-        Directory.CreateDirectory(mod);
+        WriteFile(Path.Combine(mod, "info.data"), info);
         return home;
+    }
+
+    static void WriteFile(string path, string text) {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, text);
     }
 
     static Backbone StartAt(string home) {
@@ -30,8 +35,7 @@ public class MenuTests {
 
     [Fact]
     public void ACustomMapFromAModIsListedAndStarts() {
-        var home = NewHomeWithMod("maps", out string mod);
-        File.WriteAllText(Path.Combine(mod, "info.data"), "{}");
+        var home = NewHomeWithMod("maps", "{}", out string mod);
         CopySandboxMapTo(Path.Combine(mod, "Maps", "island.sav"));
         var backbone = StartAt(home);
 
@@ -62,15 +66,8 @@ public class MenuTests {
         Assert.Equal(0.25f, TestGame.Field<Slider>(sound, "musicVolume").slider.value);
     }
 
-    [Fact]
-    public void AModEnabledInTheModManagerIsLoadedAfterTheReload() {
-        var home = NewHomeWithMod("heaters", out string mod);
-        File.WriteAllText(Path.Combine(mod, "info.data"), "{\"disabled\": true}");
-        Directory.CreateDirectory(Path.Combine(mod, "Data"));
-        File.WriteAllText(Path.Combine(mod, "Data", "heaters.data"), "{\"objects\": [{\"id\": \"bigHeater\", \"tags\": [\"equipment\", \"heater\"], \"chemistry\": {\"heating\": 20}, \"hosting\": {\"hostedOn\": [\"tank\"]}, \"immobile\": {}, \"map\": {\"map\": \"o\"}, \"fbx\": {\"name\": \"grey_fish\"}}]}");
-        var backbone = StartAt(home);
-        Assert.False(backbone.store.allObjectSpecs.ContainsKey("bigHeater"));
-
+    // In the mod manager the one mod is switched on or off, and the mods are reloaded on return.
+    static void SwitchTheModAndReload(Backbone backbone) {
         TestGame.Click(TestGame.Field<UIObject>(backbone.mainMenu, "modManagerButton"));
         Engine.RunUntil(() => false, 60);
         var item = Assert.Single(backbone.mainMenu.modManagerTab.selectMod.GetComponentsInChildren<ModItem>(), i => TestGame.Field<ModInfo>(i, "modInfo") != null);
@@ -80,7 +77,42 @@ public class MenuTests {
         TestGame.ClickButton(backbone.mainMenu.GetComponentInChildren<ConfirmationDialog>(), SS.Get("reload"));
         Assert.True(Engine.RunUntil(() => !backbone.reachedMainMenu, 300), "the game did not reload");
         Assert.True(Engine.RunUntil(() => backbone.reachedMainMenu, 2000), "the main menu did not come back");
+    }
+
+    [Fact]
+    public void AModEnabledInTheModManagerIsLoadedAfterTheReload() {
+        var home = NewHomeWithMod("heaters", "{\"disabled\": true}", out string mod);
+        WriteFile(Path.Combine(mod, "Data", "heaters.data"), "{\"objects\": [{\"id\": \"bigHeater\", \"tags\": [\"equipment\", \"heater\"], \"chemistry\": {\"heating\": 20}, \"hosting\": {\"hostedOn\": [\"tank\"]}, \"immobile\": {}, \"map\": {\"map\": \"o\"}, \"fbx\": {\"name\": \"grey_fish\"}}]}");
+        var backbone = StartAt(home);
+        Assert.False(backbone.store.allObjectSpecs.ContainsKey("bigHeater"));
+
+        SwitchTheModAndReload(backbone);
         Assert.True(backbone.store.allObjectSpecs.ContainsKey("bigHeater"));
+    }
+
+    // French from a mod is picked; with the mod switched off the options page names English, the
+    // language the strings fall back to.
+    [Fact]
+    public void ALanguageWhoseModIsSwitchedOffFallsBackToEnglishOnTheOptionsPage() {
+        var home = NewHomeWithMod("french", "{}", out string mod);
+        WriteFile(Path.Combine(mod, "Strings", "fr.data"), "{\"languageName\": \"Français\", \"font\": \"default\"}");
+        var backbone = StartAt(home);
+        DropdownWrapper Language() => TestGame.Field<DropdownWrapper>(TestGame.Field<OptionsTab>(backbone.mainMenu, "optionsTab").generalOptions, "languageDropdown");
+        TestGame.Click(TestGame.Field<UIObject>(backbone.mainMenu, "optionsButton"));
+        Engine.RunUntil(() => false, 30);
+        TestGame.Click(Language().button);
+        var menu = backbone.mainMenu;
+        TestGame.ClickButton(Language(), "Français");
+        Assert.Equal("fr", GlobalSave.instance.language);
+        // The menu is built again in French, on its options page.
+        Assert.True(Engine.RunUntil(() => backbone.mainMenu != menu, 300), "the menu was not rebuilt");
+        Engine.RunUntil(() => false, 30);
+        TestGame.Click(TestGame.Field<UIObject>(backbone.mainMenu, "returnButton"));
+        Engine.RunUntil(() => false, 60);
+
+        SwitchTheModAndReload(backbone);
+        Assert.Equal("English", Language().label.text.text);
+        Assert.Equal("en", GlobalSave.instance.language);
     }
 
     [Fact]
