@@ -6,7 +6,7 @@ using Xunit;
 
 public class BuildingTests {
     // Opens a category of the build window, picks its tag and returns the button of the spec.
-    static ObjectInfoButton OpenBuildButton(Backbone backbone, string category, string tag, string specId) {
+    internal static ObjectInfoButton OpenBuildButton(Backbone backbone, string category, string tag, string specId) {
         BuildWindow window = backbone.gameUI.buildWindow;
         TestGame.Click(TestGame.Field<FlatImageToggleButton>(window, category));
         PlaceButtonGrid grid = window.placeButtonGrid;

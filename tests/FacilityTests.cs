@@ -120,6 +120,24 @@ public class FacilityTests {
         Assert.True(Until(() => table.needsCleaning.viewCount == 0, 3000), "the table was not cleaned");
     }
 
+    // The bladder need comes at rank 4; the toilet, bought from the facilities, relieves it and lets
+    // the guest out again.
+    [Fact]
+    public void GuestInNeedWalksIntoTheToiletAndComesOutRelieved() {
+        var backbone = StartAtRank4();
+        TestGame.Click(BuildingTests.OpenBuildButton(backbone, "layoutButton", "toilet", "toilet"));
+        TestGame.Use(PlaceTool.instance, new Coord(1, 3));
+        ObjectData toilet = null;
+        Assert.True(Until(() => (toilet = TestGame.Read(() => ModelThread.model.GetObjectsBySpecId("toilet").FirstOrDefault())) != null, 300), "no toilet was bought");
+        OpenAtFastForward(backbone);
+        var guest = FirstGuest();
+        MakeNeed(guest, GuestData.Moodlet.bladder);
+
+        Assert.True(Until(() => guest.hosting.hostObject == toilet, 3000), "the guest did not walk in");
+        Assert.True(Until(() => guest.hosting.hostObject != toilet, 3000), "the guest did not come out");
+        Assert.True(guest.guest.moodlets[GuestData.Moodlet.bladder] > 0);
+    }
+
     [Fact]
     public void AutofeederFeedsTheFishInItsTank() {
         var backbone = TestGame.StartSandbox();
