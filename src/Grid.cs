@@ -33,6 +33,12 @@ public class Grid
 
     protected ushort[,] cells;
 
+    /// <summary>
+    /// Asked besides the heights for a step between two side by side cells (PathFinding refuses
+    /// entering stairs from their side); a copy made by Clone lets every step by.
+    /// </summary>
+    public Func<Coord, Coord, bool> connects;
+
     public Grid()
     {
         minCoord = new Coord(0, 0);
@@ -159,12 +165,6 @@ public class Grid
     {
         return SectorMap.IsHeightsAdjacent(GetHeight(m1, n1), GetHeight(m2, n2)) && CanConnect(m1, n1, m2, n2);
     }
-
-    /// <summary>
-    /// Asked besides the heights for a step between two side by side cells (PathFinding refuses
-    /// entering stairs from their side); a copy made by Clone lets every step by.
-    /// </summary>
-    public Func<Coord, Coord, bool> connects;
 
     public bool CanConnect(int m1, int n1, int m2, int n2)
     {
