@@ -361,7 +361,7 @@ public class PosterSpec : AbstractObjectSpec
 			stickers.Add(new StickerData("prestige", " ", SS.Get(pointIntroString, SS.Get("prestige"), "prestige"), 2));
 		
 		// A model sticker states the limit of one poster per tank.
-		stickers.Add(StickerData.Model("1", SS.Get("posterLimit1PerTank"), spec.fbx.name, 99));
+		stickers.Add(StickerData.Model("1", SS.Get("posterLimit1PerTank"), spec.id, 99));
 		return stickers;
 	}
 }

@@ -56,7 +56,7 @@ public class Store {
         Action<Exception> log = e => Debug.LogException(e);
         StoreDataFiles(ReadDataFromPath(Backbone.GAME_DATA_PATH, log), null);
         StoreStrings(ReadStringsFromPath(Backbone.GAME_DATA_PATH, log));
-        SetLanguage(false);
+        SetLanguage(false, false);
         StoreMaps(ReadMapsFromPath(Backbone.GAME_DATA_PATH, log), true, false);
         StoreMapImages(ReadMapImagesFromPath(Backbone.GAME_DATA_PATH, log));
         if (parameters == null) {
@@ -70,7 +70,7 @@ public class Store {
     /// fails to load is logged and dropped.
     /// </summary>
     public IEnumerator PostProcessData() {
-        SetLanguage(false);
+        SetLanguage(false, true);
         // A snapshot: multisize specs add their sized clones and re-key themselves while loading.
         var specs = new List<ObjectSpec>(allObjectSpecs.Values);
         for (int i = 0; i < specs.Count; i++) {
@@ -400,14 +400,16 @@ public class Store {
 
     /// <summary>
     /// The chosen language if any file has it, else English, else the first one found, which is then
-    /// kept as the choice.
+    /// kept as the choice once the mods' strings are in.
     /// </summary>
-    void SetLanguage(bool updateSearchTags) {
+    void SetLanguage(bool updateSearchTags, bool modsLoaded) {
         List<string> available = SS.GetAvailableLanguages();
         string language = GlobalSave.instance.language;
         if (!available.Contains(language)) {
             language = available.Contains("en") || available.Count == 0 ? "en" : available[0];
-            GlobalSave.instance.SetGenericSetting("language", language);
+            if (modsLoaded) {
+                GlobalSave.instance.SetGenericSetting("language", language);
+            }
         }
         SS.SetLanguage(language, updateSearchTags);
         languageSet = true;

@@ -90,29 +90,49 @@ public class MenuTests {
         Assert.True(backbone.store.allObjectSpecs.ContainsKey("bigHeater"));
     }
 
-    // French from a mod is picked; with the mod switched off the options page names English, the
-    // language the strings fall back to.
-    [Fact]
-    public void ALanguageWhoseModIsSwitchedOffFallsBackToEnglishOnTheOptionsPage() {
-        var home = NewHomeWithMod("french", "{}", out string mod);
+    static DropdownWrapper LanguageDropdown(Backbone backbone) => TestGame.Field<DropdownWrapper>(TestGame.Field<OptionsTab>(backbone.mainMenu, "optionsTab").generalOptions, "languageDropdown");
+
+    // Starts with a mod that adds French, picks French on the options page and returns to the menu.
+    static Backbone StartAndPickFrenchFromAMod(out string home) {
+        home = NewHomeWithMod("french", "{}", out string mod);
         WriteFile(Path.Combine(mod, "Strings", "fr.data"), "{\"languageName\": \"Français\", \"font\": \"default\"}");
         var backbone = StartAt(home);
-        DropdownWrapper Language() => TestGame.Field<DropdownWrapper>(TestGame.Field<OptionsTab>(backbone.mainMenu, "optionsTab").generalOptions, "languageDropdown");
         TestGame.Click(TestGame.Field<UIObject>(backbone.mainMenu, "optionsButton"));
         Engine.RunUntil(() => false, 30);
-        TestGame.Click(Language().button);
+        TestGame.Click(LanguageDropdown(backbone).button);
         var menu = backbone.mainMenu;
-        TestGame.ClickButton(Language(), "Français");
+        TestGame.ClickButton(LanguageDropdown(backbone), "Français");
         Assert.Equal("fr", GlobalSave.instance.language);
         // The menu is built again in French, on its options page.
         Assert.True(Engine.RunUntil(() => backbone.mainMenu != menu, 300), "the menu was not rebuilt");
         Engine.RunUntil(() => false, 30);
         TestGame.Click(TestGame.Field<UIObject>(backbone.mainMenu, "returnButton"));
         Engine.RunUntil(() => false, 60);
+        return backbone;
+    }
+
+    // With the mod switched off the options page names English, the language the strings fall
+    // back to.
+    [Fact]
+    public void ALanguageWhoseModIsSwitchedOffFallsBackToEnglishOnTheOptionsPage() {
+        var backbone = StartAndPickFrenchFromAMod(out _);
 
         SwitchTheModAndReload(backbone);
-        Assert.Equal("English", Language().label.text.text);
+        Assert.Equal("English", LanguageDropdown(backbone).label.text.text);
         Assert.Equal("en", GlobalSave.instance.language);
+    }
+
+    [Fact]
+    public void ALanguageFromAModIsKeptAfterQuittingAndStartingAgain() {
+        var backbone = StartAndPickFrenchFromAMod(out string home);
+        TestGame.Click(TestGame.Field<FlatImageButton>(backbone.mainMenu, "exitButton"));
+        Engine.RunUntil(() => false, 30);
+        TestGame.ClickButton(backbone.mainMenu.GetComponentInChildren<ConfirmationDialog>(), SS.Get("quit"));
+        Assert.True(Engine.Run(600), "the frame loop did not end");
+
+        backbone = StartAt(home);
+        Assert.Equal("fr", GlobalSave.instance.language);
+        Assert.Equal("Français", LanguageDropdown(backbone).label.text.text);
     }
 
     [Fact]

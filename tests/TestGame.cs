@@ -19,10 +19,12 @@ static class TestGame {
 
     // Starts the scene as a new process would, with the given home folder.
     public static Backbone Start(string home) {
+        var last = UnityEngine.Object.FindObjectOfType<Backbone>();
         Engine.Reset();
-        // A new process has fresh mouse tools and no model.
+        // A new process has fresh mouse tools, no model and no strings.
         MouseTool.Clear();
         ModelThread.AssignNewModel(null);
+        last?.store?.ClearStore();
         Environment.SetEnvironmentVariable("HOME", home);
         return Scene.Build(AppContext.BaseDirectory);
     }
