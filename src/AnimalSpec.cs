@@ -228,7 +228,7 @@ public class AnimalSpec : AbstractObjectSpec
     {
         var stage = stages[firstStageNumber];
         if(stage.growsIntoSpec != null)
-            return CalculateSizeForCapacity(Backbone.instance.store.allObjectSpecs[stage.growsIntoSpec].animal.startingSize)
+            return Backbone.instance.store.allObjectSpecs[stage.growsIntoSpec].animal.startingSizeForCapacity
              - CalculateSizeForCapacity(stage.size);
 
         return CalculateSizeForCapacity(stages[secondStageNumber].size)
