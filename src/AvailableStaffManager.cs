@@ -143,9 +143,12 @@ public partial class AvailableStaffManager {
                 }
             }
             // The remaining ids are queued in random order through the model's random source.
+            if (staffOrder == null) {
+                staffOrder = new Queue<string>();
+            }
             while (unusedIds.Count > 0) {
                 int idIndex = model.RandomRange(0, unusedIds.Count);
-                model.staffManager.staffOrder.Enqueue("staff" + unusedIds[idIndex]);
+                staffOrder.Enqueue("staff" + unusedIds[idIndex]);
                 unusedIds.RemoveAt(idIndex);
             }
         } catch (System.Exception e) {
