@@ -3581,7 +3581,7 @@ public class AnimalStats {
           return SS.Get("breedingPregnantSpec", gestationDays).NewLineBulletPoint();
         }
         int percent = Mathf.RoundToInt(GetPregnantLossChance(o) * 100);
-        return SS.Get("breedingPregnant", o.animal.autoBreedingData.pregnant, o.model.playerData.autoBreedingManager.GetParentData(o.animal.autoBreedingData.mateUID).autoName, SS.Get(o.GetSpec().animal.stats.breeder.babySpec)).ColoriseText(posColor).NewLineBulletPoint() + SS.Get("breedingPregnant2", percent, ExtensionMethods.GetColorFromRange(percent, negColor, 30, midColor, 0, posColor, true).ToHex()).NewLineBulletPoint();
+        return SS.Get("breedingPregnant", o.animal.autoBreedingData.pregnant, o.model.playerData.autoBreedingManager.GetParentData(o.animal.autoBreedingData.mateUID)?.autoName, SS.Get(o.GetSpec().animal.stats.breeder.babySpec)).ColoriseText(posColor).NewLineBulletPoint() + SS.Get("breedingPregnant2", percent, ExtensionMethods.GetColorFromRange(percent, negColor, 30, midColor, 0, posColor, true).ToHex()).NewLineBulletPoint();
       }
     }
   }

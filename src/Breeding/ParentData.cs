@@ -77,12 +77,12 @@ namespace Breeding {
 		/**<summary>Gets the current name of the requested parent (if it exists), or null if there's no parent.</summary>*/
 		internal string GetParentNameA() {
 			// GetParent can return null when the uid is missing from the auto breeding data, and
-			// autoName is then read on it without a check.
-			return parentA == 0 ? null : GetParent(parentA).autoName;
+			// the name is then null as well.
+			return parentA == 0 ? null : GetParent(parentA)?.autoName;
 		}
 		/**<summary>Gets the current name of the requested parent (if it exists), or null if there's no parent.</summary>*/
 		internal string GetParentNameB() {
-			return parentB == 0 ? null : GetParent(parentB).autoName;
+			return parentB == 0 ? null : GetParent(parentB)?.autoName;
 		}
 		/**<summary>Gets the parent data if it exists in the autobreeding data.</summary>*/
 		private ParentData GetParent(int uid) {
