@@ -99,6 +99,9 @@ public class BubblePositioner : UIObject {
 			}		
 			rootByObject.Remove(o);
 		} else {
+			float addHeight = o.Get<float>(Events.GetBubbleAddHeight);
+			VisualObject vo = o.GetVisualObject();
+			startHeight = vo != null ? vo.boxCollider.bounds.max.y - 0.5f + addHeight : 1.3f + addHeight;
 			UpdateBubbleHeights(list);
 		}
 	}
