@@ -258,7 +258,7 @@ public class Condition {
 			// Keeps only staff whose experience is at or above the fixed threshold.
 			if (aboutToLevel) selection.RemoveAll(o => o.staff == null || o.staff.experience < 0.99741715f);
 			if (salinity != null) {
-				selection.RemoveAll(o => o.salinity == null || !o.salinity.CanGoIn(salinity, false));
+				selection.RemoveAll(o => o.salinity == null || !o.salinity.CanGoIn(salinity == "saltwater" ? null : salinity, false));
 			}
 			if (assignedAccessory != null) {
 				selection.RemoveAll(o => o.staff == null || !o.staff.IsAssignedAccessory(assignedAccessory));
@@ -1065,7 +1065,7 @@ public class Condition {
 			if (tank != null) {
 				select = model.CycleObjects().Where(o => o.tank != null);
 				if (tank.salinity != null) {
-					select = select.Where(o => model.systemManager.GetPoolByNodeObject(o).waterType == tank.salinity);
+					select = select.Where(o => model.systemManager.GetPoolByNodeObject(o).waterType == (tank.salinity == "saltwater" ? null : tank.salinity));
 				}
 			}
 			if (select == null) {
