@@ -19,6 +19,7 @@ public class ConfirmationDialog : BackgroundImage {
 	LayoutPanel mainPanelLayout;
 
 	Action enterCallback;
+	bool dismissed;
 
 	public override void CreateUI(){
 		base.CreateUI();
@@ -128,6 +129,7 @@ public class ConfirmationDialog : BackgroundImage {
 			.Text(text)
 			.Margin(10)
 			.OnClick(()=>{
+				if(dismissed) return;
                 if(callback!=null)
                     callback();
 				Dismiss();
@@ -157,12 +159,15 @@ public class ConfirmationDialog : BackgroundImage {
 
 	void DoEnter()
 	{
+		if(dismissed) return;
         if(enterCallback!=null)
             enterCallback();
 		Dismiss();
 	}
 
     public override void Dismiss(){
+        if(dismissed) return;
+        dismissed = true;
         // Destroyed only after the fade finishes, so input during the fade can still reach Update.
         UITransitions.FadeOut(gameObject, delegate{
             Destroy(gameObject);
