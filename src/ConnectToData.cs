@@ -121,7 +121,10 @@ public class ConnectToData : ObjectDataChild{
 	void ConnectToUID(int uid){
 		// Goes through the event so all ConnectTo handlers run and the remove callback is
 		// registered.
-		o.Do (Events.ConnectTo, o.model.GetObjectByUID (uid));
+		ObjectData other = o.model.GetObjectByUID (uid);
+		if (other != null){
+			o.Do (Events.ConnectTo, other);
+		}
 	}
 
 	void ConnectTo (ObjectData connectedTo){

@@ -188,7 +188,8 @@ public class PumpData : ObjectDataChild {
   }
 
   void ConnectToUID(int uid) {
-    ConnectTo(o.model.GetObjectByUID(uid));
+    ObjectData tank = o.model.GetObjectByUID(uid);
+    if (tank != null) ConnectTo(tank);
   }
 
   void ConnectTo(ObjectData connectedTo) {
