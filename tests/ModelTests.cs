@@ -54,6 +54,26 @@ public class ModelTests {
         Assert.DoesNotContain(path, c => blocked.Contains(c));
     }
 
+    // A node first reached by a dear route keeps the cheaper one found later, also under a limit.
+    [Fact]
+    public void PathfinderKeepsTheCheapestRouteToEachNode() {
+        Node s = new Node(), a = new Node(), b = new Node(), c = new Node(), t = new Node();
+        s.next = new[] { a, b };
+        a.next = new[] { c };
+        b.next = new[] { c };
+        c.next = new[] { t };
+        var pathfinder = new CyneNex.Pathfinder<Node, PathFinding.Parameters>(
+            (previous, from, to) => from == a && to == c ? 10 : from == s && to == b ? 2 : 1, (n, destination) => 0, (from, to, p) => true);
+
+        Assert.Equal(new[] { s, b, c, t }, pathfinder.FindPath(s, t, PathFinding.Parameters.None, 100));
+        Assert.NotNull(pathfinder.FindPath(s, t, PathFinding.Parameters.None, 5));
+    }
+
+    class Node : IHasNeighbours<Node> {
+        public Node[] next = new Node[0];
+        public IEnumerable<Node> neighbours { get { return next; } }
+    }
+
     [Fact]
     public void SavedGameLoadsBackWithTheSameObjects() {
         var backbone = TestGame.StartSandbox();

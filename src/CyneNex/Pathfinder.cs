@@ -132,12 +132,13 @@ namespace CyneNex {
 			Path<Node> final = null;
 			//Start off the search.
 			queue.Enqueue(0, pathPool.StartPath(start));
-			// Nodes are closed when first queued, not when dequeued, so the first route found to a
-			// node is kept even if a cheaper one turns up later.
+			// The start node is closed up front; other nodes are closed when dequeued, so the
+			// cheapest route found to each node is the one kept.
 			closed.Add(start);
 			//Start looking.
 			while (!queue.IsEmpty) {
 				Path<Node> path = queue.Dequeue();
+				if (path.previousSteps != null && !closed.Add(path.lastStep)) { continue; }
 				//If we're done, well that's the path we want.
 				if (path.lastStep.Equals(destination)) {
 					final = path;
@@ -155,7 +156,6 @@ namespace CyneNex {
 						if (scoreVal <= maxDistance) {
 							queue.Enqueue(scoreVal, newPath);
 						}
-						closed.Add(newPath.lastStep);
 					}
 				}
 			}
