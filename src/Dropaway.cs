@@ -205,9 +205,8 @@ public class DropawayData : ObjectDataChild
         {
             return;
         }
-        // Keys are filled all together by UpdateFloorChecks, so PositiveX being present implies
-        // all eight are present.
-        if(isFloor.ContainsKey(PositiveX))
+        // A neighbour's GetIsFloor can fill single keys, so all eight must be present before use.
+        if(CheckCoords.TrueForAll(isFloor.ContainsKey))
         {
             // Drops when the camera looks from a floor side: each edge neighbour needs its
             // quarter, each diagonal both adjacent quarters, e.g. PositiveXZ needs quarters[0] and
