@@ -21,7 +21,7 @@ public class DropdownAtHand : DropdownWrapper
             .HideTopBit()
             .Width(200f)
             .Anchor(UIAnchor.BottomLeft)
-            .Pivot(UIAnchor.BottomRight);
+            .Pivot(UIAnchor.TopLeft);
         CloseStyle();
         CloseStyle();
     }
