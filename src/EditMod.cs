@@ -128,6 +128,7 @@ public class EditMod : LayoutPanel
 
     private void ShowSpecsLevel(int level)
     {
+        string shownSpecName = currentSpecName;
         foreach(FlatTextToggleButton fltb in currentSpecButtons)
         {
             fltb.gameObject.SetActive(true);
@@ -143,6 +144,7 @@ public class EditMod : LayoutPanel
                 fltb.gameObject.SetActive(false);
             }
         }
+        currentSpecName = shownSpecName;
     }
 
     #endregion
@@ -482,6 +484,7 @@ public class EditMod : LayoutPanel
             fileButtonPool.ReturnToPool(fltb);
         }
         ClearSpecButtons();
+        currentFileName = null;
         currentFileButtons.Clear();
 
         foreach(JsonBox jsonBox in currentJsonBoxes)
