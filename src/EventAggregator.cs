@@ -134,7 +134,7 @@ public static class EventAggregator
             }
         }
 
-        return listeners;
+        return listeners.ToList();
     }
 
     public static void Listen(this UnityEngine.Object listener, string eventName, Action handler)
