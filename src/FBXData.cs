@@ -141,6 +141,7 @@ public class FBXData : ObjectDataChild
                 // filled by an earlier assignment.
                 for (int i = 0; i < vos.Length; i++)
                 {
+                    if (vos[i] == null) continue;
                     vos[i].RemoveFromVisualObjectManagerIfAppropriate();
                     SingletonPrefab<Backbone>.instance.gameScene.RecycleMono(vos[i]);
                 }
@@ -351,6 +352,7 @@ public class FBXData : ObjectDataChild
             for (int i = 0; i < vos.Length; i++)
             {
                 VisualObject vo = GetVisualObjectByIndex(i);
+                if (vo == null) continue;
                 // Shadows are first switched back on, so that a lower quality setting applied
                 // earlier is undone before the per-mesh and overall limits are applied again.
                 vo.SetShadowsActive(true);
