@@ -17,6 +17,7 @@ public class FloatTextManager : UIObject
 	private float squareMaxSoundDistance;
 
 	public int currentFloats;
+	private int pendingFloats;
 
 	public override void CreateUI()
 	{
@@ -33,6 +34,14 @@ public class FloatTextManager : UIObject
 	{
 	}
 
+	protected override void OnDisable()
+	{
+		// Delayed bubbles whose coroutines stop with the object never start, so release their count.
+		currentFloats -= pendingFloats;
+		pendingFloats = 0;
+		base.OnDisable();
+	}
+
 	private void Update()
 	{
 		//Dequeue some number (Parameters) per frame
@@ -43,8 +52,10 @@ public class FloatTextManager : UIObject
 			// Counted when dequeued, before the delay, so pending delayed bubbles already count
 			// toward the cap.
 			currentFloats++;
+			pendingFloats++;
 			StartCoroutine(Utility.DoWithDelay(data.delay, () =>
 			{
+				pendingFloats--;
 				var text = textPool.GetInstance<FloatText>();
 
 				if (data.posNeg == null)
@@ -126,8 +137,10 @@ public class FloatTextManager : UIObject
 		if (currentFloats >= Parameters.values.maxFloatBubbles) return;
 
 		currentFloats++;
+		pendingFloats++;
 		StartCoroutine(Utility.DoWithDelay(delay, () =>
 		{
+			pendingFloats--;
 			var textObj = textPool.GetInstance<TextWrapper>();
 
 			if (posNeg == null)
