@@ -248,7 +248,7 @@ public class HostingData : ObjectDataChild
       // local space.
       o.Do(Events.BeforeBeingDetached);
 
-      lock (RenderThreadHostedObjectsIterateLock)
+      lock (hostObject.hosting.RenderThreadHostedObjectsIterateLock)
       {
         hostObject.hosting.objectsHostedOnMe.Remove(o);
       }
@@ -277,16 +277,16 @@ public class HostingData : ObjectDataChild
 
   public LinkedList<ObjectData> GetObjectsHostedOnMe()
   {
-    // This takes a different lock from AssignChild, so it does not wait for additions that are in
-    // progress.
-    lock (RenderThreadHostedObjectsCreateLock)
+    // This takes the same lock as AssignChild and returns a copy, so callers iterate a stable
+    // snapshot.
+    lock (RenderThreadHostedObjectsIterateLock)
     {
       if (objectsHostedOnMe == null)
       {
         objectsHostedOnMe = new OrderedSet<ObjectData>();
       }
 
-      return objectsHostedOnMe.GetLinkedList();
+      return new LinkedList<ObjectData>(objectsHostedOnMe.GetLinkedList());
     }
   }
 
