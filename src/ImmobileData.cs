@@ -319,9 +319,9 @@ public class ImmobileData : ObjectDataChild
 
   private void RemovedFromGameWorld()
   {
-    // Clears the same 'x', '.' and edge tiles that SetFloorOccupied claimed. It always clears,
-    // even for doesNotOccupy specs.
-    if (!IsHostedInternally())
+    // Clears the same 'x', '.' and edge tiles that SetFloorOccupied claimed. Specs with
+    // doesNotOccupy claimed nothing, so nothing is cleared for them.
+    if (!IsHostedInternally() && !spec.doesNotOccupy)
     {
       foreach (Coord c in o.map.CycleWorldCoords('x'))
       {
