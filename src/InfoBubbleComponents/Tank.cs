@@ -481,6 +481,7 @@ namespace InfoBubbleComponents
       ( Backbone.instance.control.currentTool == CarryTool.instance &&
          CarryTool.instance.CurrentSpecHasSpec( specName ) ) ||
       ( Backbone.instance.control.currentTool == PipeConnectorTool.instance &&
+         PipeConnectorTool.instance.currentObject != null &&
          PipeConnectorTool.instance.currentObject.HasSpec( specName ) ) ;
     }
 
