@@ -149,10 +149,16 @@ public class InfoBubbleManager : UIObject
 		{
 			if (ObjectInfoBubbleManager.RequiresManager(o))
 			{
+				ObjectInfoBubbleManager existing;
+				if (this.infoBubbleManagerByObject.TryGetValue(o, out existing))
+				{
+					existing.Unassign();
+					this.bubbleManagerList.Remove(existing);
+				}
 				var manager = new ObjectInfoBubbleManager();
 				manager.Assign(o, this);
-				// Assigning an object twice overwrites the dictionary entry but adds a second list
-				// entry.
+				// Assigning an object twice replaces the earlier manager in both the dictionary
+				// and the list.
 				this.infoBubbleManagerByObject[o] = manager;
 				this.bubbleManagerList.Add(manager);
 			}
