@@ -239,11 +239,11 @@ public class ItemBoxData : ObjectDataChild
 	void Refill(bool firstCreated, bool chargeMoney) {
 		if (!spec.dontRefill || firstCreated) {
 			foreach (string itemId in spec.items) {
-                // A non-consumable item stops the whole loop on routine refills, so items listed
-                // after it are skipped too.
+                // A non-consumable item is skipped on routine refills; items listed after it are
+                // still refilled.
                 if (SingletonPrefab<Backbone>.instance.store.allObjectSpecs[itemId].item.nonConsumable && !firstCreated)
                 {
-                    return;
+                    continue;
                 }
 				RefillItem (itemId, firstCreated, chargeMoney);
 			}
