@@ -424,7 +424,13 @@ public class LandMovementData : ObjectDataChild
 		{
 			ClimbPoint newPoint = o.hosting.hostObject.container.GetRandomClimbPointInContainerNumber(contained.myBoundsNumber);
 
-			// May be null if the container has no climb point; WalkingB then dereferences it.
+			// May be null if the container has no climb point; keep basking and try again later.
+			if(newPoint == null)
+			{
+				StartBasking();
+				return;
+			}
+
 			nextClimbPoint = newPoint;
 			state = State.WalkingB;
 			o.Do(Events.SetAnimation, AnimationData.Create("move.land"));
