@@ -80,7 +80,7 @@ public static class LevelEditor {
                 }
             }
         }
-        if (oldScenarioData.globalTriggers != null) {
+        if (oldScenarioData.globalTriggers != null && final.playerData.scenario.globalTriggers != null) {
             foreach (var curTrigger in oldScenarioData.globalTriggers) {
                 foreach (var newTrigger in final.playerData.scenario.globalTriggers) {
                     if (!newTrigger.IsSameConditions(curTrigger))
