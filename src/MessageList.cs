@@ -63,7 +63,7 @@ public class MessageList : UIObject
 		OpenStyle(StyleSheet.MessageListRow);
 		table.Add(out lr)
 		.Finish();
-		lr.OnClick(() => { OpenMessage(lr); lastSelected = int.Parse(lr.id); });
+		lr.OnClick(() => { lastSelected = int.Parse(lr.id); OpenMessage(lr); });
 		CloseStyle();
 		CloseStyle();
 		return lr;
