@@ -36,6 +36,7 @@ public class ObjectInfoBubbleManager
 		return  
 			false || 
 			potentialObject.HasSpec(InfoBubbleComponents.Tank.specName) ||
+			potentialObject.HasSpec(InfoBubbleComponents.PointGenerator.specName) ||
 			potentialObject.HasOneOfSpec(InfoBubbleComponents.Pumped.specNames) || 
 			(potentialObject.HasSpec(InfoBubbleComponents.ItemBox.specName) && !potentialObject.GetSpec().itemBox.IsNonConsumable()) ||
 			potentialObject.HasSpec(InfoBubbleComponents.Guest.specName) ||
