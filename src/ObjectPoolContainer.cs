@@ -57,8 +57,10 @@ public class ObjectPoolContainer : UIObject {
 	public void ReturnAllToPool() {
 		foreach (var o in objectsInUse) {
 			o.gameObject.SetActive(false);
-			// Unlike ReturnToPool, this always reparents, whatever hideDontMove is.
-			o.rectTransform.SetParent(this.rectTransform, false);
+			// As in ReturnToPool, with hideDontMove set, objects are only hidden and keep their parent.
+			if (!hideDontMove) {
+				o.rectTransform.SetParent(this.rectTransform, false);
+			}
 			stack.Push(o);
 		}
 		objectsInUse.Clear();
