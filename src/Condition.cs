@@ -1625,7 +1625,7 @@ public class Condition {
 	/// caller only. The return value says whether this condition supplies inserts.
 	/// </summary>
 	internal bool HasInserts(ref bool changed) {
-		changed = condition.changed;
+		changed |= condition.changed;
 		condition.changed = false;
 		return condition.insert;
 	}

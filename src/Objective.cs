@@ -56,19 +56,19 @@ public class Objective : ISpec
     internal bool HasInserts(out bool changed)
     {
         changed = false;
+        bool hasInserts = false;
         if (conditions != null)
         {
             for (int i = 0; i < conditions.Length; i++)
             {
-                // Stops at the first condition that has inserts, so later conditions never get to
-                // set changed.
+                // Visits every condition so that any of them can set changed.
                 if (conditions[i].HasInserts(ref changed))
                 {
-                    return true;
+                    hasInserts = true;
                 }
             }
         }
-        return false;
+        return hasInserts;
     }
 
     internal string[] GetInserts(Model model)
