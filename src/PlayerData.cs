@@ -82,7 +82,7 @@ public class PlayerData
         var mvarNove = ++nameNumbers[subtype];
         if (subtype == "guest")
         {
-            if (mvarNove >= 100)
+            if (mvarNove >= 99)
             {
                 nameNumbers[subtype] = 0;
             }
