@@ -454,7 +454,7 @@ public class PodiumData : ObjectDataChild
             return false;
         bool thinksNew = !o.guest.seen.unique.ContainsKey(talkType.id);
 
-        if (!thinksNew) {
+        if (!thinksNew && person != null) {
             string alreadyThoughtId = talkType.id + "AlreadyThought";
             if (!o.guest.seen.unique.ContainsKey( alreadyThoughtId )) {
                 string insert = talkType.insert != null ? SS.Get( talkType.name + ".thought", SS.Get( talkType.insert ) ) : SS.Get(talkType.name + ".thought");
