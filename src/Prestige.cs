@@ -323,6 +323,7 @@ public class RecentThoughts : UIObject {
 
     bool currentlyUpdating;
     Coroutine currentUpdate;
+    int lastStepFrame;
 
     public override void CreateUI() {
         Add(out logRowPool).SetCreateMethod(CreateLogRow).Finish();
@@ -362,8 +363,19 @@ public class RecentThoughts : UIObject {
 
     public void UpdateValuesModelThread() {
         // While a coroutine is still filling rows, new updates are skipped. The flag is only
-        // cleared on the model thread, when the coroutine ends or cannot start.
+        // cleared on the model thread, when the coroutine ends, cannot start or has stopped.
         if (currentlyUpdating) {
+            RenderThread.Do(() => {
+                // A coroutine stopped by gameUI being deactivated no longer steps each frame, so
+                // the busy flag is released and the rows are rebuilt on the next update.
+                if (currentUpdate != null && lastStepFrame < Time.frameCount - 1) {
+                    currentUpdate = null;
+                    ModelThread.Do(() => {
+                        currentlyUpdating = false;
+                        lastData = null;
+                    });
+                }
+            });
             return;
         }
 
@@ -397,6 +409,7 @@ public class RecentThoughts : UIObject {
     IEnumerator UpdateThoughts(List<ThoughtRow.Data> data) {
 
         int counter = 0;
+        lastStepFrame = Time.frameCount;
 
         // The loop runs over the longer of the data and the existing rows, so leftover rows from a
         // longer list are hidden instead of removed.
@@ -437,6 +450,7 @@ public class RecentThoughts : UIObject {
             if (++counter == 3) {
                 counter = 0;
                 yield return null;
+                lastStepFrame = Time.frameCount;
             }
         }
 
