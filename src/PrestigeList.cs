@@ -118,7 +118,8 @@ public class PrestigeList : HashSet<PrestigeData>
 
 	internal IEnumerable<PrestigeData> GetThoughtsAssociatedWithGuest(ObjectData o)
 	{
-		return byGuest[o.uid];
+		HashSet<PrestigeData> data;
+		return byGuest.TryGetValue(o.uid, out data) ? data : Enumerable.Empty<PrestigeData>();
 	}
 
 	public void RemoveThoughtsAssociatedWithTickBucket(int tickBucket)
@@ -153,7 +154,7 @@ public class PrestigeList : HashSet<PrestigeData>
 			uids.Add(thought.guestUID);
         }
 
-		return Mathf.RoundToInt((100f * uids.Count) / byGuest.Count);
+		return byGuest.Count == 0 ? 0 : Mathf.RoundToInt((100f * uids.Count) / byGuest.Count);
     }
 
 	internal int GetPrestigeFromPointGenerators(IEnumerable<ObjectData> collection)
