@@ -37,7 +37,7 @@ public class ResearchWindow : Layout
     private  bool initialised;
     private  bool forcedPause;
     private  bool showUnlockedAndUnavailable;
-    private  int lastPickedTab; // 0 indicates the user has never picked a tab before, so default to the first one that has unlockables
+    private  int lastPickedTab = -1; // -1 indicates the user has never picked a tab before, so default to the first one that has unlockables
 
     /// <summary>
     /// Order matters: the pools must exist before the loop below draws the rank tabs from
@@ -198,12 +198,12 @@ public class ResearchWindow : Layout
             }
         }
         // A disabled tab is switched off and its label hidden; if it was the remembered tab,
-        // lastPickedTab goes back to 0 so the next populate picks a default tab.
+        // lastPickedTab goes back to -1 so the next populate picks a default tab.
         b.isOn = false;
         b.toggle.interactable = false;
         b.textWrapper.gameObject.SetActive(false);
         if(lastPickedTab==tab)
-            lastPickedTab=0;
+            lastPickedTab=-1;
     }
 
     /// <summary>
@@ -241,7 +241,7 @@ public class ResearchWindow : Layout
         {
             UpdateRankTab(b);
         }
-        if(lastPickedTab==0)
+        if(lastPickedTab==-1)
         {
             FindTabWithUnlockables();
         }
@@ -464,10 +464,10 @@ public class ResearchWindow : Layout
         {
             UpdateRankTab(b);
         }
-        if(lastPickedTab==0)
+        if(lastPickedTab==-1)
         {
             FindTabWithUnlockables();
-            if(lastPickedTab==0)
+            if(lastPickedTab==-1)
             {
                 researchButtonPool.ReturnAllToPool();
                 alreadyUnlockedPool.ReturnAllToPool();
