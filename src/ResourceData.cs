@@ -321,12 +321,12 @@ public class ResourceData
             foreach (float f in pointSums.Values) {
                 remainingPoints += Mathf.RoundToInt(f);
             }
-            // The division is integer division before the cast, so 12 ticks over 5 points gives
-            // period 2, not 3. When the total rounds to 0 points this divides by zero.
-            period = Mathf.Max(1, Mathf.CeilToInt((float)(totalDuration / remainingPoints)));
+            // The division is done in floats before the ceiling, so 12 ticks over 5 points gives
+            // period 3. A total that rounds to 0 points is divided as 1.
+            period = Mathf.Max(1, Mathf.CeilToInt((float)totalDuration / Mathf.Max(1, remainingPoints)));
             // Period is doubled until it reaches at least 12 ticks, and each doubling doubles the
-            // bubble size. Period 2 becomes 16 with 8 points per bubble, so a chain can award more
-            // than its total before remainingPoints drops to 0 or below.
+            // bubble size. The last bubble is trimmed in Update so the chain never awards more
+            // than its total.
             while (period < 12) {
                 period *= 2;
                 pointsPerBubble *= 2;
@@ -338,6 +338,9 @@ public class ResourceData
         public bool Update(int currentTickNumber) {
             if (nextTick <= currentTickNumber) {
                 nextTick += period;
+                if (remainingPoints > 0 && pointsPerBubble > remainingPoints) {
+                    pointsPerBubble = remainingPoints;
+                }
                 remainingPoints -= pointsPerBubble;
                 return true;
             }

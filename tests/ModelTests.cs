@@ -75,6 +75,16 @@ public class ModelTests {
     }
 
     [Fact]
+    public void APointChainAwardsItsTotalAndNoMore() {
+        var chain = new ResourceData.PointChain(new PointValueSet(0, 0, 5), Vector3.zero, 0, 0);
+        int awarded = 0;
+        for (int tick = 0; chain.remainingPoints > 0; tick++) {
+            if (chain.Update(tick)) { awarded += chain.pointsPerBubble; }
+        }
+        Assert.Equal(5, awarded);
+    }
+
+    [Fact]
     public void SavedGameLoadsBackWithTheSameObjects() {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
