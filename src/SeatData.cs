@@ -75,6 +75,8 @@ public class SeatData : ObjectDataChild
 			if (objects[i] == null) // Reset the seat.
 			{
 				objectsUIDs[i] = 0;
+				timers[i] = -1;
+				resetMoodlet[i] = false;
 			}
 		}
 	}
