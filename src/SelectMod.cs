@@ -175,7 +175,7 @@ public class SelectMod : UIObject {
 
 	public void Load () {
 		UpdateAllModsButtonLoad();
-		StartCoroutine(this.DisplayMods());
+		StartCoroutine("DisplayMods");
 		SetReloadButtonVisibility(GlobalSave.instance.GetGenericSetting<string>("reloadModsButton", "hiddenUnlessSettingsChange") == "alwaysVisible");
 	}
 
@@ -203,7 +203,7 @@ public class SelectMod : UIObject {
 	}
 
 	public override void Dismiss () {
-		base.StopCoroutine("LoadAndDisplayMods");
+		base.StopCoroutine("DisplayMods");
 		foreach (var item in currentModItems) {
 			modItemPool.ReturnToPool(item);
 		}

@@ -111,7 +111,7 @@ namespace UnityEngine {
         internal bool HasMessage(string method) { return FindMessage(GetType(), method) != null; }
 
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
-        static MethodInfo FindMessage(Type type, string method) {
+        internal static MethodInfo FindMessage(Type type, string method) {
             lock (messages) {
                 if (!messages.TryGetValue((type, method), out var found)) {
                     for (var t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType) {
@@ -134,6 +134,12 @@ namespace UnityEngine {
             c.Step();
             return c;
         }
+        // Starts the named IEnumerator method of this behaviour; StopCoroutine(string) stops it.
+        public Coroutine StartCoroutine(string methodName) {
+            var c = StartCoroutine((IEnumerator)FindMessage(GetType(), methodName).Invoke(this, null));
+            c.methodName = methodName;
+            return c;
+        }
 
         public void StopCoroutine(Coroutine routine) {
             if (routine != null) { routine.Stop(); }
@@ -143,8 +149,11 @@ namespace UnityEngine {
                 if (c.Runs(routine)) { c.Stop(); }
             }
         }
-        // Stops coroutines started by method name; this stand-in starts none that way.
-        public void StopCoroutine(string methodName) { }
+        public void StopCoroutine(string methodName) {
+            foreach (var c in coroutines.ToArray()) {
+                if (c.methodName == methodName) { c.Stop(); }
+            }
+        }
         public void StopAllCoroutines() {
             foreach (var c in coroutines.ToArray()) { c.Stop(); }
         }

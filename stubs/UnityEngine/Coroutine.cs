@@ -27,6 +27,7 @@ namespace UnityEngine {
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         Func<bool> waiting;
         internal bool endOfFrame;
+        internal string methodName;
         internal int steppedFrame = -1, steppedEndFrame = -1;
         public bool finished { get; private set; }
 
