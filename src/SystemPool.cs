@@ -131,7 +131,7 @@ public class SystemPool
     /// </summary>
     internal int GetWaterQualityWithValues(float mechAdd, float bioAdd)
     {
-        var mins= Mathf.Min((nitrateReacting + skimming + bioAdd), mechAdd);
+        var mins= Mathf.Min((nitrateReacting + skimming + bioAdd), mechanical + mechAdd);
         var convMech = CurveConversion(mechanical + mechAdd -mins, 30);
         var convbio = CurveConversion(nitrateReacting + skimming + bioAdd -mins, 30);
         // Divides by sqrt(volume), so a zero volume gives infinity or NaN before the int cast.
