@@ -1037,8 +1037,8 @@ public class TankData : ObjectDataChild
     }
 
     /// <summary>
-    /// Freshwater tanks get the freshwater sand texture. Any other water resets the sand to null,
-    /// which overrides sandTexture on this path.
+    /// Freshwater tanks get the freshwater sand texture. Any other water uses the stored
+    /// sandTexture.
     /// </summary>
     void EditVisualObject(VisualObject vo)
     {
@@ -1048,7 +1048,7 @@ public class TankData : ObjectDataChild
         }
         else
         {
-            vo.SetDynamicPropertiesIfGeometryNameSatisfies(s => s == "sand_edge" || s == "sand_surface", 0, null, null, 0f);
+            vo.SetDynamicPropertiesIfGeometryNameSatisfies(s => s == "sand_edge" || s == "sand_surface", 0, sandTexture, null, 0f);
         }
     }
 
