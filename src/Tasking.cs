@@ -645,7 +645,7 @@ public class Tasking
             {
                 if (updateTaskCounter < collectionToIterate.Count)
                 {
-                    UpdateTask(collectionToIterate[updateTaskCounter]);
+                    if (collectionToIterate[updateTaskCounter].isAlive) UpdateTask(collectionToIterate[updateTaskCounter]);
                     updateTaskCounter++;
                 }
                 else if (updateTasksAgain)
@@ -899,9 +899,8 @@ public class Tasking
             {
                 foreach (Tasking.Task task in tasksByTag[tag])
                 {
-                    // o.staff is used here before the null check below, so a taskfinder without
-                    // staff throws.
-                    if (task.NobodyAssigned() && o.staff.GetZone().Contains(task.parent))
+                    // A taskfinder without staff has no zone, so it is not limited by one.
+                    if (task.NobodyAssigned() && (o.staff == null || o.staff.GetZone().Contains(task.parent)))
                     {
                         applicableTasks.Add(task);
                     }
