@@ -11,6 +11,7 @@ public class VOManager {
 	/// </summary>
 	private int voCount; //numActive?
 	private List<VisualObject> vos = new List<VisualObject>();
+	private List<ObjectData> voData = new List<ObjectData>();
 	private bool desaturate;
 	public VOManager(bool desaturate = false) {
 		this.desaturate = desaturate;
@@ -25,6 +26,7 @@ public class VOManager {
 			int i = vos.Count - 1;
 			vos[i].Recycle();
 			vos.RemoveAt(i);
+			voData.RemoveAt(i);
 		}
 		voCount = 0;
 	}
@@ -38,13 +40,13 @@ public class VOManager {
 	}
 
 	/// <summary>
-	/// Reuses the slot at voCount when its spec matches, otherwise recycles it and creates a
+	/// Reuses the slot at voCount when its spec and data object match, otherwise recycles it and creates a
 	/// replacement in the same slot, so the list order follows the order of calls within a pass.
 	/// </summary>
 	private VisualObject GetVO(ObjectSpec spec, ObjectData o, Coord c, int angle) {
 		VisualObject vo;
 		if (vos.Count > voCount) {
-			if (vos[voCount].Matches(spec)) {
+			if (vos[voCount].Matches(spec) && voData[voCount] == o) {
 				vo = vos[voCount];
 				if (vo == null) {
 					Debug.LogException(new Exception("VO is somehow null"));
@@ -59,11 +61,13 @@ public class VOManager {
 				DesaturateIfApplicable(vo);
 
 				vos[voCount] = vo;
+				voData[voCount] = o;
 			}
 		} else {
 			vo = CreateVO(spec, o, c, angle);
 			DesaturateIfApplicable(vo);
 			vos.Add(vo);
+			voData.Add(o);
 		}
 		voCount++;
 		return vo;
@@ -113,6 +117,7 @@ public class VOManager {
 			vo.Recycle();
 		}
 		vos.Clear();
+		voData.Clear();
 		voCount = 0;
 	}
 }
