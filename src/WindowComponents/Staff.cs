@@ -208,12 +208,12 @@ namespace WindowComponents {
           skillTooltips[ skillName ] = StaffDesign.GetSkillTooltip( skillName, skillValues, talentValues, talentBonuses, cachedObject );
         }
 
-        // skillNamesSorted is a field that is cleared and refilled in place, so it always holds
+        // skillNamesSorted is a field that is given a new list on each update, so it always holds
         // only the current member's skills.
-        skillNamesSorted.Clear();
-        skillNamesSorted.AddRange( skillValues.Keys );
+        skillNamesSorted = new List<string>( skillValues.Keys );
 
         skillNamesSorted.Sort( ( a, b ) => { return StaffDesign.OrderOfSkills[ a ].CompareTo(StaffDesign.OrderOfSkills[b]); });
+        List<string> skillNamesForRender = skillNamesSorted;
 
         // Model-side setup of child widgets runs before the render closure is queued.
         zoneButton.SetStaffObject(cachedObject);
@@ -292,8 +292,8 @@ namespace WindowComponents {
           }
 
           // The same grow-or-hide reuse scheme as the talent bars, applied to the skill bars.
-          for( int i = 0; i < Mathf.Max( skillNamesSorted.Count, skillBars.Count ); ++i ) {
-            if( skillNamesSorted.Count > i ) {
+          for( int i = 0; i < Mathf.Max( skillNamesForRender.Count, skillBars.Count ); ++i ) {
+            if( skillNamesForRender.Count > i ) {
               if( skillBars.Count <= i ) {
                 OpenStyle( StyleSheet.Global );
                 OpenStyle( StyleSheet.GameUI );
@@ -313,7 +313,7 @@ namespace WindowComponents {
 
               skillBars[ i ].gameObject.SetActive( true );
 
-              string name = skillNamesSorted[ i ];
+              string name = skillNamesForRender[ i ];
 
               skillBars[i]
                 .Value(skillValues[name])
