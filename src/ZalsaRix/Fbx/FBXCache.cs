@@ -82,7 +82,10 @@ namespace ZalsaRix.Fbx
                                         // only its folder. For "Mods/a/Models/rock.tc3d" with id
                                         // "rock" that is 4 + 5 + 1 = 10 characters, leaving
                                         // "Mods/a/Models".
-                                        overwriteMapping[id] = modelPath.TrimEnd(id.Length + extension.Length + 1);
+                                        lock (overwriteMapping)
+                                        {
+                                            overwriteMapping[id] = modelPath.TrimEnd(id.Length + extension.Length + 1);
+                                        }
                                         return new FBXModelLoadData() { result = FBXModelLoadData.Result.tc3dold, modelPath = modelPath };
                                     }
                                 }
@@ -265,10 +268,10 @@ namespace ZalsaRix.Fbx
             Geometry g = new Geometry();
             g.name = bytes.GetStringFixed(ref pos);
             // Counts are stored as signed shorts, so a value above 32767 would read back as
-            // negative. WriteGeometry rejects more than 32767 vertices, but triangle, material and
-            // animation counts are cast without any check.
+            // negative. WriteGeometry rejects more than 32767 vertices. The triangle count is read
+            // back unsigned, up to 65535. Material and animation counts are cast without any check.
             int numVertices = bytes.GetShort(ref pos);
-            int numTriangles = bytes.GetShort(ref pos);
+            int numTriangles = (ushort)bytes.GetShort(ref pos);
 
             bool hasNormals = bytes.GetBool(ref pos);
             bool hasMatIndex = bytes.GetBool(ref pos);
@@ -426,6 +429,10 @@ namespace ZalsaRix.Fbx
                 throw new Exception($"Error: Does not support more than {System.Int16.MaxValue} vertices!");
             }
             bytes.AddShort((short)g.vertices.Length, ref pos);                        //2
+            if (g.triangles.Length / 3 > ushort.MaxValue)
+            {
+                throw new Exception($"Error: Does not support more than {ushort.MaxValue} triangles!");
+            }
             bytes.AddShort((short)(g.triangles.Length / 3), ref pos);               //2
             bool hasNormals = g.GetNeedsNormals();
             bool hasMatIndex = g.materialIndex != null;
