@@ -331,7 +331,7 @@ namespace ZalsaRix.Fbx {
             MatchCollection uvMatches = Regex.Matches(objectArrayString, @"[^t]UV:.*{[^}]*a:([^}]*)");
             // The material layer part is optional. When a geometry has no material layer, groups 2
             // and 3 are empty, and ConvertToInts returns null for the material indices.
-            MatchCollection uvIndexMatches = Regex.Matches(objectArrayString, @"UVIndex:.*{[^}]*a:([^}]*)}\s*}\s*Layer(?:ElementMaterial:[\s\S]*?MappingInformationType: ""([^""]*)""[\s\S] *? Materials.*{[^}]* a:([^}]*)})?");
+            MatchCollection uvIndexMatches = Regex.Matches(objectArrayString, @"UVIndex:.*{[^}]*a:([^}]*)}\s*}\s*Layer(?:ElementMaterial:[\s\S]*?MappingInformationType: ""([^""]*)""[\s\S]*?Materials.*{[^}]*a:([^}]*)})?");
 
             Log("vertexArrays.Count = " + vertexMatches.Count);
             if (vertexMatches.Count == 0) {
