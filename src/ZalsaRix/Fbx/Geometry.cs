@@ -13,7 +13,7 @@ namespace ZalsaRix.Fbx
         public const string INDICES_REGEX = "PolygonVertexIndex:.*{[^}]*a:([^}]*)";
         public const string NORMALS_REGEX = "LayerElementNormal.*{[\\s\\S]*?MappingInformationType: \"(.*)\"[\\s\\S]*?Normals:.*{[^}]*a:([^}]*)";
         public const string UV_REGEX = "[^t]UV:.*{[^}]*a:([^}]*)";
-        public const string UV_INDEX_REGEX = "UVIndex:.*{[^}]*a:([^}]*)}\\s*}\\s*Layer(?:ElementMaterial:[\\s\\S]*?MappingInformationType: \"([^\"]*)\"[\\s\\S] *? Materials.*{[^}]* a:([^}]*)})?";
+        public const string UV_INDEX_REGEX = "UVIndex:.*{[^}]*a:([^}]*)}\\s*}\\s*Layer(?:ElementMaterial:[\\s\\S]*?MappingInformationType: \"([^\"]*)\"[\\s\\S]*?Materials.*{[^}]*a:([^}]*)})?";
 
         public const float FrameLength = 0.0333f;
         public const string Standard = "Standard";
@@ -559,19 +559,20 @@ namespace ZalsaRix.Fbx
             //****
 
             //We need to store it into an list so we can request it at a specific offset
-            List<string> animationNames = new List<string>(lengthByAnimation.Keys);
-            var orderedByOriginalFile = animationNames.OrderBy(s => animOrderByName[s]);
+            var orderedByOriginalFile = animOrderByName.Keys.OrderBy(s => animOrderByName[s]).ToList();
             vertexAnimations = new List<List<Vector3[]>>();
 
-            // Animations are stored in key order, and GetVerticesForAnimationAndTime indexes this
-            // list by animOrderByName, so the two orders need to match.
-            for (int i = 0; i < animationNames.Count; i++)
+            // Animations are stored in original file order, one entry per stack, and
+            // GetVerticesForAnimationAndTime indexes this list by animOrderByName, so the two orders
+            // need to match. A stack that moves none of this geometry's joints gets no frames.
+            for (int i = 0; i < orderedByOriginalFile.Count; i++)
             {
-                string name = animationNames[i];
+                string name = orderedByOriginalFile[i];
                 List<Vector3[]> vertsByFrame = new List<Vector3[]>();
-                if (lengthByAnimation[name] > 0)
+                int length;
+                if (lengthByAnimation.TryGetValue(name, out length) && length > 0)
                 {
-                    for (int j = 0; j < lengthByAnimation[name]; j++)
+                    for (int j = 0; j < length; j++)
                     {
                         vertsByFrame.Add(CalculateVerticesForAnimationAndFrame(name, j));
                     }
