@@ -64,13 +64,12 @@ namespace ZalsaRix.Fbx
             int length = 0;
             if (animationName != null && animationCurveNodeByNameThenType.ContainsKey(animationName))
             {
-                // Translation length takes priority; rotation length is only used when there is no
-                // translation curve.
+                // The longer of the translation and rotation curve lengths is used.
                 if (animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalTranslation))
                 {
                     length = Mathf.Max(length, animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetMaximumLengthInFrames());
                 }
-                else if (animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalRotation))
+                if (animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalRotation))
                 {
                     length = Mathf.Max(length, animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalRotation].GetMaximumLengthInFrames());
                 }
