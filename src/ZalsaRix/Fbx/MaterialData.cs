@@ -215,12 +215,13 @@ namespace ZalsaRix.Fbx
 				hash = hash * 23 + emissive.GetHashCode();
 				hash = hash * 23 + (unshaded ? 1 : 0);
 
-				// HashSet order decides this sum; two equal sets with different insertion orders
-				// can hash differently, which can split keys that Equals treats as the same.
+				// Type hashes are combined without regard to order, so equal sets hash alike.
+				int typesHash = 0;
 				foreach (string type in textureTypes)
 				{
-					hash = hash * 23 + type.GetHashCode();
+					typesHash ^= type.GetHashCode();
 				}
+				hash = hash * 23 + typesHash;
 
 				return hash;
 			}
