@@ -79,10 +79,10 @@ public class PlayerData
     {
         // Pre-increment, so the first name of a subtype uses 1. Guest numbers wrap: after the name
         // using 99, the counter goes back to 0 and the next guest is numbered 1 again.
-        var mvarNove = ++nameNumbers[subtype];
+        var number = ++nameNumbers[subtype];
         if (subtype == "guest")
         {
-            if (mvarNove >= 99)
+            if (number >= 99)
             {
                 nameNumbers[subtype] = 0;
             }
@@ -93,11 +93,11 @@ public class PlayerData
         // "gorillaName17".
         if (SS.Exists(subtype + "Name"))
         {
-            return SS.Get(subtype + "Name", mvarNove);
+            return SS.Get(subtype + "Name", number);
         }
         else
         {
-            return SS.Get(subtype + "Name" + mvarNove);
+            return SS.Get(subtype + "Name" + number);
         }
     }
 
@@ -111,7 +111,7 @@ public class PlayerData
     {
         // Each spec keeps its own counter in nameNumbers, so tortoises and sloths are numbered
         // separately.
-        var mvarNove = ++nameNumbers[spec];
+        var number = ++nameNumbers[spec];
 
         if (displayName == null)
         {
@@ -120,11 +120,11 @@ public class PlayerData
 
         if (SS.Exists("perSpecNameFormat"))
         {
-            return SS.Get("perSpecNameFormat", displayName, mvarNove);
+            return SS.Get("perSpecNameFormat", displayName, number);
         }
         else
         {
-            return displayName + " " + mvarNove;
+            return displayName + " " + number;
         }
     }
 
