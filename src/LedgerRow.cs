@@ -82,7 +82,7 @@ public class LedgerRow : BackgroundImage
             .OnHoverOver(HoverOverContents)
             .OnHoverOut(HoverOutContents)
             .CellSize(40, 40)
-            .Contraint(GridLayoutGroup.Constraint.FixedColumnCount, 8)
+            .Contraint(GridLayoutGroup.Constraint.FixedColumnCount, LedgerTable.NumberOfItemsPerRow)
             .X(ContentsXPosition)
             .Finish();
         // The grid's own background is removed so only the row background shows behind the

@@ -102,9 +102,9 @@ public class LedgerTable : ScrollViewWrapperPanel
 				{
 					rowPool.ReturnToPool(rows[rows.Count - 1]);
 					rows.RemoveAt(rows.Count - 1);
-					// Must match the 40 used when a row is added in GetRowAddIfReq, or the table
+					// Must match the height used when a row is added in GetRowAddIfReq, or the table
 					// height drifts from the row count.
-					table.ReduceHeight(40f);
+					table.ReduceHeight(RowHeight);
 				}
 				rowIndex = 0;
 			});
@@ -188,7 +188,7 @@ public class LedgerTable : ScrollViewWrapperPanel
 		{
 			foreach (ObjectButton.Data item in objectDatas)
 			{
-				if (data == null || data.contents.Count >= 8)
+				if (data == null || data.contents.Count >= NumberOfItemsPerRow)
 				{
 					data = new LedgerRow.Data();
 					list.Add(data);
@@ -230,7 +230,7 @@ public class LedgerTable : ScrollViewWrapperPanel
 					}
 				}
 				data.stickers.Add(item2);
-				if (data.stickers.Count >= 6)
+				if (data.stickers.Count >= NumberOfStickersPerRow)
 				{
 					break;
 				}
@@ -334,7 +334,7 @@ public class LedgerTable : ScrollViewWrapperPanel
 		while (rows.Count <= rowIndex)
 		{
 			LedgerRow instance = rowPool.GetInstance<LedgerRow>();
-			table.AddUIObject(instance, 40f, moveTransform: false, setParent: false);
+			table.AddUIObject(instance, RowHeight, moveTransform: false, setParent: false);
 			rows.Add(instance);
 			// Scroll speed scales with the larger of content and view height, e.g. 4000 high gives
 			// 132, capped by maxLedgerScrollSpeed.

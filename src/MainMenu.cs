@@ -117,7 +117,7 @@ public class MainMenu : UIObject {
 
 			// Green banner
 			.Add<BackgroundImage> (out logoBar)
-				.Height (909f)
+				.Height (LogoBarHeight)
 				.Anchor (UIAnchor.LowerCenter)
 
 				// "CHALLENGES OF THE DEEP" Logo

@@ -594,15 +594,15 @@ public class ScenarioData{
         // With unlimited money, cash rewards would mean nothing, so only prestige is given: no
         // advance on start and prestige on completion.
         if(setup.unlimitedMoney == 1) {
-            var prestige = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectivePrestigeRewardModifier, 5);
+            var prestige = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectivePrestigeRewardModifier, roundPrestigeTo);
             
             s.reward = new Reward() { basePrestige = prestige };
             s.doOnComplete = new ScenarioAction[]{
                 new ScenarioAction() { basePrestige = prestige }
             };
         } else if(model.RandomRange(0f, 1f) < Parameters.values.sandboxSideObjectivePrestigeRewardFrequency){
-            var money = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectiveMoneyAdvanceModifier, 100);
-            var prestige = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectivePrestigeRewardModifier, 5);
+            var money = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectiveMoneyAdvanceModifier, roundMoneyTo);
+            var prestige = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectivePrestigeRewardModifier, roundPrestigeTo);
 
             s.reward = new Reward() { basePrestige = prestige };
             s.doOnStart = new ScenarioAction[]{
@@ -612,8 +612,8 @@ public class ScenarioData{
                 new ScenarioAction() { basePrestige = prestige }
             };
         } else {
-            var money = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectiveMoneyAdvanceModifier, 100);
-            var rewardMoney = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectiveMoneyRewardModifier, 100);
+            var money = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectiveMoneyAdvanceModifier, roundMoneyTo);
+            var rewardMoney = Utility.RoundToNearest(reward * Parameters.values.sandboxSideObjectiveMoneyRewardModifier, roundMoneyTo);
 
             s.reward = new Reward() { money = rewardMoney };
             

@@ -163,7 +163,7 @@ public class StaffDesign : ISpec
 				// * 10); a talent of 3 adds nothing and lower values subtract. Example: weight 1,
 				// talent 7, skill 4 gives 1 * 4 * 0.125 * 40 = 20. Rounding happens per talent, so
 				// the sum can differ from rounding the total.
-				num += Mathf.RoundToInt(StaffDesign.skillBoosts[taskfinderTag][text] * (float)(talents[text] - 3) * 0.125f * (float)skillValue * 10f);
+				num += Mathf.RoundToInt(StaffDesign.skillBoosts[taskfinderTag][text] * (float)(talents[text] - 3) * BoostMultiplier * (float)skillValue * 10f);
 			}
 		}
 		return num;
@@ -178,7 +178,7 @@ public class StaffDesign : ISpec
 			{
 				// Same formula as the dictionary overload; getTalent is called once for each
 				// talent weighted for the tag.
-				num += Mathf.RoundToInt(StaffDesign.skillBoosts[taskfinderTag][text] * (float)(getTalent(text) - 3) * 0.125f * (float)skillValue * 10f);
+				num += Mathf.RoundToInt(StaffDesign.skillBoosts[taskfinderTag][text] * (float)(getTalent(text) - 3) * BoostMultiplier * (float)skillValue * 10f);
 			}
 		}
 		return num;
@@ -215,7 +215,7 @@ public class StaffDesign : ISpec
 		}
 		// Unlike GetBoostFromTalents, this adds talentBonuses to the talent before the neutral 3
 		// is subtracted, and throws if the tag or talent has no weight.
-		return Mathf.RoundToInt(StaffDesign.skillBoosts[taskfinderTag][talent] * (float)(talents[talent] + num - 3) * 0.125f * (float)skillValue * 10f);
+		return Mathf.RoundToInt(StaffDesign.skillBoosts[taskfinderTag][talent] * (float)(talents[talent] + num - 3) * BoostMultiplier * (float)skillValue * 10f);
 	}
 
 	internal static float CalculateFitnessSpeed(int fitness)

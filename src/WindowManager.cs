@@ -38,7 +38,7 @@ public class WindowManager : UIObject
         // Width is worked out in width-scaled units so the area spans the screen minus both
         // margins, then scaling goes back to screen height for everything added after.
         ScaleBy(UIKit.ScaleType.XByWidthYByHeight);
-        FixedWidth(ScaleXDimension(1920f) - xStart - xEnd);
+        FixedWidth(ScaleXDimension(UIKit.NativeWidth) - xStart - xEnd);
         Height(894f - EdgeGap - EdgeGap);
         ScaleBy(UIKit.ScaleType.ScreenHeight);
 

@@ -183,7 +183,7 @@ namespace ZalsaRix.Fbx
             if (modelTimestamp == -1)
             {
                 //Just the 8 bytes for the timestamp, throw it away;
-                byte[] temp = new byte[8];
+                byte[] temp = new byte[INT64Length];
                 FillByteArrayFromStream(fs, temp);
             }
 
@@ -400,7 +400,7 @@ namespace ZalsaRix.Fbx
             // The timestamp is written in little-endian, which matches the
             // DataConverter.LittleEndian read in LoadCachedModelFiles.
             byte[] bytes = DataConverter.LittleEndian.GetBytes(timeStamp);
-            if (bytes.Length != 8)
+            if (bytes.Length != INT64Length)
             {
                 throw new Exception("Error: timestamp did not convert to exactly 8 bytes");
             }

@@ -150,7 +150,7 @@ namespace ZalsaRix.Fbx
             {
                 // Z is negated when flipZ is set and every position is scaled by 0.01, so a file
                 // value of 100 becomes 1 unit.
-                oldVertices[i] = new Vector3(vertexFloats[i * 3], vertexFloats[i * 3 + 1], vertexFloats[i * 3 + 2] * (flipZ ? -1 : 1)) * 0.01f;
+                oldVertices[i] = new Vector3(vertexFloats[i * 3], vertexFloats[i * 3 + 1], vertexFloats[i * 3 + 2] * (flipZ ? -1 : 1)) * FBXModel.ScaleFactor;
             }
 
             if (uvFloats.Length / 2 * 2 != uvFloats.Length)

@@ -113,7 +113,7 @@ namespace ZalsaRix.Fbx
             if (animationName != "bind" && animationCurveNodeByNameThenType.ContainsKey(animationName) && animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalTranslation))
             {
                 // Animated translation is scaled by 0.01, the same scale used for mesh positions.
-                offset = animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetTransformation(frame) * 0.01f;
+                offset = animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetTransformation(frame) * FBXModel.ScaleFactor;
             }
             else
             {

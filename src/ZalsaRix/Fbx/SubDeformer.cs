@@ -35,7 +35,7 @@ namespace ZalsaRix.Fbx {
 			this.joint = jointData;
 			// Translation from elements 12 to 14 of a 16-element matrix, scaled by 0.01; e.g. 250
 			// becomes 2.5. Both the global and local values start equal.
-			this.joint.globalPosition = this.joint.localOffset = new Vector3(this.transformLink[12], this.transformLink[13], this.transformLink[14] * (flipZ ? -1 : 1)) * 0.01f;
+			this.joint.globalPosition = this.joint.localOffset = new Vector3(this.transformLink[12], this.transformLink[13], this.transformLink[14] * (flipZ ? -1 : 1)) * FBXModel.ScaleFactor;
 			var rot = Utility.QuaternionFromMatrix(Utility.CreateRotationMatrix(this.transformLink));
 			// Negating the X and Y Euler angles matches the curve flip for mirrored rotation.
 			if (flipZ) {
