@@ -3415,7 +3415,7 @@ public class AnimalStats {
       }
 
       public int GetCount(ObjectData o) {
-        return (int)o.hosting.hostObject.tank.GetLighting();
+        return o.hosting.hostObject.tank.GetLighting();
       }
 
       public string GetTooltip(ObjectData o) {

@@ -164,11 +164,11 @@ public class CostData
 			}
 			if (spec.vendingMachine != null)
 			{
-				num += this.vendingMachineFactor * (float)spec.itemBox.GetItemValue();
+				num += this.vendingMachineFactor * spec.itemBox.GetItemValue();
 			}
 			else if (spec.itemBox != null)
 			{
-				num += this.itemBoxCost * (float)spec.itemBox.GetItemValue() * (float)spec.itemBox.capacity;
+				num += this.itemBoxCost * spec.itemBox.GetItemValue() * (float)spec.itemBox.capacity;
 			}
 			if (spec.walkInside != null)
 			{
@@ -243,11 +243,11 @@ public class CostData
 					// Dividing by the capital multiplier cancels the final scaling, so the item
 					// keeps its listed value on every difficulty. Without dontScaleCost, the
 					// running-cost multiplier is applied instead.
-					num += (float)spec.item.itemValue / this.capitalCostMultiplier;
+					num += spec.item.itemValue / this.capitalCostMultiplier;
 				}
 				else
 				{
-					num += (float)spec.item.itemValue / this.capitalCostMultiplier * this.runningCostMultiplier;
+					num += spec.item.itemValue / this.capitalCostMultiplier * this.runningCostMultiplier;
 				}
 			}
 			if (spec.sectorMapInfluencer != null)

@@ -34,7 +34,7 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 	{
 		base.CreateUI();
 		this.rectTransform.localScale = Vector3.one * WorldUI.ScaleFactor;
-		this.Pivot(UIAnchor.Center).FixedWidth((float)Parameters.values.bubbleSize).FixedHeight((float)Parameters.values.bubbleSize);
+		this.Pivot(UIAnchor.Center).FixedWidth(Parameters.values.bubbleSize).FixedHeight(Parameters.values.bubbleSize);
 		this.Add(out this.model).Anchor(Vector2.one * 0.05f, Vector2.one * 0.95f).Finish();
 		this.Add(out this.icon).PreserveAspectRatio().Anchor(new Vector2(0f, 0.5f), Vector2.one).Finish();
 		this.OpenStyle(StyleSheet.BestFit);

@@ -233,7 +233,7 @@ public class VOCollection : CustomVertexBufferMesh
                         // A positive period overrides speed so one full loop takes period time
                         // units; e.g. 30 frames over a period of 60 gives a speed of 0.5.
                         if (animationData.period > 0) {
-                            this.ad.animationSpeed = (float) animationLengthInFrames / (float) animationData.period;
+                            this.ad.animationSpeed = (float) animationLengthInFrames / animationData.period;
                         } else {
                             this.ad.animationSpeed = (float) animationData.speed;
                         }
@@ -247,14 +247,14 @@ public class VOCollection : CustomVertexBufferMesh
                             if (animationData.randomPauseOnCycleB != 0f) {
                                 this.ad.pauseOnCycle = UnityEngine.Random.Range(animationData.randomPauseOnCycleA, animationData.randomPauseOnCycleB);
                             } else {
-                                this.ad.pauseOnCycle = (float) animationData.pause;
+                                this.ad.pauseOnCycle = animationData.pause;
                             }
                             this.ad.animationLength = this.geometry.GetAnimationLength(this.ad.currentAnimation, 1f);
                         }
                         if (animationData.randomPauseAtBegB != 0f) {
                             ad.pausingTimer = UnityEngine.Random.Range(animationData.randomPauseAtBegA, animationData.randomPauseAtBegB);
                         } else {
-                            ad.pausingTimer = (float) animationData.pauseAtBeg;
+                            ad.pausingTimer = animationData.pauseAtBeg;
                         }
                         ad.forwardAndReverse = animationData.forwardAndReverse;
                         // The forward speed is saved because the reverse pass negates
@@ -280,7 +280,7 @@ public class VOCollection : CustomVertexBufferMesh
                     if (animationData.blendMagnitude != 0)
                     {
                         this.ad.blendMagnitude = animationData.blendMagnitude;
-                        this.ad.blendPeriod = (float) this.geometry.GetAnimationLength(this.ad.blendAnimation, 1f);
+                        this.ad.blendPeriod = this.geometry.GetAnimationLength(this.ad.blendAnimation, 1f);
                     }
                     else
                     {
