@@ -426,8 +426,8 @@ public class AnimalData : ObjectDataChild {
     }
 
     internal float GetPercentGrown() {
-        Stage stages = spec.stages[0];
-        int minStageSize = stages.GetSizeOrFoodAmount();
+        Stage firstStage = spec.stages[0];
+        int minStageSize = firstStage.GetSizeOrFoodAmount();
         int maxStageSize = spec.GetMaxSizeOrFoodAmount();
         int currentStageSize = sizeOrFoodAmount;
         // Gives 0 at the first stage and 1 at the largest size, and divides by zero when the two

@@ -42,11 +42,11 @@ public class PrestigeChanceList : Layout
         return output;
     }
 
-    public static void ReturnToPool(PrestigeChanceRow tas)
+    public static void ReturnToPool(PrestigeChanceRow row)
     {
-        objectPool.ReturnToPool(tas);
+        objectPool.ReturnToPool(row);
         // Reparenting keeps pooled rows out of the layout of the list that used them.
-        tas.transform.SetParent(poolParent.rectTransform);
+        row.transform.SetParent(poolParent.rectTransform);
     }
 
     public override void CreateUI()    

@@ -64,10 +64,7 @@ public class ResourceManager : BaseGameObject {
     /// component.
     /// </summary>
     public T CreatePrefab<T> (string id) {
-        var tp = prefabs[id];
-        var gaml = GameObject.Instantiate (tp);
-        var component = gaml.GetComponent<T> ();
-        return component;
+        return GameObject.Instantiate (prefabs[id]).GetComponent<T> ();
     }
 
     public GameObject CreatePrefabGameObject (string id) {

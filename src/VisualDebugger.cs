@@ -228,9 +228,9 @@ public class VisualDebugger {
 	/// allObjectSpecs throws.
 	/// </summary>
 	private VisualObject GetPrefab(string prefab) {
-		VisualObject localred = SingletonPrefab<Backbone>.instance.gameScene.GetInstance(SingletonPrefab<Backbone>.instance.store.allObjectSpecs[prefab]);
-		occupyHighlights.Add(localred);
-		return localred;
+		VisualObject highlight = SingletonPrefab<Backbone>.instance.gameScene.GetInstance(SingletonPrefab<Backbone>.instance.store.allObjectSpecs[prefab]);
+		occupyHighlights.Add(highlight);
+		return highlight;
 	}
 
 	public void ResetHighlights() {
