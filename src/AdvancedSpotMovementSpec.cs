@@ -149,7 +149,6 @@ public class BottomDwellerSpec {
         y += (randomComponent ^ 5) * 45f;
         // Wraps y into 0 to 360 and turns it into a fraction of preferredHeight, moved down by
         // half so the result is measured from the bounds centre.
-        float calc = adjustedBounds.center.y + ((preferredHeight * Utility.Mod(y, 360f) / 360f) - 0.5f) * adjustedBounds.size.y;
-        return calc;
+        return adjustedBounds.center.y + ((preferredHeight * Utility.Mod(y, 360f) / 360f) - 0.5f) * adjustedBounds.size.y;
     }
 }

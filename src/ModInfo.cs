@@ -466,8 +466,7 @@ public class ModInfo
             ModInfo ret = new ModInfo();
             ret.exceptionsOnLoad = new List<Exception>();
 
-            string s = string.Empty;
-            ret.exceptionsOnLoad.Add(new Exception("Error reading modInfo.data: " + e.Message + s));
+            ret.exceptionsOnLoad.Add(new Exception("Error reading modInfo.data: " + e.Message));
             ret.pathToFile = pathToFile;
             if (!ret.officialContent)
                 ret.disabled = true;

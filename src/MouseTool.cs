@@ -427,8 +427,7 @@ public abstract class MouseTool {
     }
 
     protected void ClearPreview() {
-        VOManager p = preview;
-        Decorate(p.Clear);
+        Decorate(preview.Clear);
     }
 
     /// <summary>

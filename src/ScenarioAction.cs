@@ -59,12 +59,11 @@ public class ScenarioAction
 
 	public override string ToString()
 	{
-		string obj = string.Empty;
+		string text = string.Empty;
 		Type type = base.GetType();
 		// GetFields returns only public fields, including those of any subclass.
 		FieldInfo[] fields = type.GetFields();
-		FieldInfo[] array = fields;
-		foreach (FieldInfo fieldInfo in array)
+		foreach (FieldInfo fieldInfo in fields)
 		{
 			object value = fieldInfo.GetValue(this);
 			// Only fields whose value differs from its default are written, so an action setting
@@ -73,9 +72,9 @@ public class ScenarioAction
 			{
 				// Pairs are appended back to back with nothing between them. Arrays print through
 				// their own ToString, not their elements.
-				obj = obj + fieldInfo.Name + "=" + value.ToString();
+				text = text + fieldInfo.Name + "=" + value.ToString();
 			}
 		}
-		return obj;
+		return text;
 	}
 }

@@ -405,8 +405,7 @@ public class TaskBubble : Panel, IPointerClickHandler, IPointerEnterHandler, IPo
     {
         // The indent shrinks by 3 per digit of "fed/total". For example, 12/40 gives 5 characters,
         // so min(96-15, 87) = 81. With 3 characters or fewer the result is capped at 87.
-        int result = Mathf.Min(96 - (characters * 3), 87);
-        return result;
+        return Mathf.Min(96 - (characters * 3), 87);
     }
 
     private string ImportantTooltip()
