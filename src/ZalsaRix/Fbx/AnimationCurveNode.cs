@@ -96,13 +96,13 @@ namespace ZalsaRix.Fbx {
 		/// Negates key values in place, so calling it twice with flipZ undoes the flip. Translation
 		/// flips only Z; rotation flips X and Y, matching a mirror across the Z axis.
 		/// </summary>
-		internal void SetType(Type type, bool flipZ) {
+		internal void FlipForMirroredZ(Type type, bool flipZ) {
 			if (!flipZ)
 				return;
-			foreach (Axis eaxis in this.animationCurveByType.Keys)
+			foreach (Axis axis in this.animationCurveByType.Keys)
 			{
-				if (type == AnimationCurveNode.Type.LocalTranslation && eaxis == AnimationCurveNode.Axis.Z || type == AnimationCurveNode.Type.LocalRotation && (eaxis == AnimationCurveNode.Axis.X || eaxis == AnimationCurveNode.Axis.Y))
-					this.animationCurveByType[eaxis].Flip();
+				if (type == AnimationCurveNode.Type.LocalTranslation && axis == AnimationCurveNode.Axis.Z || type == AnimationCurveNode.Type.LocalRotation && (axis == AnimationCurveNode.Axis.X || axis == AnimationCurveNode.Axis.Y))
+					this.animationCurveByType[axis].Flip();
 			}
 		}
 	}

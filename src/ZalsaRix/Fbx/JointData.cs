@@ -35,7 +35,7 @@ namespace ZalsaRix.Fbx
         internal void AddAnimationCurveNode(AnimationCurveNode animationCurveNode, AnimationCurveNode.Type type, bool flipZ)
         {
             animationCurveNodeByNameThenType[animationCurveNode.GetAnimationName()][type] = animationCurveNode;
-            animationCurveNode.SetType(type, flipZ);
+            animationCurveNode.FlipForMirroredZ(type, flipZ);
         }
 
         public void CacheBindPositionAndRotation()
