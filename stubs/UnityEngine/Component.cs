@@ -134,6 +134,7 @@ namespace UnityEngine {
             c.Step();
             return c;
         }
+
         // Starts the named IEnumerator method of this behaviour; StopCoroutine(string) stops it.
         public Coroutine StartCoroutine(string methodName) {
             var c = StartCoroutine((IEnumerator)FindMessage(GetType(), methodName).Invoke(this, null));
