@@ -121,10 +121,11 @@ public class EntranceData : ObjectDataChild
 
     public Coord GetRandomFreeEntranceCoord()
     {
-        // Returns the first coord the cycle yields, or null when the zone has none free.
+        // Returns the first walkable coord the cycle yields, or null when the zone has none free.
         foreach(Coord coord in o.map.CycleWorldCoords(spec.enterZone))
         {
-            return coord;
+            if (o.model.pathfinding.IsWalkable(coord))
+                return coord;
         }
         return null;
     }

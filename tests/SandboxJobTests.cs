@@ -84,6 +84,22 @@ public class SandboxJobTests {
     }
 
     [Fact]
+    public void ABinOnTheEntranceTileKeepsGuestsOutUntilItIsSold() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        var entrance = TestGame.Read(() => model.GetObjectByTag("entrance"));
+        var tile = TestGame.Read(() => entrance.map.CycleWorldCoords('e').First());
+        TestGame.Place(backbone, "bin", tile);
+
+        OpenAtFastForward(backbone);
+        Assert.False(RunUntil(backbone, () => model.GetObjectsByHasSpec("guest").Any(), 600), "a guest came in on the bin");
+
+        backbone.control.currentTool = DeleteTool.instance;
+        TestGame.Use(DeleteTool.instance, tile);
+        Assert.True(RunUntil(backbone, () => model.GetObjectsByHasSpec("guest").Any(), 600), "no guest came once the tile was free");
+    }
+
+    [Fact]
     public void HiredAquaristFeedsTheFishOfTwoStockedTanks() {
         var backbone = TestGame.StartSandbox();
         var model = ModelThread.model;
