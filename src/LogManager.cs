@@ -141,18 +141,6 @@ public class LogManager
     /// </summary>
     internal void LogDeath(ObjectData o, string cause)
     {
-        if (IsEggOrFry(o))
-        {
-            if (GlobalSave.instance.eggFryAutopsyMessageSetting == -1)
-            {
-                return;
-            }
-        }
-        else if (GlobalSave.instance.autopsyMessageSetting == -1)
-        {
-            return;
-        }
-
         int prestige = 0;
 
         if (o.animal != null)
@@ -165,6 +153,18 @@ public class LogManager
                 m.playerData.resources.basePrestige -= prestige;
             }
             
+        }
+
+        if (IsEggOrFry(o))
+        {
+            if (GlobalSave.instance.eggFryAutopsyMessageSetting == -1)
+            {
+                return;
+            }
+        }
+        else if (GlobalSave.instance.autopsyMessageSetting == -1)
+        {
+            return;
         }
 
         if (cause == null)
@@ -557,9 +557,10 @@ public class LogManager
         {
             if(messages[i].levelUp == staffObject.uid)
             {
-                // The index is not stepped back after removal, so the next element is skipped;
-                // levelUpMessages is left unchanged.
+                levelUpMessages.Remove(staffObject.uid);
                 messages.RemoveAt(i);
+                // Steps back so the item shifted into this index is not skipped.
+                i--;
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -82,6 +83,25 @@ public class ModelTests {
             if (chain.Update(tick)) { awarded += chain.pointsPerBubble; }
         }
         Assert.Equal(5, awarded);
+    }
+
+    // Turning the autopsy message off hides the message, not the prestige a dead adult takes.
+    [Fact]
+    public void AnAdultsDeathTakesItsPrestigeWithTheMessageOff() {
+        var backbone = TestGame.StartSandbox();
+        var model = ModelThread.model;
+        TestGame.Place(backbone, "tank_2_2", new Coord(2, 2));
+        var fish = TestGame.Place(backbone, "clownfish", new Coord(2, 2));
+        OptionsTab.OnSelectOnOffSetting("autopsyMessageSetting", new DropdownData(-1, ""));
+        int prestige = TestGame.Read(() => fish.Get<AnimalStats>(Events.GetAnimalStats).prestige.value);
+        int before = model.playerData.resources.basePrestige;
+
+        // As a death in the day's summary logs it.
+        var logDeath = typeof(LogManager).GetMethod("LogDeath", BindingFlags.Instance | BindingFlags.NonPublic);
+        TestGame.Read(() => logDeath.Invoke(model.playerData.logManager, new object[] { fish, null }));
+
+        Assert.True(prestige > 0);
+        Assert.Equal(before - prestige, model.playerData.resources.basePrestige);
     }
 
     [Fact]

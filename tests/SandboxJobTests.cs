@@ -123,6 +123,26 @@ public class SandboxJobTests {
         Assert.DoesNotContain("Exception", log.ToString());
     }
 
+    // Firing takes the promotion message away and frees the staff member to be promoted again.
+    [Fact]
+    public void FiringAnAquaristWithAPromotionWaitingClearsIt() {
+        var backbone = TestGame.StartSandbox();
+        var log = ModelThread.model.playerData.logManager;
+        var aquarist = TestGame.Hire(backbone, "feeding");
+        OpenAtFastForward(backbone);
+        ModelThread.Do(() => aquarist.staff.experience = 1);
+        Assert.True(Engine.RunUntil(() => TestGame.Read(() => log.messages.Any(m => m.levelUp == aquarist.uid)), 300), "no promotion came");
+
+        var window = backbone.gameUI.windowManager.OpenWindow(aquarist);
+        Engine.RunUntil(() => false, 10);
+        TestGame.ClickButton(window, SS.Get("fire"));
+        Assert.True(Engine.RunUntil(() => backbone.gameUI.dialog != null, 60), "no confirmation");
+        TestGame.ClickButton(backbone.gameUI.dialog, SS.Get("fire"));
+        Assert.True(Engine.RunUntil(() => !aquarist.inGameWorld, 300), "the aquarist was not fired");
+        Assert.False(TestGame.Read(() => log.messages.Any(m => m.levelUp == aquarist.uid)));
+        Assert.DoesNotContain(aquarist.uid, TestGame.Read(() => TestGame.Field<HashSet<int>>(log, "levelUpMessages")));
+    }
+
     [Fact]
     public void ADaysWagesAndTicketsShowInTheCashflow() {
         var backbone = TestGame.StartSandbox();
