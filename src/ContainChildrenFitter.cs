@@ -22,9 +22,7 @@ public class ContainChildrenFitter : LayoutGroup
 
 		float? minX = null;
 		float? maxX = null;
-        // GetComponentsInChildren includes this object's own RectTransform and all descendants,
-        // while the vertical pass below looks only at direct children.
-        foreach (var child in GetComponentsInChildren<RectTransform>())
+        foreach (RectTransform child in rectTransform)
         {
             if (!minX.HasValue || child.offsetMin.x < minX.Value)
             {
@@ -36,9 +34,8 @@ public class ContainChildrenFitter : LayoutGroup
             }
         }
 
-        // This needs at least one RectTransform; with the horizontal scan that is always true
-        // because it includes this object.
-        rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, maxX.Value - minX.Value);
+        // With no direct children the extent is empty, so the size is 0.
+        rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (maxX ?? 0) - (minX ?? 0));
 	}
 	
 	public override void SetLayoutVertical()
@@ -60,8 +57,8 @@ public class ContainChildrenFitter : LayoutGroup
             }
         }
 
-		// With no direct children minY has no value, and reading .Value throws.
-		rectTransform.SetSizeWithCurrentAnchors (RectTransform.Axis.Vertical,  maxY.Value - minY.Value);
+		// With no direct children the extent is empty, so the size is 0.
+		rectTransform.SetSizeWithCurrentAnchors (RectTransform.Axis.Vertical,  (maxY ?? 0) - (minY ?? 0));
 	}
 
 	public void MarkForRelayout()

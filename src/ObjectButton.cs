@@ -91,10 +91,9 @@ public class ObjectButton : FlatModelButton {
 		}
 
 		public override int GetHashCode() {
-			// name, id and image are dereferenced here, so hashing throws when any is null.
 			return
-				(937 * name.GetHashCode()) +
-				(123425 * id.GetHashCode()) +
+				(937 * (name?.GetHashCode() ?? 0)) +
+				(123425 * (id?.GetHashCode() ?? 0)) +
 				((o != null) ? 27644437 * o.uid : 3740273) +
 				((spec != null) ? 38167924 * spec.id.GetHashCode() : 12937) +
 				83619 * mood +
@@ -102,7 +101,7 @@ public class ObjectButton : FlatModelButton {
 				((desaturate) ? 14081 : 0) +
 				((addTick) ? 656578 : 0) +
 				5488 * manualOrder +
-				image.GetHashCode() +
+				(image?.GetHashCode() ?? 0) +
 				((hideText) ? 27 : 46) +
 				(int)(alpha*1470) +
 				((highlight) ? 583 : 3561) +
