@@ -295,15 +295,11 @@ public class LevelUp : Layout
                     messageData.consumedLevelUp = true;
                 }
 
+                // The staff object is captured at the click, so a later SetStaffRenderThread call
+                // that replaces cachedStaffObject doesn't change which staff levels up.
+                var tempCache = cachedStaffObject;
                 ModelThread.Do(() =>
                 {
-                    // The staff object is captured here, so a later SetStaffRenderThread call that
-                    // replaces cachedStaffObject doesn't change which staff the animation finishes
-                    // for.
-                    var tempCache = cachedStaffObject;
-
-
-
                     tempCache.staff.LevelUpSkill(skillName);
                     // The new level, salary and priority are read on the model thread right after
                     // the change and passed to the render thread as plain values.
