@@ -124,15 +124,15 @@ public class SnakeMovementData : ObjectDataChild
             case State.Rotating:
                 float euler = currentRotation.eulerAngles.y;
                 float delta = Mathf.DeltaAngle(euler, currentSection.angleToFace);
-                // The angle must match exactly before pausing; the snap below ensures it gets
-                // there.
                 if(Mathf.Abs(delta) != 0)
                 {
                     // Snaps when the remaining angle is smaller than one step, to avoid
-                    // overshooting and oscillating.
+                    // overshooting and oscillating, and pauses at once, as the angle read back
+                    // from the rotation may differ from the target by a rounding error.
                     if(Mathf.Abs(delta) < GetTurnSpeed())
                     {
                         contained.SetAndUpdateRotation(0, Quaternion.Euler(0, currentSection.angleToFace, 0));
+                        GotoPaused();
                     }
                     else
                     {
@@ -418,7 +418,7 @@ public class SnakeMovementData : ObjectDataChild
                 tilt = 15,
                 heightSpeed = 0.005f,
                 startHeight = currentTruePosition.y,
-                pauseLength = spec.baskLength
+                pauseLength = spec.underwaterLength
             });
 
             // The return leg retraces the same distance back to the starting height and dives 0.75
@@ -432,7 +432,7 @@ public class SnakeMovementData : ObjectDataChild
                 startHeight = target.y,
                 tilt = -25,
                 heightSpeed = 0.005f,
-                pauseLength = spec.underwaterLength
+                pauseLength = spec.baskLength
             });
         }
     }
