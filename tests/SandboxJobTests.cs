@@ -5,9 +5,10 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The jobs of a sandbox game, played from the main menu: the aquarium opens and guests pay, a hired
-// aquarist feeds the fish, a day's money shows in the cashflow, points bring research and rank, and
-// building costs money. Time runs at the game bar's fast forward.
+// The jobs of a sandbox game, played from the main menu: the aquarium opens and guests pay, a blocked
+// entrance keeps them out, a hired aquarist feeds the fish, firing clears a waiting promotion, a
+// day's money shows in the cashflow, points bring research and rank, and building costs money. Time
+// runs at the game bar's fast forward.
 public class SandboxJobTests {
     // Runs until the condition (read on the model thread) holds or the game's clock has gone on by
     // the ticks (three a frame at fast forward; at most one a frame if the model thread lags). When
